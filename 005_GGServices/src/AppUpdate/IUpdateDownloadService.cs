@@ -1,0 +1,22 @@
+using System;
+using System.Threading.Tasks;
+using GG.Models.AppUpdate;
+
+namespace GG.Services.AppUpdate;
+
+/// <summary>
+/// Manages the local update download folder.
+/// </summary>
+public interface IUpdateDownloadService
+{
+    void ClearUpdateFolder();
+
+    /// <summary>
+    /// Check if there's a new update and download it.
+    /// </summary>
+    /// <param name="progress">The progress reporter of how much of the file has been downloaded.</param>
+    /// <returns>
+    /// (destinationPath, AppUpdateMetadata) on success; (null, null) on any failure path.
+    /// </returns>
+    Task<(string?, AppUpdateMetadata?)> CheckForUpdates(IProgress<int>? progress = null);
+}

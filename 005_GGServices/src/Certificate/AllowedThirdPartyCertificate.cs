@@ -1,0 +1,14 @@
+namespace GG.Services.Certificate;
+
+/// <summary>
+/// Third-party signers accepted besides the app's own; None allows no third party.
+/// </summary>
+public enum AllowedThirdPartyCertificate
+{
+    None, 
+    AVolute,
+    Conexant,
+    DTS,
+    Microsoft,
+    MicrosoftHCK
+}

@@ -1,0 +1,12 @@
+using System.Diagnostics.CodeAnalysis;
+using GG.Interop.Services.WinVerify;
+
+namespace GG.Services.Certificate;
+
+public interface IVerifySignatureService
+{
+    /// <returns>
+    /// Result of verifying the embedded signature. Null if the wintrust data can't be populated correctly.
+    /// </returns>
+    WinVerifyTrustResult? VerifyEmbeddedSignature(string fileName);
+}

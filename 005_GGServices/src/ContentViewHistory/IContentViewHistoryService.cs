@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace GG.Services.ContentViewHistory;
+
+/// <summary>
+/// The multi-item check returns the unviewed names plus a flag that is true when none are left.
+/// </summary>
+public interface IContentViewHistoryService
+{
+    bool HasContentBeenViewed(string contentName);
+
+    void SetContentViewed(string contentName);
+
+    (IList<string> unviewedContentNames, bool allContentViewed) HasMultipleContentBeenViewed(
+        IEnumerable<string> contentNames);
+
+    void SetMultipleContentViewed(IEnumerable<string> contentNames);
+}

@@ -1,0 +1,22 @@
+using GG.Models.DeviceConnection;
+using GG.Models.Loadouts;
+using System.Collections.Generic;
+
+namespace GG.Services.DeviceConnection
+{
+    /// <summary>
+    /// Caches devices for loadouts; hasAssignment comes back together with the cached list.
+    /// </summary>
+    public interface IDeviceConnectionService
+    {
+        void RegisterDeviceConnectedEvent();
+
+        void PreConnect(DevicePreConnectData data);
+
+        void EngineDevicePreConnectionComplete();
+
+        void CacheDevices(UpdateDevicesPayloadV1 devicesPayload);
+
+        (IReadOnlyList<LoadoutDeviceNoStatus> cachedDevices, bool hasAssignment) GetCachedLoadoutsEligibleDevices();
+    }
+}

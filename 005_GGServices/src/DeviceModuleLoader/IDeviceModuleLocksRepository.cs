@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using GG.Database.Entities;
+
+namespace GG.Services.DeviceModuleLoader;
+
+/// <summary>
+/// Stores the lock flag of each module id.
+/// </summary>
+public interface IDeviceModuleLocksRepository
+{
+    IEnumerable<(string, bool)> GetDeviceModuleLocks();
+    void SetLocked(string moduleID, bool locked);
+}

@@ -1,0 +1,14 @@
+namespace GG.Models.OverlayNotification;
+
+public enum OverlayPosition
+{
+    /// <summary>
+    /// TopRight is zero, so it is the default for an unset position.
+    /// </summary>
+    TopRight,
+    CenterRight,
+    BottomRight,
+    TopLeft,
+    CenterLeft,
+    BottomLeft
+}

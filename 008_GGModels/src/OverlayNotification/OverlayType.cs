@@ -1,0 +1,12 @@
+namespace GG.Models.OverlayNotification;
+
+public enum OverlayType
+{
+    /// <summary>
+    /// Notification is zero, so it is the default for an unset type.
+    /// </summary>
+    Notification,
+    Reminder,
+    Alert,
+    VolumeMute
+}

@@ -1,0 +1,8 @@
+namespace TelnoTix.Launcher.Core
+{
+    public class LaunchOptions
+    {
+        public bool DebugLogEnabled { get; set; }
+        public string Mode { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using TelnoTix.Launcher.WebRequest;
+
+namespace TelnoTix.Launcher.Core
+{
+    public abstract class ViewModel : ObservableObject
+    {
+    }
+}
