@@ -3,25 +3,6 @@ using System;
 namespace SteelSeries.GG.DeviceIO.Models
 {
     /// <summary>
-    /// The file access that is required for a device
-    /// </summary>
-    public enum DeviceConfigurationFileAccess
-    {
-        /// <summary>
-        /// No access
-        /// </summary>
-        None = 0x0,
-        /// <summary>
-        /// Read access
-        /// </summary>
-        Read = 0x1,
-        /// <summary>
-        /// Write access
-        /// </summary>
-        Write = 0x2,
-    }
-
-    /// <summary>
     /// Per-device timing, retry and file access settings. The constructor defaults are 10 ms
     /// throttle, 100 ms read timeout, 1 retry, and Read plus Write access.
     /// </summary>
@@ -75,27 +56,6 @@ namespace SteelSeries.GG.DeviceIO.Models
             this.DefaultTimeoutRetries = DefaultTimeoutRetries;
             this.FileAccess = FileAccess;
         }
-    }
-
-    /// <summary>
-    /// Each action is a distinct bit, so one chunk can combine steps, e.g. OpenHandle | Write |
-    /// Read = 0x68.
-    /// </summary>
-    [Flags]
-    public enum ChunkActions
-    {
-        Check404 = 0x1,
-        LockDevice = 0x2,
-        UnlockDevice = 0x4,
-        OpenHandle = 0x8,
-        CloseHandle = 0x10,
-        Write = 0x20,
-        Read = 0x40,
-        Name = 0x80,
-        ChunkTimeInSleepSinceLastChunk = 0x100,
-        Abort = 0x200,
-        GetReport = 0x400,
-        SetReport = 0x800,
     }
 
     /// <summary>

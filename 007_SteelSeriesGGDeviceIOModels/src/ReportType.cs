@@ -1,14 +1,13 @@
-namespace SteelSeries.GG.DeviceIO.Models
+namespace SteelSeries.GG.DeviceIO.Models;
+
+/// <summary>
+/// Sequential values, not flags; default(ReportType) is None.
+/// </summary>
+public enum ReportType
 {
-    /// <summary>
-    /// HID report kinds. None = 0 is what an unset ReportType holds.
-    /// </summary>
-    public enum ReportType
-    {
-        None = 0,
-        Input = 1,
-        Output = 2,
-        Feature = 3,
-    }
-    
+	None						= 0,
+	OutputReport				= 1,
+	InputReport					= 2,
+	FeatureReport				= 3,
+	ReturnExistingBuffer		= 4,
 }

@@ -20,5 +20,7 @@ namespace SteelSeries.GG.DeviceModuleInterface.GenericProperties
             Key = key;
             SupportedType = supportedType;
         }
+
+        public Enum GetPropertyType() => SupportedType;
     }
 }

@@ -26,4 +26,6 @@ public abstract class GenericStatusPropertyData<T> : IGenericStatusPropertyData
         Key = key;
         SupportedType = supportedType;
     }
+
+    public Enum GetStatusPropertyType() => SupportedType;
 }

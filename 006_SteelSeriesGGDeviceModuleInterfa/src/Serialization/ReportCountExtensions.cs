@@ -96,14 +96,14 @@ public static class ReportCountExtensions
         // empty buffer and is neither sent nor received.
         int outputSize = outputType switch
         {
-            ReportType.Output => context.OutputReportSize,
-            ReportType.Feature => context.FeatureReportSize + 1,
+            ReportType.OutputReport => context.OutputReportSize,
+            ReportType.FeatureReport => context.FeatureReportSize + 1,
             _ => 0
         };
         int inputSize = inputType switch
         {
-            ReportType.Input => context.InputReportSize,
-            ReportType.Feature => context.FeatureReportSize + 1,
+            ReportType.InputReport => context.InputReportSize,
+            ReportType.FeatureReport => context.FeatureReportSize + 1,
             _ => 0
         };
         return Math.Max(outputSize, inputSize);

@@ -172,28 +172,28 @@ public abstract record SerializableApiBase<T> : ISerializableApi<T>
         // always has a size of at least 1, because of the extra byte.
         if (individualReportSize > 0 && reportInfo.OutputType != null)
         {
-            chunkActions |= ChunkActions.Send;
+            chunkActions |= ChunkActions.Write;
         }
 
         if (individualReportSize > 0 && reportInfo.InputType != null)
         {
-            chunkActions |= ChunkActions.Receive;
+            chunkActions |= ChunkActions.Read;
         }
 
         // A SleepLength of zero is treated the same as an unset one.
         if (reportInfo.SleepLength != null && reportInfo.SleepLength != 0)
         {
-            chunkActions |= ChunkActions.IntraBufferSleep;
+            chunkActions |= ChunkActions.Sleep;
         }
 
         if (reportInfo.HasAnyConfigurationChange())
         {
-            chunkActions |= ChunkActions.Configuration;
+            chunkActions |= ChunkActions.Configure;
         }
 
-        // An unset type is reported as ReportType.Auto.
-        return new DeviceChunkHeader(chunkActions, reportInfo.InputType ?? ReportType.Auto,
-            reportInfo.OutputType ?? ReportType.Auto);
+        // An unset type is reported as ReportType.None.
+        return new DeviceChunkHeader(chunkActions, reportInfo.InputType ?? ReportType.None,
+            reportInfo.OutputType ?? ReportType.None);
     }
 
     private void PreSerializeBuiltin()

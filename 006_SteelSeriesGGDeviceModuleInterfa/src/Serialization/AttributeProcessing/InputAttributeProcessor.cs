@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using SteelSeries.GG.DeviceIO.Models;
 using SteelSeries.GG.DeviceModuleInterface.Serialization.Exceptions;
-using SteelSeries.GG.DeviceModuleInterface.Serialization.Interfaces;
 
 namespace SteelSeries.GG.DeviceModuleInterface.Serialization.AttributeProcessing;
 

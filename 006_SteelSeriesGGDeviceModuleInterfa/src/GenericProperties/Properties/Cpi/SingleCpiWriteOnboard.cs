@@ -1,6 +1,5 @@
 using System.Text;
 using System.Text.Json.Serialization;
-using SteelSeries.GG.DeviceModuleInterface.Interfaces.Properties;
 
 namespace SteelSeries.GG.DeviceModuleInterface.GenericProperties.Properties.Cpi;
 /// <summary>

@@ -17,6 +17,6 @@ public static class LedBrightness
     /// </summary>
     public static string ToSerializedValue(this LedBrightnessType type)
     {
-        return ExtensionMethods.GetEnumMember(type);
+        return type.GetEnumMember();
     }
 }

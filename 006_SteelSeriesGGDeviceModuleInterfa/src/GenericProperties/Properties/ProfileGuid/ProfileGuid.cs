@@ -15,7 +15,7 @@ public static class ProfileGuid
 
     public static string ToSerializedValue(this ProfileGuidType type)
     {
-        return ExtensionMethods.GetEnumMember(type);
+        return type.GetEnumMember();
     }
 }
 

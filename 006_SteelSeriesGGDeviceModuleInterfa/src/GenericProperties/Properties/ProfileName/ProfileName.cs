@@ -15,7 +15,7 @@ public static class ProfileName
 
     public static string ToSerializedValue(this ProfileNameType type)
     {
-        return ExtensionMethods.GetEnumMember(type);
+        return type.GetEnumMember();
     }
 }
 

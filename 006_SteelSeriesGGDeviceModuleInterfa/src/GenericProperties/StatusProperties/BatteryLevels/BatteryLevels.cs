@@ -22,6 +22,6 @@ public static class BatteryLevels
     /// </summary>
     public static string ToSerializedValue(this BatteryLevelsTypes type)
     {
-        return ExtensionMethods.GetEnumMember(type);
+        return type.GetEnumMember();
     }
 }

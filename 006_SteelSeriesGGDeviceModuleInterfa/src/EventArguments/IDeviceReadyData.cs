@@ -1,0 +1,5 @@
+namespace SteelSeries.GG.DeviceModuleInterface.EventArguments;
+
+public interface IDeviceReadyData : IVersionedEventData
+{
+}
