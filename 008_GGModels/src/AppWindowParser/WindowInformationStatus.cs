@@ -29,5 +29,12 @@ public enum WindowInformationStatus
     /// <summary>
     ///     Method was cancelled and didn't execute.
     /// </summary>
-    Cancelled = 4
+    Cancelled = 4,
+
+    /// <summary>
+    ///     The window belongs to one of the product's own apps.
+    /// </summary>
+    NotSteelSeriesControlled = 5,
+
+    WindowInformationRetrieveError = Error
 }

@@ -1,5 +1,4 @@
 using System;
-using GG.Models.Enums.ApplicationConfiguration;
 
 namespace GG.Models.ApplicationConfiguration;
 

@@ -13,4 +13,7 @@ public enum Env
 
     [Attributes.StringValue( "staging" )]
     Staging,
+
+    [Attributes.StringValue( "production" )]
+    Prod = Production,
 }

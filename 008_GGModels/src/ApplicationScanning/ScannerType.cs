@@ -9,6 +9,7 @@ public enum ScannerType
     /// existing analytics data.
     /// </summary>
     [StringValue("none")] None = 0,
+    [StringValue("none")] NoScanner = None,
     [StringValue("steam")] Steam = 1,
     [StringValue("origin")] Origin = 2,
     [StringValue("gog")] GOGGalaxy = 3,

@@ -7,5 +7,8 @@ public enum DeviceFamily
 {
     Unknown,
     ApexPro,
-    Aerox
+    Aerox,
+    Undefined = Unknown,
+    Keyboards = ApexPro,
+    Mice = Aerox
 }

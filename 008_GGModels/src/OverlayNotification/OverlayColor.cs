@@ -6,5 +6,7 @@ namespace GG.Models.OverlayNotification;
 public enum OverlayColor
 {
     Blue,
-    Red
+    Red,
+    Green,
+    Default = Blue
 }

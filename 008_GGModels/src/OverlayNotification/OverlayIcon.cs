@@ -23,5 +23,7 @@ public enum OverlayIcon
     HeadphoneOut,
     LineOut,
     NextDevice,
-    PreviousDevice
+    PreviousDevice,
+    None,
+    Pc
 }

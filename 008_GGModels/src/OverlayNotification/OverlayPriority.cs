@@ -7,5 +7,6 @@ public enum OverlayPriority
     /// </summary>
     Normal,
     High,
-    Urgent
+    Urgent,
+    Low = -1
 }

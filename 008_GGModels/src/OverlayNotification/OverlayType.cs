@@ -8,5 +8,7 @@ public enum OverlayType
     Notification,
     Reminder,
     Alert,
-    VolumeMute
+    VolumeMute,
+    FireAndForget = Notification,
+    Regular = Notification
 }

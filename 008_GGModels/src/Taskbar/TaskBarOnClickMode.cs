@@ -10,7 +10,10 @@ public enum TaskBarOnClickMode
     /// <summary>
     /// OnClickMax is 5, one past the last action; new actions go before it to keep that.
     /// </summary>
-    OnClickMax
+    OnClickMax,
+    InAppPopup = OnClickOpenFrontend,
+    DownloadAndValidateInstaller = OnClickPerformDownload,
+    InstallKSA = OnClickPerformInstall
 }
 
 public enum MenuBitmapId

@@ -1,4 +1,3 @@
-using WebEventEmitter;
 
 namespace GG.Models.WebSocket.Events;
 

@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using WebEventEmitter;
 
 namespace GG.Models.WebSocket.Events;
 

@@ -1,0 +1,5 @@
+namespace GG.Models.OverlayNotification;
+
+public record ShowFeedbackOverlayPayload
+{
+}

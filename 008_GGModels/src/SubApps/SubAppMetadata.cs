@@ -1,0 +1,5 @@
+namespace GG.Models.SubApps;
+
+public record SubAppMetadata
+{
+}

@@ -1,0 +1,6 @@
+namespace GG.Models.Taskbar;
+
+public enum MenuItemStyle
+{
+    Normal
+}
