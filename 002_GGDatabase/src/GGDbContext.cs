@@ -1,5 +1,6 @@
 using GG.Database.Entities;
 using GG.Database.Entities.BaseEntity;
+using GG.Models.PinnableTab;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using SteelSeries.GG.Logging;
@@ -70,6 +71,13 @@ public sealed class GGDbContext : DbContext, IGGDbContext
         // not per loadout.
         modelBuilder.Entity<LoadoutBindingEntity>()
             .HasKey(b => new { b.BindingType, b.BindingValue });
+
+        // Seed rows the services expect to find: every pinnable tab, pinned until the first device
+        // resets the pins, and the five shortcut slots, unassigned.
+        modelBuilder.Entity<PinnableTabEntity>().HasData(
+            PinnableTabName.TabsList.Select(name => new PinnableTabEntity { Name = name, IsPinned = true }));
+        modelBuilder.Entity<LoadoutShortcutBindingEntity>().HasData(
+            Enumerable.Range(1, 5).Select(index => new LoadoutShortcutBindingEntity { ShortcutIndex = index }));
     }
 
     /// <summary>

@@ -4,7 +4,7 @@ using GG.Database.Entities.BaseEntity;
 namespace GG.Database.Entities;
 
 [Table("users_devices")]
-public record UserDevice : BaseEntity
+public record UserDevice : BaseEntity.BaseEntity
 {
     /// <summary>
     /// Required, so every object initializer must supply the device id.
