@@ -68,7 +68,8 @@ public class LauncherTests : IDisposable
         Assert.True(done());
     }
 
-    private string Ran => Path.Combine(InstallPath, "ran.txt");
+    // What the launched app wrote: its arguments and APP_DATA_PATH_3DAT.
+    private string Ran => File.Exists(Path.Combine(InstallPath, "ran.txt")) ? File.ReadAllText(Path.Combine(InstallPath, "ran.txt")).Trim() : "";
 
     [Fact]
     public void UpdateIsDownloadedInstalledVerifiedAndLaunched()
@@ -82,8 +83,8 @@ public class LauncherTests : IDisposable
 
         Start(_server.Address);
 
-        Until(() => File.Exists(Ran) && _server.Events.Count == 3);
-        Assert.Equal($"-x 1 {InstallPath}", File.ReadAllText(Ran).Trim());
+        Until(() => Ran != "" && _server.Events.Count == 3);
+        Assert.Equal($"-x 1 {InstallPath}", Ran);
         Assert.Equal("kept", File.ReadAllText(Path.Combine(InstallPath, "data", "keep.txt")));
         Assert.Equal(100, _views.OfType<DownloadViewModel>().Single().DownloadProgress);
         Assert.Equal(["/api/downloads/gg?mode=3dtelnotix&launcher=1.0.0.0", "/files/main.zip", "/api/downloads/gg?mode=3dtelnotix&launcher=1.0.0.0"],
@@ -103,7 +104,7 @@ public class LauncherTests : IDisposable
 
         Start(_server.Address);
 
-        Until(() => File.Exists(Ran));
+        Until(() => Ran != "");
         Assert.Equal([typeof(VerificationViewModel), typeof(LaunchViewModel)], _views.Select(v => v.GetType()));
     }
 
@@ -123,7 +124,7 @@ public class LauncherTests : IDisposable
         var navigation = Start(failure == "server down" ? $"http://127.0.0.1:{UpdateServerStandIn.FreePort()}/" : _server.Address);
 
         Until(() => navigation.CurrentView is ErrorViewModel);
-        Assert.False(File.Exists(Ran));
+        Assert.Equal("", Ran);
     }
 
     [Fact]
