@@ -43,6 +43,8 @@ namespace MidaLin
 		public string StartService(string[] args)
 		{
 			ParseArguments(args);
+			if (_parsedArgs == null)
+				return "Could not start SteelSeries Update Service: the arguments could not be parsed";
 			var engineVersion = FileSystemData.GetAppVersion(_fileSystem, _parsedArgs.InstallPath);
 			var engineGuid = FileSystemData.GetEngineGUID(_fileSystem, _parsedArgs.DataPath);
 			Logger.ConfigureLogger(_parsedArgs.DevMode, engineVersion, engineGuid);

@@ -1,0 +1,9 @@
+using System.Diagnostics;
+
+namespace MidaLin
+{
+	public interface IProcessManager
+	{
+		Process Start(string startupPath, string arguments);
+	}
+}

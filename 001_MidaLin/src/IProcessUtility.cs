@@ -1,0 +1,9 @@
+using System.Diagnostics;
+
+namespace MidaLin
+{
+	public interface IProcessUtility
+	{
+		Process Start(string startupPath, string args);
+	}
+}

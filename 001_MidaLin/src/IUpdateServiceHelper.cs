@@ -1,0 +1,8 @@
+namespace MidaLin
+{
+	public interface IUpdateServiceHelper
+	{
+		string StartService(string[] args);
+		void StopService();
+	}
+}

@@ -1,0 +1,7 @@
+namespace MidaLin.Verification
+{
+	public interface ICertificateInfo
+	{
+		CertInfo GetCertificateInfo(string exePath);
+	}
+}

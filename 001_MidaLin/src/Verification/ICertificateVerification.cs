@@ -1,0 +1,7 @@
+namespace MidaLin.Verification
+{
+	public interface ICertificateVerification
+	{
+		VerificationStatus VerifyExistenceAndCertificate(string installerPath, AllowedThirdPartyCertificate thirdPartyCertType);
+	}
+}

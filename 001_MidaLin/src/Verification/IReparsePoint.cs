@@ -1,0 +1,7 @@
+namespace MidaLin.Verification
+{
+	public interface IReparsePoint
+	{
+		byte[] ReadReparsePoint(string path);
+	}
+}

@@ -1,0 +1,7 @@
+namespace MidaLin.Verification
+{
+	public interface ISymlinkCheck
+	{
+		VerificationStatus CheckForSymlink(string path);
+	}
+}

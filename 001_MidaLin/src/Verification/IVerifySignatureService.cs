@@ -1,0 +1,7 @@
+namespace MidaLin.Verification
+{
+	public interface IVerifySignatureService
+	{
+		WinVerifyTrustResult VerifyEmbeddedSignature(string fileName);
+	}
+}

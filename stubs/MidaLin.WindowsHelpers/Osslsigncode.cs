@@ -1,0 +1,49 @@
+// Part of the Linux stand-in for MidaLin.Verification.WindowsHelpers (crypt32, wintrust):
+// runs Debian's osslsigncode, which reads and checks a file's embedded Authenticode signature.
+using System.Diagnostics;
+using System.IO;
+
+namespace MidaLin.Verification.WindowsHelpers
+{
+	internal static class Osslsigncode
+	{
+		/// <summary>
+		/// The file's embedded signature (DER PKCS #7), or null when it has none.
+		/// </summary>
+		public static byte[] ExtractSignature(string path)
+		{
+			var signatureFile = Path.GetTempFileName();
+			File.Delete(signatureFile);
+			try
+			{
+				return Run("extract-signature", "-in", path, "-out", signatureFile) ? File.ReadAllBytes(signatureFile) : null;
+			}
+			finally
+			{
+				File.Delete(signatureFile);
+			}
+		}
+
+		/// <summary>
+		/// Runs osslsigncode with the given arguments; true when it succeeds.
+		/// </summary>
+		public static bool Run(params string[] args)
+		{
+			var startInfo = new ProcessStartInfo("osslsigncode")
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true
+			};
+			foreach (var arg in args)
+				startInfo.Arguments += "\"" + arg.Replace("\"", "\\\"") + "\" ";
+			using (var process = Process.Start(startInfo))
+			{
+				process.StandardError.ReadToEndAsync();
+				process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				return process.ExitCode == 0;
+			}
+		}
+	}
+}
