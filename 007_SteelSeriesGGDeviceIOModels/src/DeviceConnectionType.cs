@@ -8,4 +8,6 @@ public enum DeviceConnectionType
 	HID			= 0,
 	Bluetooth	= 1,
 	DriverlessUSB = 2,
+	Hid			= HID,
+	Unknown		= 3,
 }

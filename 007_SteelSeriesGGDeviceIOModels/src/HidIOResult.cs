@@ -10,7 +10,7 @@ public class HidIOResult
 	/// </summary>
 	public static readonly HidIOResult NoError = new(HidIOResultType.NoErrorOk, "");
 
-	public HidIOResult(HidIOResultType type, int? chunkIndex, string message, int? win32ErrorCode)
+	public HidIOResult(HidIOResultType type, int? chunkIndex = null, string message = "", int? win32ErrorCode = null)
 	{
 		Type = type;
 		ChunkIndex = chunkIndex;

@@ -20,4 +20,13 @@ public enum HidIOResultType
 	DeviceExclusivelyLocked		= 12,
 	OperationCanceled			= 13,
 	MiscError					= 14,
+	PathError					= DeviceNotFound,
+	InvalidRequest				= ArgumentError,
+	InvalidBufferSize			= BadBufferSize,
+	OpenDeviceHandleFailed		= OpenHandleFailed,
+	OverlappedIOSignallingEventCreationFailed = CreateEventFailed,
+	DeviceClosing				= DeviceDisconnected,
+	ExclusiveLockHeldTimeout	= DeviceExclusivelyLocked,
+	Canceled					= OperationCanceled,
+	UnhandledException			= MiscError,
 }

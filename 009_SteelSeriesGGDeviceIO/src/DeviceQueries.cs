@@ -22,7 +22,7 @@ namespace SteelSeries.GG.DeviceIO
 			_cfgMgr = cfgMgr32;
 		}
 
-		public unsafe List<(string deviceId, bool wireless)> GetHidDevicePaths()
+		public unsafe List<(string Path, bool IsBluetooth)> GetHidDevicePaths()
 		{
 			List<string> hidDeviceInterfaceList = new List<string>();
 			List<(string deviceId, bool wireless)> returnResult = new List<(string deviceId, bool wireless)>();

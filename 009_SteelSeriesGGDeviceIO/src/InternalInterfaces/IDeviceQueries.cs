@@ -6,8 +6,8 @@ public interface IDeviceQueries
 {
     List<string> GetUsbDeviceInstanceIds();
     /// <summary>
-    /// Each path carries a flag marking whether it belongs to a supported USB device.
+    /// Each path carries a flag marking whether it belongs to a Bluetooth device.
     /// </summary>
-    List<(string Path, bool IsSupportedUsbDevice)> GetHidDevicePaths();
+    List<(string Path, bool IsBluetooth)> GetHidDevicePaths();
     bool IsBluetooth(string path);
 }

@@ -10,7 +10,7 @@ namespace SteelSeries.GG.DeviceIO.WindowsAPI.InternalInterfaces;
 /// <summary>
 /// Seam over the Config Manager calls so callers can be tested with a substitute implementation.
 /// </summary>
-internal interface ICfgMgr32
+public interface ICfgMgr32
 {
     CONFIGRET CMGetDeviceIDListSize(out uint length, [Optional] string filter, uint flags);
     CONFIGRET CMGetDeviceIDList([Optional] string? filter, Memory<char> buffer, uint bufferLen, uint flags);

@@ -6,7 +6,7 @@ namespace SteelSeries.GG.DeviceIO.WindowsAPI.InternalInterfaces;
 /// <summary>
 /// Seam over HidP so capability parsing can be tested with a substitute.
 /// </summary>
-internal interface IHidP
+public interface IHidP
 {
     NTSTATUS HidP_GetCaps(PHIDP_PREPARSED_DATA preparsedData, out HIDP_CAPS capabilities);
 }

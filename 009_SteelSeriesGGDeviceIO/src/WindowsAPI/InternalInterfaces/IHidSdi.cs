@@ -9,7 +9,7 @@ namespace SteelSeries.GG.DeviceIO.WindowsAPI.InternalInterfaces;
 /// Seam over HidD; preparsed data obtained from HidD_GetPreparsedData must be released with
 /// HidD_FreePreparsedData.
 /// </summary>
-internal interface IHidSdi
+public interface IHidSdi
 {
     BOOLEAN HidD_GetAttributes(SafeHandle hidDeviceObject, out HIDD_ATTRIBUTES attributes);
     BOOLEAN HidD_GetPreparsedData(SafeHandle hidDeviceObject, out PHIDP_PREPARSED_DATA preparsedData);

@@ -1,43 +1,45 @@
+// Stands in for the Microsoft.Windows.CsWin32 generator's output (not served): a copy of the CM_NOTIFY_EVENT_DATA it
+// generates, moved here from 009 with the other generated declarations, public ("public": true).
 namespace Windows.Win32.Devices.DeviceAndDriverInstallation;
 
 [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.269+368685089b.RR")]
-internal struct CM_NOTIFY_EVENT_DATA
+public struct CM_NOTIFY_EVENT_DATA
 {
     /// <summary>
     /// Tells which union member in u is valid; read it before reinterpreting u.
     /// </summary>
-    internal CM_NOTIFY_FILTER_TYPE FilterType;
+    public CM_NOTIFY_FILTER_TYPE FilterType;
 
-    internal uint Reserved;
+    public uint Reserved;
 
-    internal _u_e__Union u;
+    public _u_e__Union u;
 
     [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Explicit)]
     [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.269+368685089b.RR")]
-    internal struct _u_e__Union
+    public struct _u_e__Union
     {
         [global::System.Runtime.InteropServices.FieldOffset(0)]
-        internal _DeviceInterface_e__Struct DeviceInterface;
+        public _DeviceInterface_e__Struct DeviceInterface;
 
         [global::System.Runtime.InteropServices.FieldOffset(0)]
-        internal _DeviceHandle_e__Struct DeviceHandle;
+        public _DeviceHandle_e__Struct DeviceHandle;
 
         [global::System.Runtime.InteropServices.FieldOffset(0)]
-        internal _DeviceInstance_e__Struct DeviceInstance;
+        public _DeviceInstance_e__Struct DeviceInstance;
 
         [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.269+368685089b.RR")]
-        internal struct _DeviceInterface_e__Struct
+        public struct _DeviceInterface_e__Struct
         {
-            internal global::System.Guid ClassGuid;
+            public global::System.Guid ClassGuid;
 
-            internal VariableLengthInlineArray<char, ushort> SymbolicLink;
+            public VariableLengthInlineArray<char, ushort> SymbolicLink;
 
             /// <summary>
             /// Bytes needed for an event whose symbolic link holds count chars, counting the one
             /// char already inside the struct; a count of 0 or 1 gives the bare struct size, a
             /// negative count throws.
             /// </summary>
-            internal static unsafe int SizeOf(int count)
+            public static unsafe int SizeOf(int count)
             {
                 int size = sizeof(_DeviceInterface_e__Struct);
                 if (count > 1)
@@ -56,17 +58,17 @@ internal struct CM_NOTIFY_EVENT_DATA
         }
 
         [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.269+368685089b.RR")]
-        internal struct _DeviceHandle_e__Struct
+        public struct _DeviceHandle_e__Struct
         {
-            internal global::System.Guid EventGuid;
+            public global::System.Guid EventGuid;
 
-            internal int NameOffset;
+            public int NameOffset;
 
-            internal uint DataSize;
+            public uint DataSize;
 
-            internal VariableLengthInlineArray<byte> Data;
+            public VariableLengthInlineArray<byte> Data;
 
-            internal static unsafe int SizeOf(int count)
+            public static unsafe int SizeOf(int count)
             {
                 int size = sizeof(_DeviceHandle_e__Struct);
                 if (count > 1)
@@ -84,11 +86,11 @@ internal struct CM_NOTIFY_EVENT_DATA
         }
 
         [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.269+368685089b.RR")]
-        internal struct _DeviceInstance_e__Struct
+        public struct _DeviceInstance_e__Struct
         {
-            internal VariableLengthInlineArray<char, ushort> InstanceId;
+            public VariableLengthInlineArray<char, ushort> InstanceId;
 
-            internal static unsafe int SizeOf(int count)
+            public static unsafe int SizeOf(int count)
             {
                 int size = sizeof(_DeviceInstance_e__Struct);
                 if (count > 1)
