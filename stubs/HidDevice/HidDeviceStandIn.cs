@@ -82,7 +82,7 @@ public sealed class HidDeviceStandIn : IKernel32, IHidSdi, IHidP, ICfgMgr32, IDi
             {
                 Update(ReadDevicesFile());
             }
-            catch (Exception ex) when (ex is IOException or JsonException or FormatException)
+            catch (Exception ex) when (ex is IOException or JsonException or FormatException or OverflowException)
             {
                 // The file is being written or is not valid yet; the watcher reports it again once it changes.
             }

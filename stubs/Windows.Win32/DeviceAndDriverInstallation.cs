@@ -1,5 +1,5 @@
 // Stands in for the Microsoft.Windows.CsWin32 generator's output (not served): the Configuration Manager types
-// that 009 uses, generated public ("public": true). Declarations only. CM_NOTIFY_EVENT_DATA is in 009 itself.
+// that 009 uses, generated public ("public": true). Declarations only. CM_NOTIFY_EVENT_DATA has its own file.
 using global::System;
 using global::System.Runtime.InteropServices;
 using Windows.Win32.Foundation;
