@@ -29,7 +29,7 @@ public class QuickSetPublicV1Controller : ControllerBase
         // detail, so clients must refetch the metadata.
         _eventManagerService.SendMessage(
             LoadoutsConfigMetadataChangeMessage.Build(),
-            ConnectionGroup.AllLanguages);
+            ConnectionGroup.All);
         return Ok();
     }
 }

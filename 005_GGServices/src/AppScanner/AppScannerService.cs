@@ -88,7 +88,7 @@ public class AppScannerService : IAppScannerService
     {
         try
         {
-            HttpClient httpClient = _httpClientRepository.Resolve(Constants.SubApps.OLD_GG)
+            IGGHttpClient httpClient = _httpClientRepository.Resolve(Constants.SubApps.OLD_GG)
                 ?? throw new InvalidOperationException("old GG http client is not available");
 
             HttpResponseMessage response = await httpClient.GetAsync(

@@ -1,4 +1,3 @@
-using GG.Database.Entities;
 using GG.Models.AppUpdate;
 
 namespace GG.Services.AppUpdate;

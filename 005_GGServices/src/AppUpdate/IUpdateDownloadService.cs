@@ -18,5 +18,5 @@ public interface IUpdateDownloadService
     /// <returns>
     /// (destinationPath, AppUpdateMetadata) on success; (null, null) on any failure path.
     /// </returns>
-    Task<(string?, AppUpdateMetadata?)> CheckForUpdates(IProgress<int>? progress = null);
+    Task<(string installerPath, AppUpdateMetadata? updateMetadata)> CheckForUpdates(IProgress<int>? progress = null);
 }

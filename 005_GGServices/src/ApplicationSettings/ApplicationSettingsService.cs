@@ -9,7 +9,6 @@ using GG.Models.WebSocket.Events;
 using GG.Services.EventManager;
 using GG.Services.Socket.Server;
 
-using Segment.Serialization;
 
 using SteelSeries.GG.Logging;
 

@@ -6,7 +6,7 @@ namespace GG.Services.Certificate;
 public interface IVerifySignatureService
 {
     /// <returns>
-    /// Result of verifying the embedded signature. Null if the wintrust data can't be populated correctly.
+    /// Result of verifying the embedded signature.
     /// </returns>
-    WinVerifyTrustResult? VerifyEmbeddedSignature(string fileName);
+    WinVerifyTrustResult VerifyEmbeddedSignature(string fileName);
 }

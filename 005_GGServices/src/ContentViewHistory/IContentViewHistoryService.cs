@@ -11,7 +11,7 @@ public interface IContentViewHistoryService
 
     void SetContentViewed(string contentName);
 
-    (IList<string> unviewedContentNames, bool allContentViewed) HasMultipleContentBeenViewed(
+    (IList<string> viewedContent, bool allHaveBeenViewed) HasMultipleContentBeenViewed(
         IEnumerable<string> contentNames);
 
     void SetMultipleContentViewed(IEnumerable<string> contentNames);

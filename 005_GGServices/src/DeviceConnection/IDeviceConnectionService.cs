@@ -17,6 +17,6 @@ namespace GG.Services.DeviceConnection
 
         void CacheDevices(UpdateDevicesPayloadV1 devicesPayload);
 
-        (IReadOnlyList<LoadoutDeviceNoStatus> cachedDevices, bool hasAssignment) GetCachedLoadoutsEligibleDevices();
+        (IReadOnlyList<LoadoutDeviceNoStatus> Devices, bool IsReady) GetCachedLoadoutsEligibleDevices();
     }
 }

@@ -4,7 +4,6 @@ using GG.Models;
 using GG.Models.Eventing;
 using GG.Models.Exceptions;
 using GG.Models.WebSocket.Events;
-using GG.Services.Eventing;
 using GG.Services.EventManager;
 using GG.Services.Socket.Server;
 using GG.Services.Utilities;

@@ -8,6 +8,6 @@ namespace GG.Services.DeviceModuleLoader;
 /// </summary>
 public interface IDeviceModuleLocksRepository
 {
-    IEnumerable<(string, bool)> GetDeviceModuleLocks();
+    IEnumerable<(string ModuleId, bool Locked)> GetDeviceModuleLocks();
     void SetLocked(string moduleID, bool locked);
 }

@@ -42,7 +42,7 @@ public class ModuleDeviceDisconnectedEventArgs : EventArgs
 }
 
 /// <summary>
-///     Data carried by <see cref="IModuleLifecycleEventingService.ModuleOnboardProfilesReady" />.
+///     Data carried by <see cref="IDeviceModuleLoader.ModuleOnboardProfilesReady" />.
 /// </summary>
 public class ModuleOnboardProfilesReadyEventArgs : EventArgs
 {
@@ -59,7 +59,7 @@ public class ModuleOnboardProfilesReadyEventArgs : EventArgs
 
 /// <summary>
 ///     Wires runtime device-module onboard-profile events onto handlers owned by this service and forwards them as
-///     <see cref="IModuleLifecycleEventingService.ModuleOnboardProfilesReady" /> notifications.
+///     <see cref="IDeviceModuleLoader.ModuleOnboardProfilesReady" /> notifications.
 /// </summary>
 public sealed class ModuleLifecycleEventingService : IModuleLifecycleEventingService
 {
@@ -84,7 +84,7 @@ public sealed class ModuleLifecycleEventingService : IModuleLifecycleEventingSer
     /// <param name="deviceModule">The instantiated device module.</param>
     /// <param name="forwardOnboardProfilesReady">
     ///     Forwards raised onboard-profile notifications to
-    ///     <see cref="IModuleLifecycleEventingService.ModuleOnboardProfilesReady" />.
+    ///     <see cref="IDeviceModuleLoader.ModuleOnboardProfilesReady" />.
     /// </param>
     public void PreInitialize(
         string moduleId,
@@ -118,7 +118,7 @@ public sealed class ModuleLifecycleEventingService : IModuleLifecycleEventingSer
             catch (Exception ex)
             {
                 // A subscriber exception must never propagate back into the raising module.
-                _logger.Error(ex, $"[DeviceModuleLoader] A subscriber to {nameof(IModuleLifecycleEventingService.ModuleOnboardProfilesReady)} threw for module '{moduleId}'.");
+                _logger.Error(ex, $"[DeviceModuleLoader] A subscriber to {nameof(IDeviceModuleLoader.ModuleOnboardProfilesReady)} threw for module '{moduleId}'.");
             }
         };
 

@@ -87,7 +87,7 @@ namespace GG.Services.Devices
                 // Materializes the rows before the scope is disposed, since a lazy query could not
                 // be enumerated after the context is gone.
                 list.AddRange(db.Devices);
-                return new ReadOnlyListWrapper<Device>(list);
+                return list.AsReadOnly();
             }
         }
 
@@ -102,7 +102,7 @@ namespace GG.Services.Devices
                 // Filtered in the query and copied while the scope is open, for the same reason as
                 // GetAll.
                 list.AddRange(db.Devices.Where(d => d.Connected));
-                return new ReadOnlyListWrapper<Device>(list);
+                return list.AsReadOnly();
             }
         }
 

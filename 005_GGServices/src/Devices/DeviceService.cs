@@ -97,7 +97,7 @@ public class DeviceService : IDeviceService
     /// </summary>
     public async Task SyncDeviceCatalogFromManifest()
     {
-        ModuleManifest manifest = await _moduleInformationService.GetModulesManifest().ConfigureAwait(false);
+        ModulesManifest manifest = await _moduleInformationService.GetModulesManifest().ConfigureAwait(false);
 
         // EngineId may be null; the module Id becomes the catalog's module name.
         List<DeviceCatalogEntry> catalogEntries = manifest.Modules

@@ -1,5 +1,4 @@
 using GG.Database.Entities;
-using GG.Models.Common;
 using System.Collections.Generic;
 
 namespace GG.Services.Devices

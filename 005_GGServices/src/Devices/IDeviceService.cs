@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GG.Models.Common;
 using GG.Models.Devices;
 
 namespace GG.Services.Devices

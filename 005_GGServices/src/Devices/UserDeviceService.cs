@@ -1,5 +1,6 @@
 using GG.Database.Entities;
 using GG.Models.Devices;
+using Device = GG.Models.Devices.Device;
 
 namespace GG.Services.Devices;
 

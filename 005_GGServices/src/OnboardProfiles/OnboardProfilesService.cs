@@ -61,14 +61,13 @@ public class OnboardProfilesService : IOnboardProfilesService
 
         // All slots are saved under the user who is current when the event arrives.
         var userId = _userService.GetCurrentUser().Id;
-        // The struct is reused across slots. TryGetProfileGuidProperty fills it by ref, so a stale
-        // value from an earlier slot matters only when the call succeeds.
-        ProfileGuidProperty profileGuidProperty = default;
+        // TryGetProfileGuidProperty sets it anew for each slot.
+        ProfileGuidProperty? profileGuidProperty;
 
         foreach (var profile in onboardData.Profiles)
         {
             // Slots with no profile GUID, or an empty GUID, count as unconfigured and are skipped.
-            if (!ProfileGuidPropertyFetcher.TryGetProfileGuidProperty(profile.Properties, ref profileGuidProperty) || profileGuidProperty.Guid == Guid.Empty)
+            if (!ProfileGuidPropertyFetcher.TryGetProfileGuidProperty(profile.Properties, out profileGuidProperty) || profileGuidProperty.Guid == Guid.Empty)
             {
                 _logger.Debug($"[OnboardProfilesService] Onboard profile slot {profile.SlotId} for module '{e.ModuleId}' is empty or unconfigured. Skipping.");
                 continue;

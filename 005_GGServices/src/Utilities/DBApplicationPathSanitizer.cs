@@ -11,7 +11,7 @@ internal static class DBApplicationPathSanitizer
     /// Order matters: Sysnative correction runs first because it matches the backslashed original
     /// path. Example: "C:\Program Files (x86)\Foo\Foo.exe" becomes "c:/programfiles/foo/foo.exe".
     /// </summary>
-    internal static string Sanitize(string inPath, bool dirSuffix)
+    internal static string Sanitize(string inPath, bool dirSuffix = false)
     {
         string path = SysNativePathCorrection(inPath);
         path = path.ToLowerInvariant();

@@ -4,7 +4,7 @@ using System.Text.Json;
 
 public static class WebSocketParsing
 {
-    public static T? ToEventData<T>(object? data)
+    public static T? ToEventData<T>(this object? data)
     {
         // Already-typed payloads pass through, raw JSON is deserialized, and anything else,
         // including null, yields default.

@@ -1,0 +1,8 @@
+namespace GG.Services.Loadouts;
+
+public interface ILoadoutsAppDetectionService : IDisposable
+{
+    string GetRunningGame();
+
+    void Initialize();
+}

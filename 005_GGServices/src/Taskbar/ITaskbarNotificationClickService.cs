@@ -1,0 +1,10 @@
+using GG.Models.Taskbar;
+
+namespace GG.Services.Taskbar;
+
+public interface ITaskbarNotificationClickService
+{
+    event EventHandler<TaskbarNotificationClickedEventArgs>? Clicked;
+
+    void OnClick(int onClickMode);
+}
