@@ -7,7 +7,8 @@ namespace GG.Services.Socket;
 
 /// <summary>
 /// Reads the socket until it closes, raising ReceiveEvent with each whole text message, and sends
-/// text frames one at a time. The completion source is completed when the socket closes.
+/// text frames one at a time. Reading starts when the first handler is added, so no message is
+/// lost before it; the completion source is completed when the socket closes.
 /// </summary>
 public sealed class WebSocketConnection : IWebSocketConnection
 {
@@ -17,14 +18,27 @@ public sealed class WebSocketConnection : IWebSocketConnection
     private readonly SemaphoreSlim _sendLock = new(1, 1);
     private readonly CancellationTokenSource _cancellation = new();
 
-    public event EventHandler<string>? ReceiveEvent;
+    private EventHandler<string>? _receiveEvent;
+    private int _receiving;
+
+    public event EventHandler<string>? ReceiveEvent
+    {
+        add
+        {
+            _receiveEvent += value;
+            if (Interlocked.Exchange(ref _receiving, 1) == 0)
+            {
+                _ = Task.Run(ReceiveLoop);
+            }
+        }
+        remove => _receiveEvent -= value;
+    }
 
     public WebSocketConnection(IWebSocket webSocket, TaskCompletionSource taskCompletion, ILogger logger)
     {
         _webSocket = webSocket ?? throw new ArgumentNullException(nameof(webSocket));
         _taskCompletion = taskCompletion ?? throw new ArgumentNullException(nameof(taskCompletion));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
-        _ = Task.Run(ReceiveLoop);
     }
 
     public void SendText(byte[] buffer, bool endOfMessage)
@@ -63,7 +77,7 @@ public sealed class WebSocketConnection : IWebSocketConnection
 
                 if (result.MessageType == WebSocketMessageType.Text)
                 {
-                    ReceiveEvent?.Invoke(this, Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
+                    _receiveEvent?.Invoke(this, Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
                 }
                 message.SetLength(0);
             }
