@@ -16,7 +16,7 @@ public interface IUpdateDownloadService
     /// </summary>
     /// <param name="progress">The progress reporter of how much of the file has been downloaded.</param>
     /// <returns>
-    /// (destinationPath, AppUpdateMetadata) on success; (null, null) on any failure path.
+    /// (destinationPath, AppUpdateMetadata) on success; an empty path and null when already up to date. Failures throw.
     /// </returns>
     Task<(string installerPath, AppUpdateMetadata? updateMetadata)> CheckForUpdates(IProgress<int>? progress = null);
 }
