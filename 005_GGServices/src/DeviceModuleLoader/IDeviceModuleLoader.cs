@@ -36,13 +36,13 @@ public interface IDeviceModuleLoader
     Task<ModuleInfo> UnloadModule(DeviceInterfaceInfo deviceInterface);
 
     /// <summary>
-    /// Locked modules are reported by GetLockedModules together with an optional mock value.
+    /// Locked modules are reported by GetLockedModules together with their engine id, if any.
     /// </summary>
     void LockModule(string moduleId);
 
     void UnlockModule(string moduleId);
 
-    IReadOnlyList<(string moduleId, bool locked, int? mock)> GetLockedModules();
+    IReadOnlyList<(string moduleId, bool locked, int? engineId)> GetLockedModules();
 
     /// <summary>
     /// The instance is handed out inside a read-lock wrapper.
