@@ -1,7 +1,9 @@
 // Part of the Linux stand-in for MidaLin.Verification.WindowsHelpers (crypt32, wintrust):
 // runs Debian's osslsigncode, which reads and checks a file's embedded Authenticode signature.
+using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace MidaLin.Verification.WindowsHelpers
 {
@@ -16,7 +18,10 @@ namespace MidaLin.Verification.WindowsHelpers
 			File.Delete(signatureFile);
 			try
 			{
-				return Run("extract-signature", "-in", path, "-out", signatureFile) ? File.ReadAllBytes(signatureFile) : null;
+				// PEM, as osslsigncode 2.5 writes DER with the WIN_CERTIFICATE header and padding around it.
+				return Run("extract-signature", "-pem", "-in", path, "-out", signatureFile)
+					? Convert.FromBase64String(string.Concat(File.ReadAllLines(signatureFile).Where(line => !line.StartsWith("-----"))))
+					: null;
 			}
 			finally
 			{
