@@ -1,5 +1,5 @@
-// Stand-in for GG.Interop's OS version service (ntdll RtlGetVersion) and its structure.
-// Declarations only: the members 005 calls.
+// Stand-in for GG.Interop's OS version service (ntdll RtlGetVersion) and its structure: the
+// members 005 calls. WindowsVersion reads the running OS's version (on Linux, the kernel's).
 using GG.Interop.Services.WindowsAPI.Ntdll;
 
 namespace GG.Interop.Services.Version
@@ -8,6 +8,18 @@ namespace GG.Interop.Services.Version
     {
         /// <summary>Fills the version structure; returns ErrorCode.ERROR_SUCCESS on success.</summary>
         int RtlGetVersion(ref RtlOsVersionInfo versionInformation);
+    }
+
+    public class WindowsVersion : IWindowsVersion
+    {
+        public int RtlGetVersion(ref RtlOsVersionInfo versionInformation)
+        {
+            var version = System.Environment.OSVersion.Version;
+            versionInformation.DwMajorVersion = (uint)version.Major;
+            versionInformation.DwMinorVersion = (uint)version.Minor;
+            versionInformation.DwBuildNumber = (uint)Math.Max(version.Build, 0);
+            return ErrorCode.ERROR_SUCCESS;
+        }
     }
 }
 

@@ -47,6 +47,11 @@ namespace GG.Services.AppUpdate
             // Only the Prod environment talks to the production endpoint; every other environment
             // goes to staging.
             _baseUpdateCheckUrl = _applicationConfigurationService.Environment == Models.ApplicationConfiguration.Env.Prod ? s_prodAppUpdateCheckUrl : s_stagingAppUpdateCheckUrl;
+            // A configured server address keeps the check's path.
+            if (!string.IsNullOrEmpty(_applicationConfigurationService.UpdateServerAddress))
+            {
+                _baseUpdateCheckUrl = new Uri(new Uri(_applicationConfigurationService.UpdateServerAddress), _baseUpdateCheckUrl.AbsolutePath);
+            }
         }
 
         /// <summary>

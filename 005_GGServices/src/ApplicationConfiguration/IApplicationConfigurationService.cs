@@ -52,4 +52,9 @@ public interface IApplicationConfigurationService
     bool EnableDeviceSupport { get; }
 
     bool EnableQuickSetSupport { get; }
+
+    /// <summary>
+    /// The update server's address, replacing the environment's; null or empty keeps the latter.
+    /// </summary>
+    string? UpdateServerAddress { get; }
 }

@@ -19,4 +19,8 @@ public class AppConfigOptions
     public string? DeepLinkUrl { get; set; }
     public bool EnableDeviceSupport { get; set; }
     public bool EnableQuickSetSupport { get; set; }
+    /// <summary>
+    /// The update server's address (scheme, host and port); it replaces the environment's.
+    /// </summary>
+    public string? UpdateServerAddress { get; set; }
 }
