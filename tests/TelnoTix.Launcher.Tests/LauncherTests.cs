@@ -89,7 +89,8 @@ public class LauncherTests : IDisposable
         Assert.Equal(100, _views.OfType<DownloadViewModel>().Single().DownloadProgress);
         Assert.Equal(["/api/downloads/gg?mode=3dtelnotix&launcher=1.0.0.0", "/files/main.zip", "/api/downloads/gg?mode=3dtelnotix&launcher=1.0.0.0"],
             _server.Requests.Where(r => !r.StartsWith("/analytics")));
-        Assert.Equal(["App Download Started", "App Downloaded", "App Started"], _server.Events.Select(e => e.Split('"')[3]));
+        // The events are posted without waiting for each other, so they may arrive in any order.
+        Assert.Equal(["App Download Started", "App Downloaded", "App Started"], _server.Events.Select(e => e.Split('"')[3]).Order());
         Assert.IsType<LaunchViewModel>(_views.Last());
     }
 
