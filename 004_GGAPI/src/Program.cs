@@ -1,0 +1,162 @@
+using System.IO.Abstractions;
+using EntityFramework.DbContextScope;
+using EntityFramework.DbContextScope.Interfaces;
+using GG.API.Json;
+using GG.Database;
+using GG.Models.ApplicationConfiguration;
+using GG.Services.ApplicationConfiguration;
+using GG.Services.ApplicationSettings;
+using GG.Services.AppsTray;
+using GG.Services.Configurations;
+using GG.Services.ContentViewHistory;
+using GG.Services.CoreProps;
+using GG.Services.DeviceModuleLoader;
+using GG.Services.DeviceModuleLoader.DeviceModuleDefaultSettingsService;
+using GG.Services.DeviceModuleLoader.ModuleAcquisitionService;
+using GG.Services.DeviceModuleLoader.ModuleInformationService;
+using GG.Services.Devices;
+using GG.Services.EventManager;
+using GG.Services.GenericProperties;
+using GG.Services.GlobalDeviceSettings;
+using GG.Services.PinnableTab;
+using GG.Services.Socket;
+using GG.Services.Socket.Adapters;
+using GG.Services.Socket.Server;
+using GG.Services.SubApps;
+using GG.Services.Users;
+using HidDevice;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.EntityFrameworkCore;
+using SteelSeries.GG.DeviceIO;
+using SteelSeries.GG.DeviceIO.Models;
+using SteelSeries.GG.DeviceModuleInterface.GenericProperties.Json;
+using SteelSeries.GG.Logging;
+
+// The main program: the settings, the logger, the database, the services, the controllers and the
+// websocket event bus, on loopback only.
+var builder = WebApplication.CreateBuilder(args);
+var options = builder.Configuration.Get<AppConfigOptions>() ?? new AppConfigOptions();
+var configuration = new ApplicationConfigurationService(options);
+Directory.CreateDirectory(configuration.DataPath);
+var logger = Logger.Create(configuration.LogsPath);
+
+// Any listen address given is moved to the loopback address, keeping its scheme and port.
+var urls = (builder.Configuration["urls"] ?? "http://127.0.0.1:5000").Split(';', StringSplitOptions.RemoveEmptyEntries);
+builder.WebHost.UseUrls(urls.Select(url => BindingAddress.Parse(url)).Select(address => $"{address.Scheme}://127.0.0.1:{address.Port}").ToArray());
+
+var services = builder.Services;
+services.AddControllers().AddApplicationPart(typeof(Program).Assembly).AddJsonOptions(json =>
+{
+    foreach (var converter in GenericPropertyJsonSerializerOptions.Create().Converters)
+        json.JsonSerializerOptions.Converters.Add(converter);
+    json.JsonSerializerOptions.Converters.Add(new NIntJsonConverter());
+    json.JsonSerializerOptions.Converters.Add(new NUIntJsonConverter());
+});
+
+services.AddSingleton(options);
+services.AddSingleton<IApplicationConfigurationService>(configuration);
+services.AddSingleton<SteelSeries.GG.Logging.ILogger>(logger);
+services.AddSingleton(TimeProvider.System);
+services.AddSingleton<IFileSystem, FileSystem>();
+services.AddSingleton<IDbContextFactory>(provider => new DbContextFactory(configuration.DatabasePath, provider, logger));
+services.AddSingleton<IDbContextScopeFactory, DbContextScopeFactory>();
+services.AddSingleton<IWebSocketConnectionManager, WebSocketConnectionManager>();
+services.AddSingleton<IEventManagerService, EventManagerService>();
+services.AddSingleton(_ => new GenericPropertyRegistry(typeof(GenericPropertyRegistry).Assembly));
+services.AddSingleton<IGenericPropertySettingsParser, GenericPropertySettingsParser>();
+services.AddSingleton<IUserService, UserService>();
+services.AddSingleton<IApplicationSettingsRepository, ApplicationSettingsRepository>();
+services.AddSingleton<IApplicationSettingsService, ApplicationSettingsService>();
+services.AddSingleton<IAppsTrayService, AppsTrayService>();
+services.AddSingleton<IContentViewHistoryRepository, ContentViewHistoryRepository>();
+services.AddSingleton<IContentViewHistoryService, ContentViewHistoryService>();
+services.AddSingleton<ISubAppsService, SubAppsService>();
+services.AddSingleton<IPinnableTabRepository, PinnableTabRepository>();
+services.AddSingleton<IPinnableTabService, PinnableTabService>();
+services.AddSingleton<IConfigurationRepository, ConfigurationRepository>();
+services.AddSingleton<IConfigurationService, ConfigurationService>();
+services.AddSingleton<ICorePropsService, CorePropsService>();
+
+// Devices: the catalogue, the module loader and IOLib; off Windows, IOLib runs over the HID device
+// stand-in, reading the devices file named by HidDevicesFile.
+services.AddSingleton<IIOLib>(_ =>
+{
+    if (OperatingSystem.IsWindows())
+        return IOLibFactory.Create(logger);
+    var standIn = new HidDeviceStandIn(builder.Configuration["HidDevicesFile"] ?? Path.Combine(configuration.DataPath, "hid-devices.json"));
+    return IOLibFactory.Create(logger, standIn, standIn, standIn, standIn);
+});
+services.AddSingleton<IModuleInformationService, ModuleInformationService>();
+services.AddSingleton<IModuleAcquisitionService, ModuleAcquisitionService>();
+services.AddSingleton<IModuleLifecycleEventingService, ModuleLifecycleEventingService>();
+services.AddSingleton<IDeviceModuleLocksRepository, DeviceModuleLocksRepository>();
+services.AddSingleton<IDeviceModuleLoader, GG.Services.DeviceModuleLoader.DeviceModuleLoader>();
+services.AddSingleton<IDeviceModuleDefaultSettingsService, DeviceModuleDefaultSettingsService>();
+services.AddSingleton<IGlobalDeviceSettingsRepository, GlobalDeviceSettingsRepository>();
+services.AddSingleton<IGlobalDeviceSettingsService, GlobalDeviceSettingsService>();
+services.AddSingleton<IDeviceRepository, DeviceRepository>();
+services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
+services.AddSingleton<IUserDeviceService, UserDeviceService>();
+services.AddSingleton<IDeviceService, DeviceService>();
+
+var app = builder.Build();
+var provider = app.Services;
+
+using (var context = (DbContext)(object)provider.GetRequiredService<IDbContextFactory>().CreateDbContext<IGGDbContext>())
+{
+    context.Database.EnsureCreated();
+}
+
+// The services that listen to the event bus from their constructors.
+provider.GetRequiredService<IAppsTrayService>();
+provider.GetRequiredService<IPinnableTabService>();
+
+var deviceService = provider.GetRequiredService<IDeviceService>();
+await deviceService.SyncDeviceCatalogFromManifest();
+provider.GetRequiredService<IIOLib>().Initialize(new DeviceFilterParams { IncludeAllSteelSeriesDevices = true });
+await provider.GetRequiredService<IDeviceModuleLoader>().Initialize();
+
+// Other apps find this server through coreProps.json.
+app.Lifetime.ApplicationStarted.Register(() =>
+{
+    var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()?.Addresses.FirstOrDefault();
+    if (address != null)
+    {
+        try
+        {
+            provider.GetRequiredService<ICorePropsService>().WriteGGAddress(new Uri(address).Authority);
+        }
+        catch (Exception e)
+        {
+            logger.Warning(e, "Unable to write the GG address to coreProps.json");
+        }
+    }
+});
+
+// The event bus: a client connects to /ws?group=service or /ws?group=frontend.
+app.UseWebSockets();
+app.Map("/ws", async (HttpContext context, IWebSocketConnectionManager connectionManager) =>
+{
+    if (!context.WebSockets.IsWebSocketRequest
+        || !Enum.TryParse(context.Request.Query["group"], true, out ConnectionGroup group)
+        || group is not (ConnectionGroup.Service or ConnectionGroup.Frontend))
+    {
+        return Results.BadRequest();
+    }
+
+    var id = Guid.NewGuid();
+    var closed = new TaskCompletionSource();
+    using var socket = new WebSocketAdapter(await context.WebSockets.AcceptWebSocketAsync());
+    using var connection = new WebSocketConnection(socket, closed, logger);
+    connectionManager.AddConnection(id, connection, group);
+    await closed.Task;
+    connectionManager.RemoveConnection(id);
+    return Results.Empty;
+});
+app.MapControllers();
+app.Run();
+
+public partial class Program
+{
+}
