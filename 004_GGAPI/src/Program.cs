@@ -3,11 +3,17 @@ using EntityFramework.DbContextScope;
 using EntityFramework.DbContextScope.Interfaces;
 using GG.API.Json;
 using GG.Database;
+using GG.Interop.Services.Version;
+using GG.Interop.Services.WinVerify;
 using GG.Models.ApplicationConfiguration;
+using GG.Services.AppID;
 using GG.Services.ApplicationConfiguration;
 using GG.Services.AppKeyStore;
+using GG.Services.AppUpdate;
+using GG.Services.AppUpdate.WindowsService;
 using GG.Services.ApplicationSettings;
 using GG.Services.AppsTray;
+using GG.Services.Certificate;
 using GG.Services.Configurations;
 using GG.Services.ContentViewHistory;
 using GG.Services.CoreProps;
@@ -19,12 +25,17 @@ using GG.Services.Devices;
 using GG.Services.EventManager;
 using GG.Services.GenericProperties;
 using GG.Services.GlobalDeviceSettings;
+using GG.Services.HttpClients;
+using GG.Services.Locales;
+using GG.Services.OSInfo;
 using GG.Services.PinnableTab;
 using GG.Services.Socket;
 using GG.Services.Socket.Adapters;
 using GG.Services.Socket.Server;
 using GG.Services.SubApps;
+using GG.Services.Taskbar;
 using GG.Services.Users;
+using GG.Services.Utilities;
 using HidDevice;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -103,6 +114,25 @@ services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
 services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
 
+// App update: the update server at UpdateServerAddress; the tray, the OS version and the signature check are
+// stand-ins here, and sc.exe is looked for under SYSTEMROOT.
+services.AddSingleton<IAppIDService, AppIDService>();
+services.AddSingleton<IRemoteHttpClient, RemoteHttpClient>();
+services.AddSingleton<IWindowsVersion, WindowsVersion>();
+services.AddSingleton<IRuntimeInformationProvider, RuntimeInformationProvider>();
+services.AddSingleton<IOSInfoService, OSInfoService>();
+services.AddSingleton<IAppUpdateMetadataRepository, AppUpdateMetadataRepository>();
+services.AddSingleton<IUpdateDownloadService, UpdateDownloadService>();
+services.AddSingleton<IWinVerifyService, WinVerifyService>();
+services.AddSingleton<IVerifySignatureService, VerifySignatureService>();
+services.AddSingleton<ITaskbarNotificationClickService, TaskbarNotificationClickService>();
+services.AddSingleton<ITaskbarService, TaskbarService>();
+services.AddSingleton<IInjectableProcess, InjectableProcess>();
+services.AddSingleton<IWindowsServiceLauncher, WindowsServiceLauncher>();
+services.AddSingleton<IAppUpdateService, AppUpdateService>();
+services.AddSingleton<ICultureProvider, CultureProvider>();
+services.AddSingleton<ILocalesService, LocalesService>();
+
 var app = builder.Build();
 var provider = app.Services;
 
@@ -119,6 +149,10 @@ var deviceService = provider.GetRequiredService<IDeviceService>();
 await deviceService.SyncDeviceCatalogFromManifest();
 provider.GetRequiredService<IIOLib>().Initialize(new DeviceFilterParams { IncludeAllSteelSeriesDevices = true });
 await provider.GetRequiredService<IDeviceModuleLoader>().Initialize();
+
+// App update: tray clicks retry or install; the first check runs in the background.
+using var appUpdateTaskbarClickHandler = ActivatorUtilities.CreateInstance<AppUpdateTaskbarClickHandler>(provider);
+_ = Task.Run(() => provider.GetRequiredService<IAppUpdateService>().DownloadAndValidateUpdate());
 
 // Other apps find this server through coreProps.json.
 app.Lifetime.ApplicationStarted.Register(() =>
