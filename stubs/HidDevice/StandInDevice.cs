@@ -6,11 +6,12 @@ namespace HidDevice;
 
 /// <summary>
 /// One HID interface as the devices file describes it; ids and usages are hexadecimal strings. Serial tells
-/// apart two interfaces that are otherwise alike.
+/// apart two interfaces that are otherwise alike. FeatureReports are the reports the device holds when it appears, each
+/// in hexadecimal with its report id in the first byte.
 /// </summary>
 internal sealed record DeviceDescription(string VendorId, string ProductId, string UsagePage, string Usage, ushort InterfaceNumber,
     ushort InputReportSize, ushort OutputReportSize, ushort FeatureReportSize, string ProductName = "", ushort VersionNumber = 0,
-    string Serial = "0");
+    string Serial = "0", string[]? FeatureReports = null);
 
 internal sealed class StandInDevice
 {
@@ -23,6 +24,12 @@ internal sealed class StandInDevice
         Usage = Convert.ToUInt16(description.Usage, 16);
         // A HID interface path as Windows names it, which is where 009 reads the interface number from.
         Path = $@"\\?\HID#VID_{Vid:X4}&PID_{Pid:X4}&MI_{description.InterfaceNumber:X2}#{description.Serial}#{{{PInvoke.GUID_DEVINTERFACE_HID}}}";
+        foreach (var hex in description.FeatureReports ?? [])
+        {
+            var report = Convert.FromHexString(hex);
+            Array.Resize(ref report, description.FeatureReportSize);
+            FeatureReports[report[0]] = report;
+        }
     }
 
     internal DeviceDescription Description { get; }
