@@ -19,6 +19,7 @@ using GG.Services.Devices;
 using GG.Services.EventManager;
 using GG.Services.GenericProperties;
 using GG.Services.GlobalDeviceSettings;
+using GG.Services.OnboardProfiles;
 using GG.Services.PinnableTab;
 using GG.Services.Socket;
 using GG.Services.Socket.Adapters;
@@ -102,6 +103,7 @@ services.AddSingleton<IDeviceRepository, DeviceRepository>();
 services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
 services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
+services.AddSingleton<IOnboardProfilesService, OnboardProfilesService>();
 
 var app = builder.Build();
 var provider = app.Services;
@@ -116,6 +118,8 @@ provider.GetRequiredService<IAppsTrayService>();
 provider.GetRequiredService<IPinnableTabService>();
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
+// The onboard profiles service listens to the module loader from its constructor.
+provider.GetRequiredService<IOnboardProfilesService>();
 await deviceService.SyncDeviceCatalogFromManifest();
 provider.GetRequiredService<IIOLib>().Initialize(new DeviceFilterParams { IncludeAllSteelSeriesDevices = true });
 await provider.GetRequiredService<IDeviceModuleLoader>().Initialize();

@@ -18,16 +18,23 @@ public sealed class ApiHost : IDisposable
 
     public IServiceProvider Services => _factory.Services;
 
-    public ApiHost(bool enableQuickSetSupport = true)
+    public string DataPath => Path.Combine(_folder, "data");
+
+    /// <param name="installPath">An install folder to start with; when none is given, one with a manifest only.</param>
+    public ApiHost(bool enableQuickSetSupport = true, string? installPath = null)
     {
-        var installPath = Directory.CreateDirectory(Path.Combine(_folder, "install")).FullName;
-        File.WriteAllText(Path.Combine(installPath, "device-modules.json"), """
-            {"manifestVersion":"1","modules":[{"id":"example-mouse","version":"1.0.0","productName":"Example Mouse","engineId":1000,
-             "supportedDeviceInterfaces":[{"vid":"0x1038","pid":"0x1836","usagePage":"0xFFC0","usage":"0x0001","interfaceNum":3}]}]}
-            """);
+        if (installPath == null)
+        {
+            installPath = Directory.CreateDirectory(Path.Combine(_folder, "install")).FullName;
+            File.WriteAllText(Path.Combine(installPath, "device-modules.json"), """
+                {"manifestVersion":"1","modules":[{"id":"example-mouse","version":"1.0.0","productName":"Example Mouse","engineId":1000,
+                 "supportedDeviceInterfaces":[{"vid":"0x1038","pid":"0x1836","usagePage":"0xFFC0","usage":"0x0001","interfaceNum":3}]}]}
+                """);
+        }
+
         _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(builder => builder
             .UseSetting("InstallPath", installPath)
-            .UseSetting("DataPath", Path.Combine(_folder, "data"))
+            .UseSetting("DataPath", DataPath)
             .UseSetting("EnableQuickSetSupport", enableQuickSetSupport.ToString()));
         Client = _factory.CreateClient();
     }
