@@ -27,6 +27,7 @@ using GG.Services.GenericProperties;
 using GG.Services.GlobalDeviceSettings;
 using GG.Services.HttpClients;
 using GG.Services.Locales;
+using GG.Services.OnboardProfiles;
 using GG.Services.OSInfo;
 using GG.Services.PinnableTab;
 using GG.Services.Socket;
@@ -113,6 +114,7 @@ services.AddSingleton<IDeviceRepository, DeviceRepository>();
 services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
 services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
+services.AddSingleton<IOnboardProfilesService, OnboardProfilesService>();
 
 // App update: the update server at UpdateServerAddress; the tray, the OS version and the signature check are
 // stand-ins here, and sc.exe is looked for under SYSTEMROOT.
@@ -146,6 +148,8 @@ provider.GetRequiredService<IAppsTrayService>();
 provider.GetRequiredService<IPinnableTabService>();
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
+// The onboard profiles service listens to the module loader from its constructor.
+provider.GetRequiredService<IOnboardProfilesService>();
 await deviceService.SyncDeviceCatalogFromManifest();
 provider.GetRequiredService<IIOLib>().Initialize(new DeviceFilterParams { IncludeAllSteelSeriesDevices = true });
 await provider.GetRequiredService<IDeviceModuleLoader>().Initialize();
