@@ -225,6 +225,7 @@ public sealed class AppUpdateTests : IDisposable
             File.WriteAllText(name + ".key", key.ExportPkcs8PrivateKeyPem());
             File.WriteAllText(Trusted, certificate.ExportCertificatePem());
         }
+        File.Delete(path);
         using var osslsigncode = Process.Start(new ProcessStartInfo("osslsigncode",
             ["sign", "-certs", Trusted, "-key", name + ".key", "-in", Setting("UpdaterExe"), "-out", path]) { RedirectStandardOutput = true })!;
         osslsigncode.StandardOutput.ReadToEnd();
