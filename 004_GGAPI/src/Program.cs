@@ -3,11 +3,17 @@ using EntityFramework.DbContextScope;
 using EntityFramework.DbContextScope.Interfaces;
 using GG.API.Json;
 using GG.Database;
+using GG.Interop.Services.ProcessManagement;
+using GG.Interop.Services.VolumeManagement;
+using GG.Interop.Services.WindowEvents;
+using GG.Interop.Services.WindowManagement;
+using GG.Interop.Services.WindowsUtility;
 using GG.Models.ApplicationConfiguration;
 using GG.Services.ApplicationConfiguration;
 using GG.Services.AppKeyStore;
 using GG.Services.ApplicationSettings;
 using GG.Services.AppsTray;
+using GG.Services.AppWindowParser;
 using GG.Services.Configurations;
 using GG.Services.ContentViewHistory;
 using GG.Services.CoreProps;
@@ -17,6 +23,7 @@ using GG.Services.DeviceModuleLoader.ModuleAcquisitionService;
 using GG.Services.DeviceModuleLoader.ModuleInformationService;
 using GG.Services.Devices;
 using GG.Services.EventManager;
+using GG.Services.ForegroundAppDetection;
 using GG.Services.GenericProperties;
 using GG.Services.GlobalDeviceSettings;
 using GG.Services.PinnableTab;
@@ -103,6 +110,22 @@ services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
 services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
 
+// Window information and foreground-app detection; off Windows, over the desktop stand-in reading the
+// desktop file named by DesktopFile, and over /proc and the mounted volumes.
+if (!OperatingSystem.IsWindows())
+{
+    services.AddSingleton(_ => new DesktopStandIn(builder.Configuration["DesktopFile"] ?? Path.Combine(configuration.DataPath, "desktop.json")));
+    services.AddSingleton<IWindowManagementService>(provider => provider.GetRequiredService<DesktopStandIn>());
+    services.AddSingleton<IFocusWindowEventsService>(provider => provider.GetRequiredService<DesktopStandIn>());
+    services.AddSingleton<IProcessManagementService, ProcessManagementStandIn>();
+    services.AddSingleton<IWindowsUtilityService, WindowsUtilityStandIn>();
+    services.AddSingleton<IVolumeManagementService, VolumeManagementStandIn>();
+}
+services.AddSingleton<IAppxInstallLocationService, AppxInstallLocationService>();
+services.AddSingleton<IAppxVolumePathResolver, AppxVolumePathResolver>();
+services.AddSingleton<IAppWindowParserService, AppWindowParserService>();
+services.AddSingleton<IForegroundAppDetectionService, ForegroundAppDetectionService>();
+
 var app = builder.Build();
 var provider = app.Services;
 
@@ -114,6 +137,7 @@ using (var context = (DbContext)(object)provider.GetRequiredService<IDbContextFa
 // The services that listen to the event bus from their constructors.
 provider.GetRequiredService<IAppsTrayService>();
 provider.GetRequiredService<IPinnableTabService>();
+provider.GetRequiredService<IForegroundAppDetectionService>();
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
 await deviceService.SyncDeviceCatalogFromManifest();

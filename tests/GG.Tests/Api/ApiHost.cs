@@ -18,17 +18,22 @@ public sealed class ApiHost : IDisposable
 
     public IServiceProvider Services => _factory.Services;
 
-    public ApiHost(bool enableQuickSetSupport = true)
+    /// <summary>The desktop file of the desktop stand-in (DesktopFile).</summary>
+    public string DesktopFile => Path.Combine(_folder, "desktop.json");
+
+    public ApiHost(bool enableQuickSetSupport = true, string desktop = "{}")
     {
         var installPath = Directory.CreateDirectory(Path.Combine(_folder, "install")).FullName;
         File.WriteAllText(Path.Combine(installPath, "device-modules.json"), """
             {"manifestVersion":"1","modules":[{"id":"example-mouse","version":"1.0.0","productName":"Example Mouse","engineId":1000,
              "supportedDeviceInterfaces":[{"vid":"0x1038","pid":"0x1836","usagePage":"0xFFC0","usage":"0x0001","interfaceNum":3}]}]}
             """);
+        File.WriteAllText(DesktopFile, desktop);
         _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(builder => builder
             .UseSetting("InstallPath", installPath)
             .UseSetting("DataPath", Path.Combine(_folder, "data"))
-            .UseSetting("EnableQuickSetSupport", enableQuickSetSupport.ToString()));
+            .UseSetting("EnableQuickSetSupport", enableQuickSetSupport.ToString())
+            .UseSetting("DesktopFile", DesktopFile));
         Client = _factory.CreateClient();
     }
 
