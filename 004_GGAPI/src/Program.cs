@@ -26,6 +26,7 @@ using GG.Services.EventManager;
 using GG.Services.ForegroundAppDetection;
 using GG.Services.GenericProperties;
 using GG.Services.GlobalDeviceSettings;
+using GG.Services.OnboardProfiles;
 using GG.Services.PinnableTab;
 using GG.Services.Socket;
 using GG.Services.Socket.Adapters;
@@ -109,6 +110,7 @@ services.AddSingleton<IDeviceRepository, DeviceRepository>();
 services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
 services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
+services.AddSingleton<IOnboardProfilesService, OnboardProfilesService>();
 
 // Window information and foreground-app detection; off Windows, over the desktop stand-in reading the
 // desktop file named by DesktopFile, and over /proc and the mounted volumes.
@@ -140,6 +142,8 @@ provider.GetRequiredService<IPinnableTabService>();
 provider.GetRequiredService<IForegroundAppDetectionService>();
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
+// The onboard profiles service listens to the module loader from its constructor.
+provider.GetRequiredService<IOnboardProfilesService>();
 await deviceService.SyncDeviceCatalogFromManifest();
 provider.GetRequiredService<IIOLib>().Initialize(new DeviceFilterParams { IncludeAllSteelSeriesDevices = true });
 await provider.GetRequiredService<IDeviceModuleLoader>().Initialize();
