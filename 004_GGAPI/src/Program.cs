@@ -3,7 +3,12 @@ using EntityFramework.DbContextScope;
 using EntityFramework.DbContextScope.Interfaces;
 using GG.API.Json;
 using GG.Database;
+using GG.Interop.Services.ProcessManagement;
 using GG.Interop.Services.Version;
+using GG.Interop.Services.VolumeManagement;
+using GG.Interop.Services.WindowEvents;
+using GG.Interop.Services.WindowManagement;
+using GG.Interop.Services.WindowsUtility;
 using GG.Interop.Services.WinVerify;
 using GG.Models.ApplicationConfiguration;
 using GG.Services.AppID;
@@ -13,6 +18,7 @@ using GG.Services.AppUpdate;
 using GG.Services.AppUpdate.WindowsService;
 using GG.Services.ApplicationSettings;
 using GG.Services.AppsTray;
+using GG.Services.AppWindowParser;
 using GG.Services.Certificate;
 using GG.Services.Configurations;
 using GG.Services.ContentViewHistory;
@@ -23,6 +29,7 @@ using GG.Services.DeviceModuleLoader.ModuleAcquisitionService;
 using GG.Services.DeviceModuleLoader.ModuleInformationService;
 using GG.Services.Devices;
 using GG.Services.EventManager;
+using GG.Services.ForegroundAppDetection;
 using GG.Services.GenericProperties;
 using GG.Services.GlobalDeviceSettings;
 using GG.Services.HttpClients;
@@ -116,19 +123,38 @@ services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
 services.AddSingleton<IOnboardProfilesService, OnboardProfilesService>();
 
-// App update: the update server at UpdateServerAddress; the tray, the OS version and the signature check are
-// stand-ins here, and sc.exe is looked for under SYSTEMROOT.
+// Window information and foreground-app detection; off Windows, over the desktop stand-in reading the
+// desktop file named by DesktopFile, and over /proc and the mounted volumes.
+if (!OperatingSystem.IsWindows())
+{
+    services.AddSingleton(_ => new DesktopStandIn(builder.Configuration["DesktopFile"] ?? Path.Combine(configuration.DataPath, "desktop.json")));
+    services.AddSingleton<IWindowManagementService>(provider => provider.GetRequiredService<DesktopStandIn>());
+    services.AddSingleton<IFocusWindowEventsService>(provider => provider.GetRequiredService<DesktopStandIn>());
+    services.AddSingleton<IProcessManagementService, ProcessManagementStandIn>();
+    services.AddSingleton<IWindowsUtilityService, WindowsUtilityStandIn>();
+    services.AddSingleton<IVolumeManagementService, VolumeManagementStandIn>();
+}
+services.AddSingleton<IAppxInstallLocationService, AppxInstallLocationService>();
+services.AddSingleton<IAppxVolumePathResolver, AppxVolumePathResolver>();
+services.AddSingleton<IAppWindowParserService, AppWindowParserService>();
+services.AddSingleton<IForegroundAppDetectionService, ForegroundAppDetectionService>();
+
+// App update: the update server at UpdateServerAddress; off Windows, over the tray, OS version and signature check
+// stand-ins, and the sc.exe stand-in found under SYSTEMROOT.
+if (!OperatingSystem.IsWindows())
+{
+    services.AddSingleton<ITaskbarService, TaskbarStandIn>();
+    services.AddSingleton<IWindowsVersion, WindowsVersionStandIn>();
+    services.AddSingleton<IWinVerifyService, WinVerifyStandIn>();
+}
 services.AddSingleton<IAppIDService, AppIDService>();
 services.AddSingleton<IRemoteHttpClient, RemoteHttpClient>();
-services.AddSingleton<IWindowsVersion, WindowsVersion>();
 services.AddSingleton<IRuntimeInformationProvider, RuntimeInformationProvider>();
 services.AddSingleton<IOSInfoService, OSInfoService>();
 services.AddSingleton<IAppUpdateMetadataRepository, AppUpdateMetadataRepository>();
 services.AddSingleton<IUpdateDownloadService, UpdateDownloadService>();
-services.AddSingleton<IWinVerifyService, WinVerifyService>();
 services.AddSingleton<IVerifySignatureService, VerifySignatureService>();
 services.AddSingleton<ITaskbarNotificationClickService, TaskbarNotificationClickService>();
-services.AddSingleton<ITaskbarService, TaskbarService>();
 services.AddSingleton<IInjectableProcess, InjectableProcess>();
 services.AddSingleton<IWindowsServiceLauncher, WindowsServiceLauncher>();
 services.AddSingleton<IAppUpdateService, AppUpdateService>();
@@ -146,6 +172,7 @@ using (var context = (DbContext)(object)provider.GetRequiredService<IDbContextFa
 // The services that listen to the event bus from their constructors.
 provider.GetRequiredService<IAppsTrayService>();
 provider.GetRequiredService<IPinnableTabService>();
+provider.GetRequiredService<IForegroundAppDetectionService>();
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
 // The onboard profiles service listens to the module loader from its constructor.

@@ -20,8 +20,11 @@ public sealed class ApiHost : IDisposable
 
     public string DataPath => Path.Combine(_folder, "data");
 
+    /// <summary>The desktop file of the desktop stand-in (DesktopFile).</summary>
+    public string DesktopFile => Path.Combine(_folder, "desktop.json");
+
     /// <param name="installPath">An install folder to start with; when none is given, one with a manifest only.</param>
-    public ApiHost(bool enableQuickSetSupport = true, string? installPath = null)
+    public ApiHost(bool enableQuickSetSupport = true, string? installPath = null, string desktop = "{}")
     {
         if (installPath == null)
         {
@@ -32,10 +35,12 @@ public sealed class ApiHost : IDisposable
                 """);
         }
 
+        File.WriteAllText(DesktopFile, desktop);
         _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(builder => builder
             .UseSetting("InstallPath", installPath)
             .UseSetting("DataPath", DataPath)
-            .UseSetting("EnableQuickSetSupport", enableQuickSetSupport.ToString()));
+            .UseSetting("EnableQuickSetSupport", enableQuickSetSupport.ToString())
+            .UseSetting("DesktopFile", DesktopFile));
         Client = _factory.CreateClient();
     }
 

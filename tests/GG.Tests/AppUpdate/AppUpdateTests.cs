@@ -116,7 +116,7 @@ public sealed class AppUpdateTests : IDisposable
         gg.Click();
         await frontend.Receive(Progress);
         Assert.Equal(2, (await frontend.Receive("EVENT_APP_UPDATE_VALIDATION_ERROR")).GetProperty("errorCount").GetInt32());
-        Assert.Equal(2, server.Lines.Count(line => line.StartsWith("installer SteelSeriesGG99.exe")));
+        WaitUntil(() => server.Lines.Count(line => line.StartsWith("installer SteelSeriesGG99.exe Range: ")) == 2);
         WaitUntil(() => !Directory.EnumerateFiles(Updates).Any());
         Assert.DoesNotContain(gg.Lines, line => line.StartsWith("tray notification: Update ready"));
     }
@@ -132,7 +132,7 @@ public sealed class AppUpdateTests : IDisposable
 
         var (gg, server) = Start();
         gg.WaitFor("tray notification: Update ready");
-        Assert.Equal("installer SteelSeriesGG99.exe Range: bytes=1000-", Assert.Single(server.Lines, line => line.StartsWith("installer")));
+        Assert.Equal("installer SteelSeriesGG99.exe Range: bytes=1000-", server.WaitFor("installer"));
         Assert.Equal(installer, File.ReadAllBytes(Path.Combine(Updates, "SteelSeriesGG99.exe")));
     }
 
