@@ -78,6 +78,13 @@ public sealed class GGDbContext : DbContext, IGGDbContext
             PinnableTabName.TabsList.Select(name => new PinnableTabEntity { Name = name, IsPinned = true }));
         modelBuilder.Entity<LoadoutShortcutBindingEntity>().HasData(
             Enumerable.Range(1, 5).Select(index => new LoadoutShortcutBindingEntity { ShortcutIndex = index }));
+        // The sub-apps the services start or ask about: old GG starts with the program, the performance coach's helper
+        // is the sub-app launcher (its "-mode" argument), moments and sonar stay disabled until turned on.
+        modelBuilder.Entity<SubApp>().HasData(
+            new SubApp { Id = 1, Name = "oldGG", ExecutableName = "oldGG.exe", IsEnabled = true, AutoStart = true },
+            new SubApp { Id = 2, Name = "performanceCoach", ExecutableName = "TelnoTix.Launcher.exe" },
+            new SubApp { Id = 3, Name = "moments", ExecutableName = "moments.exe" },
+            new SubApp { Id = 4, Name = "sonar", ExecutableName = "sonar.exe" });
     }
 
     /// <summary>

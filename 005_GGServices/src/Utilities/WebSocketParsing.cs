@@ -15,4 +15,18 @@ public static class WebSocketParsing
             _ => default,
         };
     }
+
+    /// <summary>
+    /// The "subAppName" of a sub-app event, built here (a dictionary) or sent by a client (JSON); null when absent.
+    /// </summary>
+    public static string? GetSubAppName(object? data)
+    {
+        return data switch
+        {
+            IDictionary<string, object> dict => dict.TryGetValue("subAppName", out var name) ? name as string : null,
+            JsonElement { ValueKind: JsonValueKind.Object } json when json.TryGetProperty("subAppName", out var name)
+                && name.ValueKind == JsonValueKind.String => name.GetString(),
+            _ => null,
+        };
+    }
 }

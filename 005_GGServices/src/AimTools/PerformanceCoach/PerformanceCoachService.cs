@@ -14,6 +14,7 @@ using GG.Services.KeyboardShortcuts;
 using GG.Services.OverlayNotification;
 using GG.Services.Socket.Server;
 using GG.Services.SubApps;
+using GG.Services.Utilities;
 using SteelSeries.GG.Logging;
 
 namespace GG.Services.AimTools.PerformanceCoach
@@ -195,9 +196,7 @@ namespace GG.Services.AimTools.PerformanceCoach
                 if (_isDisposed || eventArgs.Message.Event != SubAppDisableMessage.s_subAppDisable)
                     return;
 
-                if (eventArgs.Message.Data is not IDictionary<string, object> data ||
-                    !data.TryGetValue("subAppName", out var subAppName) ||
-                    (subAppName as string) != Constants.SubApps.PERFORMANCE_COACH)
+                if (WebSocketParsing.GetSubAppName(eventArgs.Message.Data) != Constants.SubApps.PERFORMANCE_COACH)
                     return;
 
                 // A disable after the user turned the feature off is expected, so it is neither
@@ -298,14 +297,11 @@ namespace GG.Services.AimTools.PerformanceCoach
         }
 
         /// <summary>
-        /// True only when Data is a dictionary whose "subAppName" is the string "oldGG"; any other
-        /// shape returns false.
+        /// True only when Data's "subAppName" is the string "oldGG"; any other shape returns false.
         /// </summary>
         private static bool IsOldGGSubApp(object data)
         {
-            return data is IDictionary<string, object> dict &&
-                   dict.TryGetValue("subAppName", out var subAppName) &&
-                   subAppName as string == Constants.SubApps.OLD_GG;
+            return WebSocketParsing.GetSubAppName(data) == Constants.SubApps.OLD_GG;
         }
 
         public void UpdateConfig(PerformanceCoachConfig config)
@@ -419,8 +415,7 @@ namespace GG.Services.AimTools.PerformanceCoach
 
         private static bool IsGameClientShortcut(object? shortcutData)
         {
-            return shortcutData is KeyboardShortcutMessage.KeyboardShortcutData data &&
-                   data.ShortcutId == ShortcutIDGameClient;
+            return shortcutData.ToEventData<KeyboardShortcutMessage.KeyboardShortcutData>()?.ShortcutId == ShortcutIDGameClient;
         }
 
         /// <summary>
