@@ -9,7 +9,7 @@ namespace GG.Services.HttpClients
 
         bool RegisterHttpsClient(string name, System.Uri uri, string certText, bool useAuth);
 
-        IGGHttpClient Resolve(string name);
+        IGGHttpClient? Resolve(string name);
 
         /// <summary>
         /// Removes every registered client.
