@@ -101,8 +101,7 @@ public class SubAppsTests : IDisposable
 
         var shortcuts = _host.Get<IKeyboardShortcutsService>();
         Assert.True(shortcuts.ResetById(74));
-        Assert.Null(shortcuts.GetById(74)!.TriggerData);
-        Assert.False(coach.GetConfig().Shortcut.HIDCode != 0);
+        Assert.Equal(new ComboTrigger(), coach.GetConfig().Shortcut);
 
         // With old GG gone the shortcuts can't be reached: no shortcut, and a failed reset.
         _host.Get<ISubAppsService>().DisableSubApp("oldGG");
