@@ -27,6 +27,7 @@ using GG.Services.HttpClients;
 using GG.Services.KeyboardShortcuts;
 using GG.Services.Loadouts;
 using GG.Services.Locales;
+using GG.Services.OnboardProfiles;
 using GG.Services.OverlayNotification;
 using GG.Services.PinnableTab;
 using GG.Services.Socket;
@@ -110,6 +111,7 @@ services.AddSingleton<IDeviceRepository, DeviceRepository>();
 services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
 services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
+services.AddSingleton<IOnboardProfilesService, OnboardProfilesService>();
 
 // Sub-apps and their local servers (old GG, engine), reached by name at the addresses OldGGAddress and EngineAddress.
 services.AddSingleton<IHttpClientRepository>(_ =>
@@ -166,6 +168,8 @@ app.Lifetime.ApplicationStarted.Register(() => provider.GetRequiredService<SubAp
 app.Lifetime.ApplicationStopping.Register(provider.GetRequiredService<SubAppsService>().Dispose);
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
+// The onboard profiles service listens to the module loader from its constructor.
+provider.GetRequiredService<IOnboardProfilesService>();
 await deviceService.SyncDeviceCatalogFromManifest();
 provider.GetRequiredService<IIOLib>().Initialize(new DeviceFilterParams { IncludeAllSteelSeriesDevices = true });
 await provider.GetRequiredService<IDeviceModuleLoader>().Initialize();
