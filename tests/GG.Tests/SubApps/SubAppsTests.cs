@@ -65,8 +65,7 @@ public class SubAppsTests : IDisposable
     public async Task ScannedGamesComeFromOldGGWhenItRunsAndFromApplicationsScannedEvents()
     {
         var scanner = _host.Get<IAppScannerService>();
-        var game = await SubAppsHost.Eventually(() => Task.FromResult(scanner.GetScannedGames().FirstOrDefault()?.UniqueIdentifier is { } id ? (ValueTuple<string>?)new(id) : null));
-        Assert.Equal("game-1", game.Item1);
+        await SubAppsHost.Eventually(() => Task.FromResult(scanner.GetScannedGames().SingleOrDefault()?.UniqueIdentifier == "game-1" ? (bool?)true : null));
 
         using var service = await _host.Connect("service");
         await service.Send("EVENT_APPLICATIONS_SCANNED", new { applications = new[] { new { unique_identifier = "game-2", name = "Other Game" } } });
