@@ -18,6 +18,7 @@ namespace GG.Tests.AppUpdate;
 public sealed class AppUpdateTests : IDisposable
 {
     private const string Progress = "EVENT_APP_UPDATE_DOWNLOAD_PROGRESS";
+    private const string DownloadRetry = "tray notification: Update download failed | The SteelSeries GG update could not be downloaded. Click to try again.";
     private readonly string _folder = Directory.CreateTempSubdirectory("gg-update-").FullName;
     private readonly List<Run> _runs = new();
     private string Install => Path.Combine(_folder, "install");
@@ -32,12 +33,7 @@ public sealed class AppUpdateTests : IDisposable
     {
         Directory.CreateDirectory(Path.Combine(Install, "localization"));
         File.WriteAllText(Path.Combine(Install, "device-modules.json"), """{"manifestVersion":"1","modules":[]}""");
-        File.WriteAllText(Path.Combine(Install, "localization", "en_US.json"), """
-            {"locale":{"main":{"update":{"inAppUpdate":{
-              "installNotification":{"title":"Update ready","text":"#APP# #VERSION# is ready to install"},
-              "downloadFailureNotification":{"title":"Download failed","text1":"Click to retry","text2":"Open #APP#"},
-              "verificationFailureNotification":{"title":"Verification failed","text1":"Click to retry","text2":"Open #APP#"}}}}}}
-            """);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "install/localization/en_US.json"), Path.Combine(Install, "localization/en_US.json"));
         Directory.CreateDirectory(MidaLin);
         foreach (var file in Directory.GetFiles(Setting("MidaLinDir")))
             File.Copy(file, Path.Combine(MidaLin, Path.GetFileName(file)));
@@ -59,7 +55,7 @@ public sealed class AppUpdateTests : IDisposable
     {
         // Nothing is released when the program starts: the first check fails and offers a retry.
         var (gg, _) = Start();
-        gg.WaitFor("tray notification: Download failed | Click to retry");
+        gg.WaitFor(DownloadRetry);
         using var frontend = await Connect(gg);
         Sign(Installer);
         WriteRelease("99.0.0");
@@ -72,7 +68,7 @@ public sealed class AppUpdateTests : IDisposable
         var ready = await frontend.Receive("EVENT_APP_UPDATE_INSTALL_READY");
         Assert.Equal("99.0.0", ready.GetProperty("version").GetString());
         Assert.True(ready.GetProperty("updateAvailable").GetBoolean());
-        gg.WaitFor("tray notification: Update ready | SteelSeries GG 99.0.0 is ready to install");
+        gg.WaitFor("tray notification: Update ready | SteelSeries GG 99.0.0 is ready. Click to install.");
         Assert.Equal(File.ReadAllBytes(Installer), File.ReadAllBytes(Path.Combine(Updates, "SteelSeriesGG99.exe")));
 
         gg.Click();
@@ -86,7 +82,7 @@ public sealed class AppUpdateTests : IDisposable
     public async Task TheCurrentVersionIsReportedAndNothingIsDownloaded()
     {
         var (gg, server) = Start();
-        gg.WaitFor("tray notification: Download failed | Click to retry");
+        gg.WaitFor(DownloadRetry);
         using var frontend = await Connect(gg);
         Sign(Installer);
         WriteRelease("0.1.0");
@@ -109,7 +105,7 @@ public sealed class AppUpdateTests : IDisposable
         WriteRelease("99.0.0", checksum);
 
         var (gg, server) = Start();
-        gg.WaitFor("tray notification: Verification failed | Click to retry");
+        gg.WaitFor("tray notification: Update could not be verified | SteelSeries GG 99.0.0 could not be verified. Click to download it again.");
         WaitUntil(() => !Directory.EnumerateFiles(Updates).Any());
         using var frontend = await Connect(gg);
 
