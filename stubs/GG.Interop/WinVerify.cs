@@ -12,11 +12,6 @@ public interface IWinVerifyService
 public enum WinVerifyTrustResult : uint
 {
     Success = 0,
-    ProviderUnknown = 0x800B0001,
-    ActionUnknown = 0x800B0002,
-    SubjectFormUnknown = 0x800B0003,
     SubjectNotTrusted = 0x800B0004,
     FileNotSigned = 0x800B0100,
-    SubjectExplicitlyDistrusted = 0x800B0111,
-    SignatureOrFileCorrupt = 0x80096010,
 }
