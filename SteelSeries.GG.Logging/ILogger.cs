@@ -8,7 +8,6 @@ public interface ILogger
 	void Debug(string messageTemplate, params object?[] args);
 	void Debug(Exception exception, string messageTemplate, params object?[] args);
 	void Information(string messageTemplate, params object?[] args);
-	void Information(Exception exception, string messageTemplate, params object?[] args);
 	void Warning(string messageTemplate, params object?[] args);
 	void Warning(Exception exception, string messageTemplate, params object?[] args);
 	void Error(string messageTemplate, params object?[] args);

@@ -10,17 +10,16 @@ public sealed class Logger(Serilog.ILogger inner) : ILogger, IDisposable
 	/// <summary>
 	/// A logger that writes to the console and to a daily file in <paramref name="logsPath"/>.
 	/// </summary>
-	public static Logger Create(string logsPath, string fileName = "gg-.log")
+	public static Logger Create(string logsPath)
 		=> new(new LoggerConfiguration()
 			.MinimumLevel.Debug()
 			.WriteTo.Console()
-			.WriteTo.File(Path.Combine(logsPath, fileName), rollingInterval: RollingInterval.Day)
+			.WriteTo.File(Path.Combine(logsPath, "gg-.log"), rollingInterval: RollingInterval.Day)
 			.CreateLogger());
 
 	public void Debug(string messageTemplate, params object?[] args) => inner.Debug(messageTemplate, args);
 	public void Debug(Exception exception, string messageTemplate, params object?[] args) => inner.Debug(exception, messageTemplate, args);
 	public void Information(string messageTemplate, params object?[] args) => inner.Information(messageTemplate, args);
-	public void Information(Exception exception, string messageTemplate, params object?[] args) => inner.Information(exception, messageTemplate, args);
 	public void Warning(string messageTemplate, params object?[] args) => inner.Warning(messageTemplate, args);
 	public void Warning(Exception exception, string messageTemplate, params object?[] args) => inner.Warning(exception, messageTemplate, args);
 	public void Error(string messageTemplate, params object?[] args) => inner.Error(messageTemplate, args);
