@@ -4,8 +4,6 @@ namespace GG.Models.Exceptions
 {
     public class ValidationException : Exception
     {
-        public ValidationException() { }
         public ValidationException(string message) : base(message) { }
-        public ValidationException(string message, Exception innerException) : base(message, innerException) { }
     }
 }
