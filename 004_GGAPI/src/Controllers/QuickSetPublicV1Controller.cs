@@ -25,7 +25,7 @@ public class QuickSetPublicV1Controller : ControllerBase
     [HttpPost("notifyConfigMetadataChange")]
     public IActionResult NotifyConfigMetadataChange()
     {
-        // The message goes to every connection regardless of language group; the body carries no
+        // The message goes to every connection; the body carries no
         // detail, so clients must refetch the metadata.
         _eventManagerService.SendMessage(
             LoadoutsConfigMetadataChangeMessage.Build(),

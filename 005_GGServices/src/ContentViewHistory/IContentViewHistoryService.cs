@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace GG.Services.ContentViewHistory;
 
 /// <summary>
-/// The multi-item check returns the unviewed names plus a flag that is true when none are left.
+/// The multi-item check returns the viewed names plus a flag that is true when every name has been viewed.
 /// </summary>
 public interface IContentViewHistoryService
 {
