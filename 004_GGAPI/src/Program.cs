@@ -5,7 +5,11 @@ using GG.API.Json;
 using GG.Database;
 using GG.Models.ApplicationConfiguration;
 using GG.Services.ApplicationConfiguration;
+using GG.Services;
+using GG.Services.AimTools.PerformanceCoach;
+using GG.Services.Analytics;
 using GG.Services.AppKeyStore;
+using GG.Services.AppScanner;
 using GG.Services.ApplicationSettings;
 using GG.Services.AppsTray;
 using GG.Services.Configurations;
@@ -15,10 +19,16 @@ using GG.Services.DeviceModuleLoader;
 using GG.Services.DeviceModuleLoader.DeviceModuleDefaultSettingsService;
 using GG.Services.DeviceModuleLoader.ModuleAcquisitionService;
 using GG.Services.DeviceModuleLoader.ModuleInformationService;
+using GG.Services.DeviceConnection;
 using GG.Services.Devices;
 using GG.Services.EventManager;
 using GG.Services.GenericProperties;
 using GG.Services.GlobalDeviceSettings;
+using GG.Services.HttpClients;
+using GG.Services.KeyboardShortcuts;
+using GG.Services.Loadouts;
+using GG.Services.Locales;
+using GG.Services.OverlayNotification;
 using GG.Services.PinnableTab;
 using GG.Services.Socket;
 using GG.Services.Socket.Adapters;
@@ -74,7 +84,6 @@ services.AddSingleton<IApplicationSettingsService, ApplicationSettingsService>()
 services.AddSingleton<IAppsTrayService, AppsTrayService>();
 services.AddSingleton<IContentViewHistoryRepository, ContentViewHistoryRepository>();
 services.AddSingleton<IContentViewHistoryService, ContentViewHistoryService>();
-services.AddSingleton<ISubAppsService, SubAppsService>();
 services.AddSingleton<IPinnableTabRepository, PinnableTabRepository>();
 services.AddSingleton<IPinnableTabService, PinnableTabService>();
 services.AddSingleton<IConfigurationRepository, ConfigurationRepository>();
@@ -103,6 +112,34 @@ services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
 services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
 
+// Sub-apps and their local servers (old GG, engine), reached by name at the addresses OldGGAddress and EngineAddress.
+services.AddSingleton<IHttpClientRepository>(_ =>
+{
+    var httpClients = new HttpClientRepository();
+    foreach (var (name, setting) in new[] { (Constants.SubApps.OLD_GG, "OldGGAddress"), (Constants.SubApps.ENGINE, "EngineAddress") })
+        if (builder.Configuration[setting] is { Length: > 0 } address)
+            httpClients.RegisterHttpClient(name, new Uri(address), false);
+    return httpClients;
+});
+services.AddSingleton<SubAppsService>();
+services.AddSingleton<ISubAppsService>(provider => provider.GetRequiredService<SubAppsService>());
+services.AddSingleton<IOldGGStateProvider>(provider => provider.GetRequiredService<SubAppsService>());
+services.AddSingleton<IKeyboardShortcutsService, KeyboardShortcutsService>();
+services.AddSingleton<ISegmentAnalyticsClientFactory, SegmentAnalyticsClientFactory>();
+services.AddSingleton<IAnalyticsService, AnalyticsService>();
+services.AddSingleton<IOverlayNotificationService, OverlayNotificationService>();
+services.AddSingleton<ICultureProvider, CultureProvider>();
+services.AddSingleton<ILocalesService, LocalesService>();
+services.AddSingleton<ILoadoutsOverlayService, LoadoutsOverlayService>();
+services.AddSingleton<IAppScannerService, AppScannerService>();
+services.AddSingleton<IPerformanceCoachService, PerformanceCoachService>();
+
+// Loadouts (QuickSet profiles), driven by the start and by the event bus.
+services.AddSingleton<ILoadoutsRepository, LoadoutsRepository>();
+services.AddSingleton<ILoadoutsService, LoadoutsService>();
+services.AddSingleton<ILoadoutsAppDetectionService, LoadoutsAppDetectionService>();
+services.AddSingleton<IDeviceConnectionService, DeviceConnectionService>();
+
 var app = builder.Build();
 var provider = app.Services;
 
@@ -114,6 +151,30 @@ using (var context = (DbContext)(object)provider.GetRequiredService<IDbContextFa
 // The services that listen to the event bus from their constructors.
 provider.GetRequiredService<IAppsTrayService>();
 provider.GetRequiredService<IPinnableTabService>();
+
+// Sub-apps: the services that listen from their constructors or once initialized; the loadout overlays are registered
+// with old GG each time it is ready; the auto-start sub-apps start once this server listens, since they connect to it.
+provider.GetRequiredService<ILocalesService>();
+provider.GetRequiredService<IAppScannerService>();
+provider.GetRequiredService<IPerformanceCoachService>().Initialize();
+provider.GetRequiredService<IOldGGStateProvider>().OldGGRunningStateChanged += (_, e) =>
+{
+    try
+    {
+        if (e.IsRunning)
+            provider.GetRequiredService<ILoadoutsOverlayService>().RegisterLoadoutsOverlays();
+    }
+    catch (Exception exception)
+    {
+        logger.Warning(exception, "Unable to register the loadout overlays with old GG");
+    }
+};
+app.Lifetime.ApplicationStarted.Register(() => provider.GetRequiredService<SubAppsService>().StartAutoStartSubApps(options.OldGGArgs));
+
+// Loadouts: the Desktop profile and the first deploy, then the foreground-app and device-connected events.
+provider.GetRequiredService<ILoadoutsService>().Initialize();
+provider.GetRequiredService<ILoadoutsAppDetectionService>().Initialize();
+provider.GetRequiredService<IDeviceConnectionService>().RegisterDeviceConnectedEvent();
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
 await deviceService.SyncDeviceCatalogFromManifest();

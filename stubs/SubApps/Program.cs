@@ -4,8 +4,9 @@
 //   /overlays/{product} lists them with how often each was shown and the last title and content) and shows them (POST
 //   /overlays/{product}/{overlay}/show: 404 for one never registered, not shown while disabled), keeps keyboard
 //   shortcuts (GET and PUT /keyboardShortcuts, POST /keyboardShortcuts/{id}/reset puts the default trigger back),
-//   takes analytics events (POST /analytics/track) and lists the games in the scanned-games file (--games, default
-//   scannedGames.json in the working folder: {"scannedGames":[…]}, read at each request) at GET /v1/scannedGames.
+//   takes analytics events (POST /analytics/track; GET /analytics/track lists those taken) and lists the games in the
+//   scanned-games file (--games, default scannedGames.json in the working folder: {"scannedGames":[…]}, read at each
+//   request) at GET /v1/scannedGames.
 //   With --gg <websocket URL of the main program> it connects as a client once it listens, sends EVENT_SUB_APP_READY
 //   for "oldGG", and POST /keyboardShortcuts/{id}/press stands for the user pressing that shortcut: it sends
 //   EVENT_KEYBOARD_SHORTCUT {shortcutId} on that socket.
@@ -150,8 +151,20 @@ app.MapPost("/keyboardShortcuts/{id:int}/press", async (int id) =>
     return Results.Ok();
 });
 
+var tracked = new JsonArray();
 app.MapPost("/analytics/track", (JsonObject analyticsEvent) =>
-    analyticsEvent["event"]?.GetValue<string>() is { Length: > 0 } ? Results.Ok() : Results.BadRequest());
+{
+    if (analyticsEvent["event"]?.GetValue<string>() is not { Length: > 0 })
+        return Results.BadRequest();
+    lock (state)
+        tracked.Add(analyticsEvent.DeepClone());
+    return Results.Ok();
+});
+app.MapGet("/analytics/track", () =>
+{
+    lock (state)
+        return Results.Ok(tracked.DeepClone());
+});
 
 app.MapGet("/v1/scannedGames", () =>
 {
