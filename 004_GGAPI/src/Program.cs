@@ -3,6 +3,11 @@ using EntityFramework.DbContextScope;
 using EntityFramework.DbContextScope.Interfaces;
 using GG.API.Json;
 using GG.Database;
+using GG.Interop.Services.ProcessManagement;
+using GG.Interop.Services.VolumeManagement;
+using GG.Interop.Services.WindowEvents;
+using GG.Interop.Services.WindowManagement;
+using GG.Interop.Services.WindowsUtility;
 using GG.Models.ApplicationConfiguration;
 using GG.Services.ApplicationConfiguration;
 using GG.Services;
@@ -12,6 +17,7 @@ using GG.Services.AppKeyStore;
 using GG.Services.AppScanner;
 using GG.Services.ApplicationSettings;
 using GG.Services.AppsTray;
+using GG.Services.AppWindowParser;
 using GG.Services.Configurations;
 using GG.Services.ContentViewHistory;
 using GG.Services.CoreProps;
@@ -22,12 +28,14 @@ using GG.Services.DeviceModuleLoader.ModuleInformationService;
 using GG.Services.DeviceConnection;
 using GG.Services.Devices;
 using GG.Services.EventManager;
+using GG.Services.ForegroundAppDetection;
 using GG.Services.GenericProperties;
 using GG.Services.GlobalDeviceSettings;
 using GG.Services.HttpClients;
 using GG.Services.KeyboardShortcuts;
 using GG.Services.Loadouts;
 using GG.Services.Locales;
+using GG.Services.OnboardProfiles;
 using GG.Services.OverlayNotification;
 using GG.Services.PinnableTab;
 using GG.Services.Socket;
@@ -111,6 +119,23 @@ services.AddSingleton<IDeviceRepository, DeviceRepository>();
 services.AddSingleton<IUserDeviceRepository, UserDeviceRepository>();
 services.AddSingleton<IUserDeviceService, UserDeviceService>();
 services.AddSingleton<IDeviceService, DeviceService>();
+services.AddSingleton<IOnboardProfilesService, OnboardProfilesService>();
+
+// Window information and foreground-app detection; off Windows, over the desktop stand-in reading the
+// desktop file named by DesktopFile, and over /proc and the mounted volumes.
+if (!OperatingSystem.IsWindows())
+{
+    services.AddSingleton(_ => new DesktopStandIn(builder.Configuration["DesktopFile"] ?? Path.Combine(configuration.DataPath, "desktop.json")));
+    services.AddSingleton<IWindowManagementService>(provider => provider.GetRequiredService<DesktopStandIn>());
+    services.AddSingleton<IFocusWindowEventsService>(provider => provider.GetRequiredService<DesktopStandIn>());
+    services.AddSingleton<IProcessManagementService, ProcessManagementStandIn>();
+    services.AddSingleton<IWindowsUtilityService, WindowsUtilityStandIn>();
+    services.AddSingleton<IVolumeManagementService, VolumeManagementStandIn>();
+}
+services.AddSingleton<IAppxInstallLocationService, AppxInstallLocationService>();
+services.AddSingleton<IAppxVolumePathResolver, AppxVolumePathResolver>();
+services.AddSingleton<IAppWindowParserService, AppWindowParserService>();
+services.AddSingleton<IForegroundAppDetectionService, ForegroundAppDetectionService>();
 
 // Sub-apps and their local servers (old GG, engine), reached by name at the addresses OldGGAddress and EngineAddress.
 services.AddSingleton<IHttpClientRepository>(_ =>
@@ -151,6 +176,7 @@ using (var context = (DbContext)(object)provider.GetRequiredService<IDbContextFa
 // The services that listen to the event bus from their constructors.
 provider.GetRequiredService<IAppsTrayService>();
 provider.GetRequiredService<IPinnableTabService>();
+provider.GetRequiredService<IForegroundAppDetectionService>();
 
 // Sub-apps: the services that listen from their constructors or once initialized; the loadout overlays are registered
 // with old GG each time it is ready; the auto-start sub-apps start once this server listens, since they connect to it.
@@ -170,6 +196,7 @@ provider.GetRequiredService<IOldGGStateProvider>().OldGGRunningStateChanged += (
     }
 };
 app.Lifetime.ApplicationStarted.Register(() => provider.GetRequiredService<SubAppsService>().StartAutoStartSubApps(options.OldGGArgs));
+app.Lifetime.ApplicationStopping.Register(provider.GetRequiredService<SubAppsService>().Dispose);
 
 // Loadouts: the Desktop profile and the first deploy, then the foreground-app and device-connected events.
 provider.GetRequiredService<ILoadoutsService>().Initialize();
@@ -177,6 +204,8 @@ provider.GetRequiredService<ILoadoutsAppDetectionService>().Initialize();
 provider.GetRequiredService<IDeviceConnectionService>().RegisterDeviceConnectedEvent();
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
+// The onboard profiles service listens to the module loader from its constructor.
+provider.GetRequiredService<IOnboardProfilesService>();
 await deviceService.SyncDeviceCatalogFromManifest();
 provider.GetRequiredService<IIOLib>().Initialize(new DeviceFilterParams { IncludeAllSteelSeriesDevices = true });
 await provider.GetRequiredService<IDeviceModuleLoader>().Initialize();

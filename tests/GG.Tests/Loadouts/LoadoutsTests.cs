@@ -62,7 +62,7 @@ public class LoadoutsTests : IDisposable
         loadouts.UpdateShortcutMapping(2, loadouts.AddNewCustomLoadout("Racing", "racing"));
         loadouts.UpdateShortcutMapping(1, loadouts.AddNewCustomLoadout("Work", "work"));
         await _host.OldGGOverlays("quickset");
-        var frontend = await _host.Connect("frontend");
+        using var frontend = await _host.Connect("frontend");
 
         // The user presses shortcut 72 (slot 4, unmapped: nothing changes), then 70 (slot 2) in old GG.
         (await _host.OldGG.PostAsync("/keyboardShortcuts/72/press", null)).EnsureSuccessStatusCode();
@@ -77,7 +77,7 @@ public class LoadoutsTests : IDisposable
             overlay.GetProperty("lastShown").GetProperty("content").GetString()));
 
         // A sub-app action for slot 5 (unmapped), then for slot 1.
-        var service = await _host.Connect("service");
+        using var service = await _host.Connect("service");
         foreach (var id in new[] { LoadoutsConstants.SubAppActionIdShortcut5, LoadoutsConstants.SubAppActionIdShortcut1 })
             await service.Send("EVENT_SUB_APP_ACTIONS_DATA_CHANGED", new { subAppName = "oldGG", actionName = "loadoutShortcut", id, value = true });
 
@@ -92,8 +92,8 @@ public class LoadoutsTests : IDisposable
         var loadouts = EnableProfiles();
         loadouts.AddNewGameLoadout("game-1", "Example Game");
         await _host.OldGGOverlays("quickset");
-        var service = await _host.Connect("service");
-        var frontend = await _host.Connect("frontend");
+        using var service = await _host.Connect("service");
+        using var frontend = await _host.Connect("frontend");
         await service.Send("EVENT_APPLICATIONS_SCANNED", new
         {
             applications = new[] { new { unique_identifier = "game-1", name = "Example Game", directory = "/games/example/", exe_path = "/games/example/game.exe" } }
@@ -115,8 +115,13 @@ public class LoadoutsTests : IDisposable
         Assert.Equal(("Example Game", true, false), Summary(await Foreground("/games/example/game.exe")));
 
         // The game played today is tracked once.
-        var tracked = await _host.OldGG.GetFromJsonAsync<JsonElement>("/analytics/track");
-        var played = Assert.Single(tracked.EnumerateArray(), e => e.GetProperty("event").GetString() == "Game Played Today");
+        static bool GamePlayed(JsonElement e) => e.GetProperty("event").GetString() == "Game Played Today";
+        var tracked = await SubAppsHost.Eventually(async () =>
+        {
+            var events = await _host.OldGG.GetFromJsonAsync<JsonElement>("/analytics/track");
+            return events.EnumerateArray().Any(GamePlayed) ? events : (JsonElement?)null;
+        });
+        var played = Assert.Single(tracked.EnumerateArray(), GamePlayed);
         Assert.Equal("game-1", played.GetProperty("properties").GetProperty("game_unique_id").GetString());
 
         // Auto-deploy off: only the app changes.
@@ -133,8 +138,10 @@ public class LoadoutsTests : IDisposable
         // A device's engine config, kept in the cache until there is a Desktop profile.
         loadouts.AddConfigToActiveLoadout(new LoadoutsConfig { ConfigType = "engine", ConfigMetadata = "366", ConfigId = "config-1" }, true);
         Assert.Null(loadouts.GetDefaultLoadout());
-        var frontend = await _host.Connect("frontend");
-        var service = await _host.Connect("service");
+        using var frontend = await _host.Connect("frontend");
+        using var service = await _host.Connect("service");
+
+        await SubAppsHost.Eventually(async () => (await _host.Engine.GetAsync("/v1/loadouts/none/configs")).IsSuccessStatusCode ? true : (bool?)null);
 
         await service.Send("deviceConnected", new { id = 366 });
 

@@ -47,7 +47,7 @@ public sealed class SubAppsHost : IDisposable
             .UseSetting("DataPath", Path.Combine(_folder, "data"))
             .UseSetting("urls", $"http://127.0.0.1:{_port}")
             .UseSetting("OldGGAddress", oldGG)
-            .UseSetting("EngineAddress", engine).UseSetting("shutdownTimeoutSeconds", "1")
+            .UseSetting("EngineAddress", engine)
             .UseSetting("OldGGArgs:0", "--urls=" + oldGG)
             .UseSetting("OldGGArgs:1", $"--gg=ws://127.0.0.1:{_port}/ws?group=service"));
         _factory.UseKestrel();
