@@ -4,20 +4,26 @@ using EntityFramework.DbContextScope.Interfaces;
 using GG.API.Json;
 using GG.Database;
 using GG.Interop.Services.ProcessManagement;
+using GG.Interop.Services.Version;
 using GG.Interop.Services.VolumeManagement;
 using GG.Interop.Services.WindowEvents;
 using GG.Interop.Services.WindowManagement;
 using GG.Interop.Services.WindowsUtility;
+using GG.Interop.Services.WinVerify;
 using GG.Models.ApplicationConfiguration;
+using GG.Services.AppID;
 using GG.Services.ApplicationConfiguration;
 using GG.Services;
 using GG.Services.AimTools.PerformanceCoach;
 using GG.Services.Analytics;
 using GG.Services.AppKeyStore;
 using GG.Services.AppScanner;
+using GG.Services.AppUpdate;
+using GG.Services.AppUpdate.WindowsService;
 using GG.Services.ApplicationSettings;
 using GG.Services.AppsTray;
 using GG.Services.AppWindowParser;
+using GG.Services.Certificate;
 using GG.Services.Configurations;
 using GG.Services.ContentViewHistory;
 using GG.Services.CoreProps;
@@ -35,6 +41,7 @@ using GG.Services.HttpClients;
 using GG.Services.KeyboardShortcuts;
 using GG.Services.Loadouts;
 using GG.Services.Locales;
+using GG.Services.OSInfo;
 using GG.Services.OnboardProfiles;
 using GG.Services.OverlayNotification;
 using GG.Services.PinnableTab;
@@ -42,7 +49,9 @@ using GG.Services.Socket;
 using GG.Services.Socket.Adapters;
 using GG.Services.Socket.Server;
 using GG.Services.SubApps;
+using GG.Services.Taskbar;
 using GG.Services.Users;
+using GG.Services.Utilities;
 using HidDevice;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -159,6 +168,26 @@ services.AddSingleton<ILoadoutsOverlayService, LoadoutsOverlayService>();
 services.AddSingleton<IAppScannerService, AppScannerService>();
 services.AddSingleton<IPerformanceCoachService, PerformanceCoachService>();
 
+// App update: the update server at UpdateServerAddress; off Windows, over the tray, OS version and signature check
+// stand-ins, and the sc.exe stand-in found under SYSTEMROOT.
+if (!OperatingSystem.IsWindows())
+{
+    services.AddSingleton<ITaskbarService, TaskbarStandIn>();
+    services.AddSingleton<IWindowsVersion, WindowsVersionStandIn>();
+    services.AddSingleton<IWinVerifyService, WinVerifyStandIn>();
+}
+services.AddSingleton<IAppIDService, AppIDService>();
+services.AddSingleton<IRemoteHttpClient, RemoteHttpClient>();
+services.AddSingleton<IRuntimeInformationProvider, RuntimeInformationProvider>();
+services.AddSingleton<IOSInfoService, OSInfoService>();
+services.AddSingleton<IAppUpdateMetadataRepository, AppUpdateMetadataRepository>();
+services.AddSingleton<IUpdateDownloadService, UpdateDownloadService>();
+services.AddSingleton<IVerifySignatureService, VerifySignatureService>();
+services.AddSingleton<ITaskbarNotificationClickService, TaskbarNotificationClickService>();
+services.AddSingleton<IInjectableProcess, InjectableProcess>();
+services.AddSingleton<IWindowsServiceLauncher, WindowsServiceLauncher>();
+services.AddSingleton<IAppUpdateService, AppUpdateService>();
+
 // Loadouts (QuickSet profiles), driven by the start and by the event bus.
 services.AddSingleton<ILoadoutsRepository, LoadoutsRepository>();
 services.AddSingleton<ILoadoutsService, LoadoutsService>();
@@ -209,6 +238,10 @@ provider.GetRequiredService<IOnboardProfilesService>();
 await deviceService.SyncDeviceCatalogFromManifest();
 provider.GetRequiredService<IIOLib>().Initialize(new DeviceFilterParams { IncludeAllSteelSeriesDevices = true });
 await provider.GetRequiredService<IDeviceModuleLoader>().Initialize();
+
+// App update: tray clicks retry or install; the first check runs in the background.
+using var appUpdateTaskbarClickHandler = ActivatorUtilities.CreateInstance<AppUpdateTaskbarClickHandler>(provider);
+_ = Task.Run(() => provider.GetRequiredService<IAppUpdateService>().DownloadAndValidateUpdate());
 
 // Other apps find this server through coreProps.json.
 app.Lifetime.ApplicationStarted.Register(() =>

@@ -72,4 +72,6 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
     public bool EnableDeviceSupport => _options.EnableDeviceSupport;
 
     public bool EnableQuickSetSupport => _options.EnableQuickSetSupport;
+
+    public string? UpdateServerAddress => _options.UpdateServerAddress;
 }
