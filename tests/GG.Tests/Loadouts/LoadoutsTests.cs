@@ -39,7 +39,7 @@ public class LoadoutsTests : IDisposable
     /// <summary>
     /// The next profile or app change that matches, skipping the others (such as old GG's ready re-send).
     /// </summary>
-    internal static async Task<JsonElement> ReceiveChange(WebSocket socket, Func<JsonElement, bool> match)
+    private static async Task<JsonElement> ReceiveChange(WebSocket socket, Func<JsonElement, bool> match)
     {
         while (true)
         {
