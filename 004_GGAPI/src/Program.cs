@@ -31,6 +31,7 @@ using GG.Services.DeviceModuleLoader;
 using GG.Services.DeviceModuleLoader.DeviceModuleDefaultSettingsService;
 using GG.Services.DeviceModuleLoader.ModuleAcquisitionService;
 using GG.Services.DeviceModuleLoader.ModuleInformationService;
+using GG.Services.DeviceConnection;
 using GG.Services.Devices;
 using GG.Services.EventManager;
 using GG.Services.ForegroundAppDetection;
@@ -187,6 +188,12 @@ services.AddSingleton<IInjectableProcess, InjectableProcess>();
 services.AddSingleton<IWindowsServiceLauncher, WindowsServiceLauncher>();
 services.AddSingleton<IAppUpdateService, AppUpdateService>();
 
+// Loadouts (QuickSet profiles), driven by the start and by the event bus.
+services.AddSingleton<ILoadoutsRepository, LoadoutsRepository>();
+services.AddSingleton<ILoadoutsService, LoadoutsService>();
+services.AddSingleton<ILoadoutsAppDetectionService, LoadoutsAppDetectionService>();
+services.AddSingleton<IDeviceConnectionService, DeviceConnectionService>();
+
 var app = builder.Build();
 var provider = app.Services;
 
@@ -219,6 +226,11 @@ provider.GetRequiredService<IOldGGStateProvider>().OldGGRunningStateChanged += (
 };
 app.Lifetime.ApplicationStarted.Register(() => provider.GetRequiredService<SubAppsService>().StartAutoStartSubApps(options.OldGGArgs));
 app.Lifetime.ApplicationStopping.Register(provider.GetRequiredService<SubAppsService>().Dispose);
+
+// Loadouts: the Desktop profile and the first deploy, then the foreground-app and device-connected events.
+provider.GetRequiredService<ILoadoutsService>().Initialize();
+provider.GetRequiredService<ILoadoutsAppDetectionService>().Initialize();
+provider.GetRequiredService<IDeviceConnectionService>().RegisterDeviceConnectedEvent();
 
 var deviceService = provider.GetRequiredService<IDeviceService>();
 // The onboard profiles service listens to the module loader from its constructor.

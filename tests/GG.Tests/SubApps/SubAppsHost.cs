@@ -25,6 +25,7 @@ public sealed class SubAppsHost : IDisposable
     public string InstallPath { get; }
     public string LogsPath => Path.Combine(_folder, "data", "logs");
     public HttpClient OldGG { get; }
+    public HttpClient Engine { get; }
 
     public SubAppsHost()
     {
@@ -53,6 +54,7 @@ public sealed class SubAppsHost : IDisposable
         _factory.StartServer();
         _engine = Process.Start(Path.Combine(InstallPath, "engine.exe"), ["--urls", engine])!;
         OldGG = new HttpClient { BaseAddress = new Uri(oldGG) };
+        Engine = new HttpClient { BaseAddress = new Uri(engine) };
     }
 
     public T Get<T>() where T : notnull => _factory.Services.GetRequiredService<T>();
