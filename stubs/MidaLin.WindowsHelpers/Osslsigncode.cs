@@ -1,5 +1,5 @@
-// Part of the Linux stand-in for MidaLin.Verification.WindowsHelpers (crypt32, wintrust):
-// runs Debian's osslsigncode, which reads and checks a file's embedded Authenticode signature.
+// Part of the Linux stand-in for MidaLin.Verification.WindowsHelpers (crypt32, wintrust), and of GG.Interop's
+// WinVerifyTrust stand-in: runs Debian's osslsigncode, which reads and checks a file's embedded Authenticode signature.
 using System;
 using System.Diagnostics;
 using System.IO;
