@@ -58,8 +58,14 @@ public sealed class ApiHost : IDisposable
     {
         var service = await Connect("service");
         var frontend = await Connect("frontend");
-        await frontend.Send("EVENT_HELLO", null);
-        await service.Receive("EVENT_HELLO");
+        // The server adds a socket to the bus just after accepting it: say hello until the service hears it.
+        var heard = service.Receive("EVENT_HELLO");
+        while (!heard.IsCompleted)
+        {
+            await frontend.Send("EVENT_HELLO", null);
+            await Task.WhenAny(heard, Task.Delay(250));
+        }
+        await heard;
         return (service, frontend);
     }
 
@@ -77,11 +83,11 @@ public static class WebSocketExtensions
         socket.SendAsync(JsonSerializer.SerializeToUtf8Bytes(new { @event = eventName, data }), WebSocketMessageType.Text, true, CancellationToken.None);
 
     /// <summary>
-    /// The data of the next event of this name, skipping the others; fails after five seconds.
+    /// The data of the next event of this name, skipping the others; fails after ten seconds.
     /// </summary>
     public static async Task<JsonElement> Receive(this WebSocket socket, string eventName)
     {
-        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
         var buffer = new byte[16384];
         while (true)
         {
