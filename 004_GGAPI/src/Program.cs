@@ -3,7 +3,9 @@ using EntityFramework.DbContextScope;
 using EntityFramework.DbContextScope.Interfaces;
 using GG.API.Json;
 using GG.Database;
+using GG.Interop.Services.Crypto;
 using GG.Interop.Services.ProcessManagement;
+using GG.Interop.Services.Symlink;
 using GG.Interop.Services.Version;
 using GG.Interop.Services.VolumeManagement;
 using GG.Interop.Services.WindowEvents;
@@ -168,13 +170,15 @@ services.AddSingleton<ILoadoutsOverlayService, LoadoutsOverlayService>();
 services.AddSingleton<IAppScannerService, AppScannerService>();
 services.AddSingleton<IPerformanceCoachService, PerformanceCoachService>();
 
-// App update: the update server at UpdateServerAddress; off Windows, over the tray, OS version and signature check
-// stand-ins, and the sc.exe stand-in found under SYSTEMROOT.
+// App update and the sub-apps' start: the update server at UpdateServerAddress; off Windows, over the tray, OS version,
+// signature, signer and symlink check stand-ins, and the sc.exe stand-in found under SYSTEMROOT.
 if (!OperatingSystem.IsWindows())
 {
     services.AddSingleton<ITaskbarService, TaskbarStandIn>();
     services.AddSingleton<IWindowsVersion, WindowsVersionStandIn>();
     services.AddSingleton<IWinVerifyService, WinVerifyStandIn>();
+    services.AddSingleton<ICryptoService, CryptoStandIn>();
+    services.AddSingleton<ISymlinkCheckService, SymlinkCheckStandIn>();
 }
 services.AddSingleton<IAppIDService, AppIDService>();
 services.AddSingleton<IRemoteHttpClient, RemoteHttpClient>();
@@ -183,6 +187,8 @@ services.AddSingleton<IOSInfoService, OSInfoService>();
 services.AddSingleton<IAppUpdateMetadataRepository, AppUpdateMetadataRepository>();
 services.AddSingleton<IUpdateDownloadService, UpdateDownloadService>();
 services.AddSingleton<IVerifySignatureService, VerifySignatureService>();
+services.AddSingleton<ICertificateInfoService, CertificateInfoService>();
+services.AddSingleton<ICertificateVerificationService, CertificateVerificationService>();
 services.AddSingleton<ITaskbarNotificationClickService, TaskbarNotificationClickService>();
 services.AddSingleton<IInjectableProcess, InjectableProcess>();
 services.AddSingleton<IWindowsServiceLauncher, WindowsServiceLauncher>();

@@ -61,7 +61,7 @@ namespace MidaLin.Verification.WindowsHelpers
 			return true;
 		}
 
-		private static string ReadLink(string path)
+		internal static string ReadLink(string path)
 		{
 			var buffer = new byte[4096];
 			var length = readlink(path, buffer, buffer.Length);

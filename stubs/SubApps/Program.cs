@@ -21,7 +21,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
-var role = Path.GetFileNameWithoutExtension(Environment.ProcessPath);
+var role = Path.GetFileNameWithoutExtension(Environment.GetCommandLineArgs()[0]);
 if (role != "oldGG" && role != "engine")
 {
     Console.WriteLine($"{role} {string.Join(' ', args)}");

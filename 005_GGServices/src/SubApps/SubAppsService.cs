@@ -2,8 +2,10 @@ using System.Diagnostics;
 using EntityFramework.DbContextScope.Interfaces;
 using GG.Database;
 using GG.Database.Entities;
+using GG.Models.Certificate;
 using GG.Models.WebSocket.Events;
 using GG.Services.ApplicationConfiguration;
+using GG.Services.Certificate;
 using GG.Services.EventManager;
 using GG.Services.Socket.Server;
 using GG.Services.Utilities;
@@ -12,7 +14,8 @@ using SteelSeries.GG.Logging;
 namespace GG.Services.SubApps;
 
 /// <summary>
-/// Runs the sub-apps of the sub_apps table as processes: `<InstallPath>/<executable_name>` with the given arguments.
+/// Runs the sub-apps of the sub_apps table as processes: `<InstallPath>/<executable_name>` with the given arguments,
+/// started only once its first-party signature is verified (off Windows, through the .NET host: `dotnet <file> <args>`).
 /// Old GG counts as running once its process has started and it has sent its sub-app-ready event, until its process
 /// exits.
 /// </summary>
@@ -21,6 +24,7 @@ public class SubAppsService : ISubAppsService, IOldGGStateProvider, IDisposable
     private readonly IDbContextScopeFactory _dbContextScopeFactory;
     private readonly IApplicationConfigurationService _applicationConfigurationService;
     private readonly IEventManagerService _eventManagerService;
+    private readonly ICertificateVerificationService _certificateVerificationService;
     private readonly ILogger _logger;
     private readonly Dictionary<string, Process> _processes = new();
     private readonly Lock _processesLock = new();
@@ -31,11 +35,13 @@ public class SubAppsService : ISubAppsService, IOldGGStateProvider, IDisposable
         IDbContextScopeFactory dbContextScopeFactory,
         IApplicationConfigurationService applicationConfigurationService,
         IEventManagerService eventManagerService,
+        ICertificateVerificationService certificateVerificationService,
         ILogger logger)
     {
         _dbContextScopeFactory = dbContextScopeFactory ?? throw new ArgumentNullException(nameof(dbContextScopeFactory));
         _applicationConfigurationService = applicationConfigurationService ?? throw new ArgumentNullException(nameof(applicationConfigurationService));
         _eventManagerService = eventManagerService ?? throw new ArgumentNullException(nameof(eventManagerService));
+        _certificateVerificationService = certificateVerificationService ?? throw new ArgumentNullException(nameof(certificateVerificationService));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
 
         _eventManagerService.MessageSent += HandleMessageSentEvent;
@@ -81,7 +87,8 @@ public class SubAppsService : ISubAppsService, IOldGGStateProvider, IDisposable
     }
 
     /// <summary>
-    /// Marks the sub-app enabled and starts its process unless it already runs.
+    /// Marks the sub-app enabled and starts its process unless it already runs; a sub-app whose file is missing or not
+    /// first-party signed is not started, and the status is logged.
     /// </summary>
     public void EnableSubApp(string subAppName, string[] args)
     {
@@ -94,14 +101,20 @@ public class SubAppsService : ISubAppsService, IOldGGStateProvider, IDisposable
                 return;
             }
 
-            var startInfo = new ProcessStartInfo(Path.Combine(_applicationConfigurationService.InstallPath, subApp.ExecutableName), args)
+            var path = Path.Combine(_applicationConfigurationService.InstallPath, subApp.ExecutableName);
+            var startInfo = new ProcessStartInfo(OperatingSystem.IsWindows() ? path : "dotnet", OperatingSystem.IsWindows() ? args : [path, .. args])
             {
                 UseShellExecute = false,
                 WorkingDirectory = _applicationConfigurationService.InstallPath
             };
             var process = new Process { StartInfo = startInfo, EnableRaisingEvents = true };
             process.Exited += (_, _) => OnSubAppExited(subAppName, process);
-            process.Start();
+            var status = _certificateVerificationService.VerifyExistenceAndCertificateAndExecuteProcess(path, AllowedThirdPartyCertificate.None, new ProcessAdapter(process));
+            if (status != VerificationStatus.Success)
+            {
+                _logger.Error($"sub-app {subAppName} not started: {status}");
+                return;
+            }
             _processes[subAppName] = process;
             _logger.Information($"sub-app {subAppName} started, pid {process.Id}");
         }

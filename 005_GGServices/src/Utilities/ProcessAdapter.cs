@@ -3,10 +3,17 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace GG.Services.Utilities;
 
+/// <summary>
+/// A new process, or the given one, seen as an IProcess.
+/// </summary>
 [ExcludeFromCodeCoverage]
-public class ProcessAdapter : IProcess
+public class ProcessAdapter(Process process) : IProcess
 {
-    private readonly Process _process = new();
+    private readonly Process _process = process;
+
+    public ProcessAdapter() : this(new Process())
+    {
+    }
 
     public ProcessStartInfo StartInfo
     {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Net.WebSockets;
 using System.Reflection;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using GG.Tests.Api;
 
@@ -26,7 +25,6 @@ public sealed class AppUpdateTests : IDisposable
     private string Updates => Path.Combine(Data, "updates");
     private string MidaLin => Path.Combine(_folder, "midalin");
     private string Release => Path.Combine(_folder, "release.json");
-    private string Trusted => Path.Combine(_folder, "trusted.pem");
     private string Installer => Path.Combine(_folder, "SteelSeriesGG99.exe");
 
     public AppUpdateTests()
@@ -169,7 +167,6 @@ public sealed class AppUpdateTests : IDisposable
         var info = new ProcessStartInfo("dotnet", [dll, .. args]) { RedirectStandardOutput = true, RedirectStandardInput = true };
         info.Environment["SYSTEMROOT"] = Setting("ServiceManagerDir");
         info.Environment["MIDALIN_DIR"] = MidaLin;
-        info.Environment["SSL_CERT_FILE"] = Trusted;
         var run = new Run { Process = new Process { StartInfo = info } };
         run.Process.OutputDataReceived += (_, e) =>
         {
@@ -206,26 +203,7 @@ public sealed class AppUpdateTests : IDisposable
         typeof(AppUpdateTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == key).Value!;
 
     /// <summary>
-    /// Writes the updater stand-in to path, signed by the test's self-signed code-signing certificate, which is trusted
-    /// and has a name the update service proxy accepts.
+    /// Writes the updater stand-in to path, signed by a certificate whose name the update service proxy accepts.
     /// </summary>
-    private void Sign(string path)
-    {
-        var name = Path.Combine(_folder, "signer");
-        if (!File.Exists(Trusted))
-        {
-            using var key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=SteelSeries ApS, C=DK", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension([new Oid("1.3.6.1.5.5.7.3.3")], false));
-            using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
-            File.WriteAllText(name + ".key", key.ExportPkcs8PrivateKeyPem());
-            File.WriteAllText(Trusted, certificate.ExportCertificatePem());
-        }
-        File.Delete(path);
-        using var osslsigncode = Process.Start(new ProcessStartInfo("osslsigncode",
-            ["sign", "-certs", Trusted, "-key", name + ".key", "-in", Setting("UpdaterExe"), "-out", path]) { RedirectStandardOutput = true })!;
-        osslsigncode.StandardOutput.ReadToEnd();
-        osslsigncode.WaitForExit();
-        Assert.Equal(0, osslsigncode.ExitCode);
-    }
+    private static void Sign(string path) => CodeSigning.Sign(Setting("UpdaterExe"), path);
 }

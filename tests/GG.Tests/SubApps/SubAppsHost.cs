@@ -11,9 +11,9 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GG.Tests.SubApps;
 
 /// <summary>
-/// The main program on a loopback port with the sub-app stand-ins (stubs/SubApps) in its install folder: it starts old
-/// GG itself, which connects back to it; the engine stand-in is started here. A scanned-games file for old GG, and the
-/// localization template of the install folder.
+/// The main program on a loopback port with the sub-app stand-ins (stubs/SubApps) in its install folder, signed as first
+/// party: it starts old GG itself, which connects back to it; the engine stand-in is started here. A scanned-games file
+/// for old GG, and the localization template of the install folder.
 /// </summary>
 public sealed class SubAppsHost : IDisposable
 {
@@ -22,8 +22,9 @@ public sealed class SubAppsHost : IDisposable
     private readonly Process _engine;
     private readonly int _port = FreePort();
 
+    public string StandIns { get; }
     public string InstallPath { get; }
-    public string LogsPath => Path.Combine(_folder, "data", "logs");
+    private string LogsPath => Path.Combine(_folder, "data", "logs");
     public HttpClient OldGG { get; }
     public HttpClient Engine { get; }
 
@@ -31,9 +32,12 @@ public sealed class SubAppsHost : IDisposable
     {
         InstallPath = Directory.CreateDirectory(Path.Combine(_folder, "install")).FullName;
         var built = new DirectoryInfo(AppContext.BaseDirectory);
-        var standIns = Path.Combine(built.FullName, "../../../../../stubs/SubApps/bin", built.Parent!.Name, "net10.0");
-        foreach (var file in new[] { "SubApps.dll", "SubApps.deps.json", "SubApps.runtimeconfig.json", "oldGG.exe", "engine.exe", "TelnoTix.Launcher.exe" })
-            File.Copy(Path.Combine(standIns, file), Path.Combine(InstallPath, file));
+        StandIns = Path.Combine(built.FullName, "../../../../../stubs/SubApps/bin", built.Parent!.Name, "net10.0");
+        foreach (var role in new[] { "oldGG", "engine", "TelnoTix.Launcher" })
+        {
+            CodeSigning.Sign(Path.Combine(StandIns, role + ".exe"), Path.Combine(InstallPath, role + ".exe"));
+            File.Copy(Path.Combine(StandIns, role + ".runtimeconfig.json"), Path.Combine(InstallPath, role + ".runtimeconfig.json"));
+        }
         Directory.CreateDirectory(Path.Combine(InstallPath, "localization"));
         File.Copy(Path.Combine(AppContext.BaseDirectory, "install/localization/en_US.json"), Path.Combine(InstallPath, "localization/en_US.json"));
         File.WriteAllText(Path.Combine(InstallPath, "device-modules.json"), """{"manifestVersion":"1","modules":[]}""");
@@ -52,9 +56,15 @@ public sealed class SubAppsHost : IDisposable
             .UseSetting("OldGGArgs:1", $"--gg=ws://127.0.0.1:{_port}/ws?group=service"));
         _factory.UseKestrel();
         _factory.StartServer();
-        _engine = Process.Start(Path.Combine(InstallPath, "engine.exe"), ["--urls", engine])!;
+        _engine = Process.Start("dotnet", [Path.Combine(InstallPath, "engine.exe"), "--urls", engine])!;
         OldGG = new HttpClient { BaseAddress = new Uri(oldGG) };
         Engine = new HttpClient { BaseAddress = new Uri(engine) };
+    }
+
+    public string ReadLog()
+    {
+        using var reader = new StreamReader(new FileStream(Directory.GetFiles(LogsPath).Single(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+        return reader.ReadToEnd();
     }
 
     public T Get<T>() where T : notnull => _factory.Services.GetRequiredService<T>();

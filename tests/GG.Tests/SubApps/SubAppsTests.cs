@@ -1,6 +1,6 @@
-using System.ComponentModel;
 using System.Net.Http.Json;
 using GG.Models.AimTools.PerformanceCoach;
+using GG.Models.Certificate;
 using GG.Models.InputLib;
 using GG.Services.AimTools.PerformanceCoach;
 using GG.Services.AppScanner;
@@ -40,9 +40,7 @@ public class SubAppsTests : IDisposable
         _host.Get<ISubAppsService>().DisableSubApp("oldGG");
         await SubAppsHost.Eventually(() => Task.FromResult(_host.Get<ISubAppsService>().IsSubAppRunning("oldGG") ? (bool?)null : true));
         await _host.Get<ILoadoutsOverlayService>().ShowLoadoutDeployedOverlay("Racing", "shortcut");
-        var log = Directory.GetFiles(_host.LogsPath).Single();
-        using var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-        Assert.Contains("quickset: Could not show overlay ggLoadoutShortcutDeployed: Old GG is not running or unreachable.", reader.ReadToEnd());
+        Assert.Contains("quickset: Could not show overlay ggLoadoutShortcutDeployed: Old GG is not running or unreachable.", _host.ReadLog());
     }
 
     [Fact]
@@ -128,9 +126,18 @@ public class SubAppsTests : IDisposable
         Assert.False(subApps.IsSubAppRunning("performanceCoach"));
         Assert.False(subApps.GetSubApp("performanceCoach").IsEnabled);
 
-        // An unknown sub-app, and one whose program is not installed.
+        // An unknown sub-app; one whose program is not installed, unsigned or signed by another company is not started.
         Assert.Throws<KeyNotFoundException>(() => subApps.EnableSubApp("unknown", []));
-        Assert.Throws<Win32Exception>(() => subApps.EnableSubApp("moments", []));
-        Assert.False(subApps.IsSubAppRunning("moments"));
+        subApps.EnableSubApp("moments", []);
+        var launcher = Path.Combine(_host.InstallPath, "TelnoTix.Launcher.exe");
+        File.Copy(Path.Combine(_host.StandIns, "TelnoTix.Launcher.exe"), launcher, true);
+        subApps.EnableSubApp("performanceCoach", []);
+        CodeSigning.Sign(Path.Combine(_host.StandIns, "TelnoTix.Launcher.exe"), launcher, "CN=Other Company, C=DK");
+        subApps.EnableSubApp("performanceCoach", []);
+        Assert.False(subApps.IsSubAppRunning("moments") || subApps.IsSubAppRunning("performanceCoach"));
+        var log = _host.ReadLog();
+        Assert.Contains($"sub-app moments not started: {VerificationStatus.NotFound}", log);
+        Assert.Contains($"sub-app performanceCoach not started: {VerificationStatus.Error}", log);
+        Assert.Contains($"sub-app performanceCoach not started: {VerificationStatus.CertificateNotTrusted}", log);
     }
 }
