@@ -46,7 +46,7 @@ namespace GG.Services.AppUpdate
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             // Only the Prod environment talks to the production endpoint; every other environment
             // goes to staging.
-            _baseUpdateCheckUrl = _applicationConfigurationService.Environment == Models.ApplicationConfiguration.Env.Prod ? s_prodAppUpdateCheckUrl : s_stagingAppUpdateCheckUrl;
+            _baseUpdateCheckUrl = _applicationConfigurationService.Environment == Models.ApplicationConfiguration.Env.Production ? s_prodAppUpdateCheckUrl : s_stagingAppUpdateCheckUrl;
             // A configured server address keeps the check's path.
             if (!string.IsNullOrEmpty(_applicationConfigurationService.UpdateServerAddress))
             {

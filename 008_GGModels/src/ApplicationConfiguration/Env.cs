@@ -13,7 +13,4 @@ public enum Env
 
     [Attributes.StringValue( "staging" )]
     Staging,
-
-    [Attributes.StringValue( "production" )]
-    Prod = Production,
 }
