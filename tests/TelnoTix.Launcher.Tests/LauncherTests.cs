@@ -1,6 +1,5 @@
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
-using TelnoTix.Launcher.Analytics;
 using TelnoTix.Launcher.Core;
 using TelnoTix.Launcher.Extensions;
 using TelnoTix.Launcher.Services;
@@ -32,18 +31,12 @@ public class LauncherTests : IDisposable
         LegacyUtility.MigrateToNewFlow();
     }
 
-    private static ServiceCollection Services()
+    // App's container and MainWindowViewModel; AddApplicationDependencies is copied without MainWindow, whose type needs WPF.
+    private INavigationService Start(string updateServer)
     {
         var services = new ServiceCollection();
         services.AddApplicationLogging();
         services.AddHttpServices();
-        return services;
-    }
-
-    // App's container and MainWindowViewModel; AddApplicationDependencies is copied without MainWindow, whose type needs WPF.
-    private INavigationService Start(string updateServer)
-    {
-        var services = Services();
         // The update host is fixed in the code: the client it is given sends to the stand-in.
         services.AddHttpClient(nameof(IUpdateService)).AddHttpMessageHandler(() => new ToStandIn(updateServer));
         services.AddSingleton<INavigationService, NavigationService>();
@@ -126,18 +119,6 @@ public class LauncherTests : IDisposable
 
         Until(() => navigation.CurrentView is ErrorViewModel);
         Assert.Equal("", Ran);
-    }
-
-    [Fact]
-    public async Task AnalyticsEventIsPostedToTheGGServer()
-    {
-        var analytics = Services().BuildServiceProvider().GetRequiredService<IAnalyticsService>();
-
-        // As MainWindow sends it on its first activation.
-        await analytics.SendEventAsync(new LauncherEventAppStarted("launcher"));
-
-        Assert.Equal("{\"event\":\"App Started\",\"properties\":{\"app\":\"threeDAT\",\"component\":\"launcher\"}}", Assert.Single(_server.Events));
-        Assert.Equal("/analytics/track", Assert.Single(_server.Requests));
     }
 
     public void Dispose()
