@@ -106,8 +106,12 @@ public class LauncherTests : IDisposable
     [InlineData("server down")]
     [InlineData("broken zip")]
     [InlineData("missing executable")]
+    [InlineData("unsigned in Production")]
     public void FailingStepShowsTheErrorView(string failure)
     {
+        // Production alone checks the installed app's signature; the app in the zip is not signed.
+        if (failure == "unsigned in Production")
+            Environment.SetEnvironmentVariable("ENVIRONMENT", "Production");
         _server.Items.Add(("main", "1.2.3", "", "game.sh", failure switch
         {
             "broken zip" => "not a zip"u8.ToArray(),
