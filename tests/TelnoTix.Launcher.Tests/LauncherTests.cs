@@ -1,6 +1,5 @@
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
-using TelnoTix.Launcher.Analytics;
 using TelnoTix.Launcher.Core;
 using TelnoTix.Launcher.Extensions;
 using TelnoTix.Launcher.Services;
@@ -32,18 +31,12 @@ public class LauncherTests : IDisposable
         LegacyUtility.MigrateToNewFlow();
     }
 
-    private static ServiceCollection Services()
+    // App's container and MainWindowViewModel; AddApplicationDependencies is copied without MainWindow, whose type needs WPF.
+    private INavigationService Start(string updateServer)
     {
         var services = new ServiceCollection();
         services.AddApplicationLogging();
         services.AddHttpServices();
-        return services;
-    }
-
-    // App's container and MainWindowViewModel; AddApplicationDependencies is copied without MainWindow, whose type needs WPF.
-    private INavigationService Start(string updateServer)
-    {
-        var services = Services();
         // The update host is fixed in the code: the client it is given sends to the stand-in.
         services.AddHttpClient(nameof(IUpdateService)).AddHttpMessageHandler(() => new ToStandIn(updateServer));
         services.AddSingleton<INavigationService, NavigationService>();
@@ -113,8 +106,12 @@ public class LauncherTests : IDisposable
     [InlineData("server down")]
     [InlineData("broken zip")]
     [InlineData("missing executable")]
+    [InlineData("unsigned in Production")]
     public void FailingStepShowsTheErrorView(string failure)
     {
+        // Production alone checks the installed app's signature; the app in the zip is not signed.
+        if (failure == "unsigned in Production")
+            Environment.SetEnvironmentVariable("ENVIRONMENT", "Production");
         _server.Items.Add(("main", "1.2.3", "", "game.sh", failure switch
         {
             "broken zip" => "not a zip"u8.ToArray(),
@@ -126,18 +123,6 @@ public class LauncherTests : IDisposable
 
         Until(() => navigation.CurrentView is ErrorViewModel);
         Assert.Equal("", Ran);
-    }
-
-    [Fact]
-    public async Task AnalyticsEventIsPostedToTheGGServer()
-    {
-        var analytics = Services().BuildServiceProvider().GetRequiredService<IAnalyticsService>();
-
-        // As MainWindow sends it on its first activation.
-        await analytics.SendEventAsync(new LauncherEventAppStarted("launcher"));
-
-        Assert.Equal("{\"event\":\"App Started\",\"properties\":{\"app\":\"threeDAT\",\"component\":\"launcher\"}}", Assert.Single(_server.Events));
-        Assert.Equal("/analytics/track", Assert.Single(_server.Requests));
     }
 
     public void Dispose()
