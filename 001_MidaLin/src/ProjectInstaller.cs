@@ -36,7 +36,7 @@ namespace MidaLin
 		private void SetServicePermissions()
 		{
 			// Configure the service ACLs to allow nonadministrators to start the service
-			ServiceController serviceController = new ServiceController("MidaLin", ".");
+			using ServiceController serviceController = new ServiceController("MidaLin", ".");
 			var status = serviceController.Status;
 
 			// ReSharper disable once RedundantAssignment

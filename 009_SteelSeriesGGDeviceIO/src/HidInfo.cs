@@ -1062,9 +1062,8 @@ namespace SteelSeries.GG.DeviceIO
 
 		private void CloseDeviceHandle()
 		{
-			// Both conditions must hold to skip. A handle that is invalid but not yet closed still
-			// goes through CancelIoEx and Dispose.
-			if (_deviceHandle.IsInvalid && _deviceHandle.IsClosed)
+			// An invalid handle, or one already closed (for example by an access change), is skipped.
+			if (_deviceHandle.IsInvalid || _deviceHandle.IsClosed)
 			{
 				return;
 			}
@@ -1092,10 +1091,11 @@ namespace SteelSeries.GG.DeviceIO
 		        return;
 	        }
 
+	        // Only the event: the token may be what cancelled the IO, and the request stays pending
+	        // until the driver signals its completion.
 	        var waitHandles = new SafeHandle[]
 	        {
-		        eventWaitHandle.Handle.SafeWaitHandle,
-		        cancellationToken.WaitHandle.GetSafeWaitHandle()
+		        eventWaitHandle.Handle.SafeWaitHandle
 	        };
 
 	        // Wait for the event to be signalled without timeout

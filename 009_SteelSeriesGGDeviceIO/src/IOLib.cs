@@ -222,7 +222,7 @@ namespace SteelSeries.GG.DeviceIO
         /// </summary>
         internal void TryAddDeviceWithPath(DeviceConnectionType type, string path)
         {
-            if (_filteredDevicePaths.Contains(path))
+            if (_filteredDevicePaths.Contains(path) || _devicesByPath.ContainsKey(path))
             {
                 return;
             }

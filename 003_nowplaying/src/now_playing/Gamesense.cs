@@ -120,12 +120,11 @@ internal class Gamesense
     {
         using (var client = new HttpClient())
         {
-            // Throws if GetGGAddress returned null; that exception is thrown outside the try and
-            // is not caught here.
-            client.BaseAddress = new Uri(GGApiUtils.GetGGAddress());
             var content = new StringContent(payload, Encoding.UTF8, "application/json");
             try
             {
+                // Throws if GetGGAddress returned null; the catch below takes it.
+                client.BaseAddress = new Uri(GGApiUtils.GetGGAddress());
                 var response = await client.PostAsync(path, content);
                 if (response.IsSuccessStatusCode)
                 {

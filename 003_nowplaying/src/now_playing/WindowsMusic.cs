@@ -182,6 +182,13 @@ class WindowsMusic
             SetClosedState();
             return;
         }
+
+        // A session can have no media properties yet, for example while its player starts.
+        if (mediaProperties == null)
+        {
+            SetClosedState();
+            return;
+        }
         
         // Timeline defaults to zero when unavailable, which yields 0 percent below.
         var startTime = TimeSpan.Zero;

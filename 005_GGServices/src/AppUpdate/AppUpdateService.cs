@@ -87,6 +87,9 @@ public class AppUpdateService : IAppUpdateService
     {
         string installerPath;
         AppUpdateMetadata? metadata;
+        // A new run may clear the update folder, so an earlier validated installer no longer counts.
+        _validatedInstallerPath = null;
+        _validatedInstallerChecksum = null;
 
         try
         {

@@ -129,7 +129,7 @@ namespace GG.Services.AppUpdate
         public async Task<(string installerPath, AppUpdateMetadata? updateMetadata)> CheckForUpdates(IProgress<int>? progress = null)
         {
             Uri url = makeUpdateCheckUrl();
-            HttpResponseMessage response = await _remoteHttpClient.GetAsync(url);
+            using HttpResponseMessage response = await _remoteHttpClient.GetAsync(url);
             // EnsureSuccessStatusCode runs first so any non-2xx status throws before the 204
             // check; 204 is the only "no update" answer.
             response.EnsureSuccessStatusCode();

@@ -140,13 +140,19 @@ namespace GG.Services.ApplicationSettings
 
         private void InitializeCacheFromDB()
         {
-            // One unknown key in the database throws from GetSettingProperty and stops the loop,
-            // so rows after it keep their defaults; the error is only logged.
+            // A row whose key is no longer a setting is logged and skipped; the rows after it are
+            // still read.
             try
             {
                 var dbSettings = _applicationSettingsRepository.GetApplicationSettings();
                 foreach (ApplicationSetting setting in dbSettings)
                 {
+                    if (!s_settingKeyToPropName.ContainsKey(setting.Key))
+                    {
+                        _logger.Error($"setting '{setting.Key}' in DB unknown");
+                        continue;
+                    }
+
                     var prop = GetSettingProperty(setting.Key);
                     if (prop.PropertyType == typeof(string))
                     {

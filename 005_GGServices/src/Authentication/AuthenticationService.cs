@@ -35,7 +35,8 @@ public class AuthenticationService : IAuthenticationService
             if (fileSystem.File.Exists(baseEnvPath))
             {
                 var jsonData = fileSystem.File.ReadAllText(baseEnvPath);
-                Dictionary<string, string>? baseEnv = JsonSerializer.Deserialize<Dictionary<string, string>>(jsonData);
+                // The file is empty when the extra backends are not enabled.
+                Dictionary<string, string>? baseEnv = string.IsNullOrWhiteSpace(jsonData) ? null : JsonSerializer.Deserialize<Dictionary<string, string>>(jsonData);
                 // When the file exists but has no baseAccountsUrl, the earlier choice stands. An
                 // invalid URL makes the Uri constructor throw out of this constructor.
                 if (baseEnv!= null && baseEnv.TryGetValue("baseAccountsUrl", out var baseAccountsUrl))

@@ -217,6 +217,13 @@ public class DeviceModuleLoader : IDeviceModuleLoader
             // up in GetLockedModules.
             CreateLockEntry(moduleId);
 
+            // Another connected interface that the module supports still needs it: it stays loaded,
+            // and its device stays connected.
+            if (_ioLib.GetDevices().Any(d => moduleInfo.SupportedDeviceInterfaces.Any(m => IsMatchingDeviceInterface(m, ToDeviceInterfaceInfo(d)))))
+            {
+                return null;
+            }
+
             UnloadPluginContext(moduleId);
             // Dropping the path means a later unlock will not load a module whose device is gone.
             _pluginPaths.Remove(moduleId);
@@ -477,7 +484,17 @@ public class DeviceModuleLoader : IDeviceModuleLoader
             // ActivatorUtilities resolves constructor arguments from the service provider. The
             // first exported type that can be constructed is used, and any further implementations
             // are ignored.
-            if (ActivatorUtilities.CreateInstance(_serviceProvider, type) is not IDeviceModuleInterfaceV1
+            object? instance = null;
+            try
+            {
+                instance = ActivatorUtilities.CreateInstance(_serviceProvider, type);
+            }
+            catch (InvalidOperationException)
+            {
+                // Constructor arguments the service provider cannot resolve: the type is skipped below.
+            }
+
+            if (instance is not IDeviceModuleInterfaceV1
                 deviceModule)
             {
                 _logger.Debug(
@@ -510,7 +527,8 @@ public class DeviceModuleLoader : IDeviceModuleLoader
             // The lifecycle service is notified before the entry is removed and the context is
             // unloaded.
             _moduleLifecycleEventingService.OnInitializeError(moduleId, deviceModule);
-            _loadedPlugins.Remove(moduleId);
+            _loadedPlugins.Remove(moduleId, out var entry);
+            entry.Item3?.Dispose();
             pluginLoadContext.Unload();
             return false;
         }
@@ -532,7 +550,6 @@ public class DeviceModuleLoader : IDeviceModuleLoader
                     // The module's own Unload runs before its load context is unloaded, while the
                     // module's code is still usable.
                     plugin.Item2.Unload();
-                    plugin.Item1.Unload();
                 }
                 catch (Exception e)
                 {
@@ -540,6 +557,8 @@ public class DeviceModuleLoader : IDeviceModuleLoader
                 }
                 finally
                 {
+                    // The load context is unloaded even when the module's own Unload threw.
+                    plugin.Item1.Unload();
                     plugin.Item3.ExitWriteLock();
                     // Disposing happens after exiting the write lock, since a held
                     // ReaderWriterLockSlim throws on Dispose.

@@ -12,7 +12,7 @@ namespace GG.Services.Devices
         IEnumerable<UserDevice> GetAll();
 
         /// <summary>
-        /// Returns whether the device was added.
+        /// Returns whether the device was already linked; false when it was added.
         /// </summary>
         bool AddDevice(int deviceId, DateTimeOffset connectedAt);
     }

@@ -136,9 +136,7 @@ public class PinnableTabService : IPinnableTabService
             if (tab == null)
             {
                 _logger.Error($"Failed to get pinnable tab : {tabName}.");
-                // This returns instead of continuing, so one missing row leaves every later tab in
-                // the list unprocessed.
-                return;
+                continue;
             }
 
             if (ShouldUnpin(tab))

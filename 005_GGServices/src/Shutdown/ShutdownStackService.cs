@@ -91,16 +91,22 @@ public class ShutdownStackService : IShutdownStackService
       if (shutdownEvent.Callback != null)
       {
         // Runs on the pool so a hung callback can be abandoned. A timed-out callback keeps running
-        // in the background, and a callback that throws makes Wait throw, which aborts the
-        // remaining steps.
+        // in the background, and a callback that throws is logged; the remaining steps still run.
         var task = Task.Run(() => shutdownEvent.Callback());
-        if (task.Wait(shutdownEvent.Timeout))
+        try
         {
-          _logger.Debug(string.Format(CultureInfo.InvariantCulture, "Shutdown handler {0} completed", shutdownEvent.Name));
+          if (task.Wait(shutdownEvent.Timeout))
+          {
+            _logger.Debug(string.Format(CultureInfo.InvariantCulture, "Shutdown handler {0} completed", shutdownEvent.Name));
+          }
+          else
+          {
+            _logger.Error(string.Format(CultureInfo.InvariantCulture, "Shutdown handler {0} timed out after {1} seconds", shutdownEvent.Name, shutdownEvent.Timeout.TotalSeconds));
+          }
         }
-        else
+        catch (AggregateException e)
         {
-          _logger.Error(string.Format(CultureInfo.InvariantCulture, "Shutdown handler {0} timed out after {1} seconds", shutdownEvent.Name, shutdownEvent.Timeout.TotalSeconds));
+          _logger.Error(e, string.Format(CultureInfo.InvariantCulture, "Shutdown handler {0} failed", shutdownEvent.Name));
         }
       }
     }

@@ -41,7 +41,7 @@ public class SubAppDisableEvent : AnalyticsEvent
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Event, Properties);
+        return HashCode.Combine(Event, Properties.Count);
     }
 }
 
@@ -63,7 +63,7 @@ public class SubAppShutdownEvent : AnalyticsEvent
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Event, Properties);
+        return HashCode.Combine(Event, Properties.Count);
     }
 }
 
@@ -104,6 +104,6 @@ public class SubAppErrorEvent : AnalyticsEvent
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Event, Properties);
+        return HashCode.Combine(Event, Properties.Count);
     }
 }

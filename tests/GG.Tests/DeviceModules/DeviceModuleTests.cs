@@ -30,9 +30,10 @@ public class DeviceModuleTests : IDisposable
 
     /// <summary>
     /// The mouse holds LED brightness 80 and active slot 2 (report 1), and profiles in slots 1 and 2 (reports 0x11
-    /// and 0x12: the guid as text, then the name); slot 3 is empty. A headset that no module supports is beside it.
+    /// and 0x12: the guid as text, then the name); slot 3 is empty. A headset that no module supports is beside it, and
+    /// the second mouse, told apart by its serial, holds nothing.
     /// </summary>
-    private void PlugIn(bool mouse = true)
+    private void PlugIn(bool mouse = true, bool secondMouse = false)
     {
         static string Slot(byte reportId, Guid guid, string name) =>
             Convert.ToHexString([reportId, .. Encoding.ASCII.GetBytes(guid.ToString()), .. Encoding.UTF8.GetBytes(name)]);
@@ -46,6 +47,11 @@ public class DeviceModuleTests : IDisposable
             devices.Add(new { vendorId = "1038", productId = "1836", usagePage = "FFC0", usage = "0001", interfaceNumber = 3,
                 inputReportSize = 65, outputReportSize = 65, featureReportSize = 65, productName = "Stand-In Mouse",
                 featureReports = new[] { "015002", Slot(0x11, s_desktopProfile, "Desktop"), Slot(0x12, s_fpsProfile, "FPS") } });
+        }
+        if (secondMouse)
+        {
+            devices.Add(new { vendorId = "1038", productId = "1836", usagePage = "FFC0", usage = "0001", interfaceNumber = 3,
+                inputReportSize = 65, outputReportSize = 65, featureReportSize = 65, productName = "Stand-In Mouse", serial = "1" });
         }
 
         File.WriteAllText(Path.Combine(_host.DataPath, "hid-devices.json"), JsonSerializer.Serialize(devices));
@@ -125,9 +131,14 @@ public class DeviceModuleTests : IDisposable
     public async Task RemovingTheDeviceUnloadsItsModule()
     {
         var service = await _host.Connect("service");
-        PlugIn();
+        PlugIn(secondMouse: true);
         await service.Receive("EVENT_DEVICE_MODULE_LOADED");
         await Eventually(async () => (await Devices("/v1/allDevices/connected")).Length == 1);
+
+        // While another mouse that the module supports is connected, the module stays loaded.
+        PlugIn();
+        await Task.Delay(1000);
+        Assert.Single(await Devices("/v1/allDevices/connected"));
 
         PlugIn(mouse: false);
 

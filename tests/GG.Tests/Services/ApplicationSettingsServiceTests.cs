@@ -1,4 +1,5 @@
 using System.Text.Json;
+using GG.Database.Entities;
 using GG.Models.Eventing;
 using GG.Services.ApplicationSettings;
 using GG.Services.EventManager;
@@ -36,6 +37,8 @@ public class ApplicationSettingsServiceTests
         Assert.True(service.GetBool("autoDeployLoadouts"));
         Assert.Equal("system_default", service.GetString("locale"));
 
+        // A row left by an older version, whose key is no longer a setting, is read past.
+        repository.UpdateApplicationSetting(new ApplicationSetting { Key = "aRemovedSetting", Value = "x" });
         SettingChangedEventArgs? changed = null;
         service.SettingChanged += (_, e) => changed = e;
         service.Set("loadoutsEligible", true);

@@ -75,11 +75,11 @@ public class GGHealthCheck : IDisposable
     private async Task<bool> IsGGHealthyAsync()
     {
         var url = new Uri(_ggBaseAddress, "ping");
-        var request = new HttpRequestMessage(HttpMethod.Get, url);
+        using var request = new HttpRequestMessage(HttpMethod.Get, url);
 
         try
         {
-            HttpResponseMessage response = await _httpClient.SendAsync(request).ConfigureAwait(false);
+            using HttpResponseMessage response = await _httpClient.SendAsync(request).ConfigureAwait(false);
             // Any non-success status counts as unhealthy, same as a network error.
             return response.IsSuccessStatusCode;
         }

@@ -39,7 +39,7 @@ public class WindowsServiceLauncher : IWindowsServiceLauncher
             "--installPath", _applicationConfigurationService.InstallPath,
             "--dataPath", _applicationConfigurationService.DataPath,
             "--installPackageName", Path.GetFileName(updaterPath),
-            "--checksum", checksum,
+            "--checksum", checksum ?? string.Empty,
             "--forceStartCore",
         ];
 

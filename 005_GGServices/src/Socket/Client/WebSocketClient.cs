@@ -58,7 +58,7 @@ public class WebSocketClient : IWebSocketClient
                     // pinned certificate. Any name mismatch or missing certificate is rejected.
                     if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None || sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)
                     {
-                        if (_certificate.Equals(certificate))
+                        if (certificate != null && _certificate.RawData.AsSpan().SequenceEqual(certificate.GetRawCertData()))
                         {
                             return true;
                         }
