@@ -33,4 +33,23 @@ public class GenericPropertyJsonTests
 		Assert.Equal(["profileName"], malformed);
 		Assert.IsType<SingleCpi>(Assert.Single(back).Value);
 	}
+
+	[Fact]
+	public void NullsKeyArraysAndNonObjectEntriesAreReadAndWritten()
+	{
+		var unrecognized = new List<string>();
+		JsonSerializerOptions options = GenericPropertyJsonSerializerOptions.Create((id, type) => unrecognized.Add(id));
+
+		string json = JsonSerializer.Serialize(new Holder(null, [Cpi.PropName], [Cpi.PropName]), options);
+		Assert.Equal("""{"Properties":null,"Keys":["cpi"],"KeyList":["cpi"]}""", json);
+		Holder back = JsonSerializer.Deserialize<Holder>("""{"Properties":{},"Keys":["cpi"],"KeyList":null}""", options)!;
+		Assert.Equal([Cpi.PropName], back.Keys!);
+		Assert.Empty(back.KeyList!);
+
+		var properties = JsonSerializer.Deserialize<Dictionary<GenericPropertyKey, IGenericPropertyData>>("""{"cpi":5,"profileName":{"name":"Desktop","type":"profile_name"}}""", options)!;
+		Assert.Equal(["cpi"], unrecognized);
+		Assert.IsType<ProfileNameProperty>(Assert.Single(properties).Value);
+	}
+
+	private record Holder(Dictionary<GenericPropertyKey, IGenericPropertyData>? Properties, GenericPropertyKey[]? Keys, ICollection<GenericPropertyKey>? KeyList);
 }

@@ -23,7 +23,7 @@ public sealed class GenericPropertyDataDictionaryJsonConverter(
     {
         var result = new Dictionary<GenericPropertyKey, IGenericPropertyData>();
 
-        if (reader.TokenType is not JsonTokenType.StartObject)
+        if (reader.TokenType is not JsonTokenType.StartObject and not JsonTokenType.Null)
         {
             throw new JsonException($"Expected start of object while reading generic property data, found {reader.TokenType}");
         }
@@ -34,9 +34,9 @@ public sealed class GenericPropertyDataDictionaryJsonConverter(
 
         foreach (var (identifier, element) in entries)
         {
-            // A missing or non-string "type" becomes null, and TryResolve never matches null, so
-            // that entry is reported as unrecognized.
-            var typeValue = element.TryGetProperty("type", out var typeProp) && typeProp.ValueKind == JsonValueKind.String
+            // A value that is not an object, or a missing or non-string "type", becomes null, and
+            // TryResolve never matches null, so that entry is reported as unrecognized.
+            var typeValue = element.ValueKind == JsonValueKind.Object && element.TryGetProperty("type", out var typeProp) && typeProp.ValueKind == JsonValueKind.String
                ? typeProp.GetString()
                : null;
 
@@ -74,6 +74,12 @@ public sealed class GenericPropertyDataDictionaryJsonConverter(
         Dictionary<GenericPropertyKey, IGenericPropertyData> value,
         JsonSerializerOptions options)
     {
+        if (value is null)
+        {
+            writer.WriteNullValue();
+            return;
+        }
+
         writer.WriteStartObject();
 
         foreach (var (key, data) in value)

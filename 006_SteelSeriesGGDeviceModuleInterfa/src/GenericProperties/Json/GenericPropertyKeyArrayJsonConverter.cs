@@ -21,7 +21,7 @@ public sealed class GenericPropertyKeyArrayJsonConverter(
     {
         var result = new List<GenericPropertyKey>();
         
-        if (reader.TokenType is not JsonTokenType.StartArray and not JsonTokenType.EndArray)
+        if (reader.TokenType is not JsonTokenType.StartArray and not JsonTokenType.Null)
         {
             throw new JsonException($"Expected start of object while reading generic property data, found {reader.TokenType}");
         }
@@ -44,7 +44,7 @@ public sealed class GenericPropertyKeyArrayJsonConverter(
             result.Add(key);
         }
 
-        return result;
+        return typeToConvert.IsArray ? result.ToArray() : result;
     }
 
     public override void Write(
@@ -52,6 +52,12 @@ public sealed class GenericPropertyKeyArrayJsonConverter(
         ICollection<GenericPropertyKey> value,
         JsonSerializerOptions options)
     {
+        if (value is null)
+        {
+            writer.WriteNullValue();
+            return;
+        }
+
         writer.WriteStartArray();
 
         foreach (var key in value)
