@@ -29,14 +29,38 @@ public class ReportSerializationTests
 		Assert.False(api.Deserialize(chunks, s_context));
 	}
 
+	[Fact]
+	public void AReplyLackingATaggedChunkKeepsTheOldValuesAndNonPublicChunkSpanArraysAreSized()
+	{
+		var api = new EchoApi { Identifier = "echo", Kept = 5, KeptName = "old" };
+		Assert.True(api.Serialize(s_context, out DeviceChunk[] chunks));
+		Assert.True(api.Deserialize(chunks, s_context));
+		Assert.Equal(5, api.Kept);
+		Assert.Equal("old", api.KeptName);
+
+		Assert.True(new SpanApi { Identifier = "span" }.Serialize(s_context, out chunks));
+		Assert.Equal(2, chunks.Length);
+	}
+
 	private record EchoApi : SerializableApiBase<DeviceSerializationContext>
 	{
 		[OutputPrimitive(1)] public byte Command => 0x21;
 		[OutputPrimitive(2)] public byte Value { get; set; }
 		[InputPrimitive(1)] public byte Echo { get; set; }
 		[InputStatus<byte>(2, SuccessValues = new byte[] { 0 })] public byte Status { get; set; }
+		[InputPrimitiveTagged(3, "extra")] public byte Kept { get; set; }
+		[InputStringTagged(4, "extra", Encoding = SupportedStringEncodingType.ASCII, ByteLength = 3)] public string KeptName = "";
 
 		protected override ReportInfo<DeviceSerializationContext>[] RequiredChunks(DeviceSerializationContext context) =>
 			[new() { OutputType = ReportType.OutputReport, InputType = ReportType.InputReport, NumChunks = 1 }];
+	}
+
+	private record SpanApi : SerializableApiBase<DeviceSerializationContext>
+	{
+		[OutputArrayChunkSpanTagged(1, "span", MaximumLength = 10, PrependedLengthByteSize = 1, PrependedOffsetByteSize = 1)]
+		private byte[] Data => new byte[10];
+
+		protected override ReportInfo<DeviceSerializationContext>[] RequiredChunks(DeviceSerializationContext context) =>
+			[OutputAttributeProcessor.ChunksForArrayChunkSpan(this, ReportType.OutputReport, null, "span", context)];
 	}
 }

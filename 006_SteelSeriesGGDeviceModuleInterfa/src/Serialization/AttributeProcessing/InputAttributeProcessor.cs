@@ -79,6 +79,12 @@ internal class InputAttributeProcessor<T> where T : DeviceSerializationContext
                     recordAttr, metadata);
             }
 
+            // if the reply holds no value for the field, it keeps its value, as the method paths skip
+            if (deserializedValue is null)
+            {
+                continue;
+            }
+
             // call our method via invoke member (which while slower than the alternatives, still avoids allocations)
             topLevelType.InvokeMember(fieldInfo.Name,
                 BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.SetField,
@@ -133,6 +139,12 @@ internal class InputAttributeProcessor<T> where T : DeviceSerializationContext
                 // filled in place.
                 deserializedValue = DeserializeRecordIntoMemberInvoke(instance, BindingFlags.GetProperty, chunks,
                     recordAttr, metadata);
+            }
+
+            // if the reply holds no value for the property, it keeps its value, as the method paths skip
+            if (deserializedValue is null)
+            {
+                continue;
             }
 
             // call our method via invoke member (which while slower than the alternatives, still avoids allocations)

@@ -57,9 +57,9 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
         // passed in. Later instances of other types do not add their tags.
         if (!_tagToChunkSpanCached)
         {
-            // GetMembers with no binding flags returns public members only, so a non-public tagged
-            // member is never registered here.
-            foreach (var memberInfo in type.GetMembers())
+            // The same binding flags as output processing, so a non-public tagged member is
+            // registered too.
+            foreach (var memberInfo in type.GetMembers(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 if (memberInfo.MemberType == MemberTypes.Field || memberInfo.MemberType == MemberTypes.Property ||
                     memberInfo.MemberType == MemberTypes.Method)
@@ -372,14 +372,14 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
     {
         var individualBufferSize = ReportCountExtensions.IndividualBufferSize(outputType, inputType, context);
 
-        // The indexer throws KeyNotFoundException when the tag was never registered by
-        // PreSerialize, so PreSerialize must run first for a type that declares this tag.
+        // A tag that PreSerialize never registered reads as an empty entry, so PreSerialize must
+        // run first for a type that declares this tag.
         var (attr, memberInfo) =
             // Check lookup table built from availability of attribute before Process method is called
-            _tagToChunkSpanArrayCache[chunkTag];
+            _tagToChunkSpanArrayCache.GetValueOrDefault(chunkTag);
 
-        // An entry whose attribute or member is null cannot be sized, so this is reported as a
-        // wrong tag rather than a missing key.
+        // A missing entry, or one whose attribute or member is null, cannot be sized, so it is
+        // reported as a wrong tag.
         if (attr == null || memberInfo == null)
         {
             throw new InvalidOperationException($"ChunksForArrayChunkSpan/NumChunksForArrayChunkSpan can only be called for a chunk tag that is actually used by an OutputArrayChunkSpanTagged attribute");
