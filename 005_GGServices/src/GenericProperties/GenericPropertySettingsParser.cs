@@ -47,8 +47,7 @@ namespace GG.Services.GenericProperties
             _currentContext.Value = context;
             try
             {
-                // A JSON literal null deserializes to null, so it is mapped to an empty
-                // dictionary.
+                // A JSON literal null reads as an empty dictionary.
                 return JsonSerializer.Deserialize<Dictionary<GenericPropertyKey, IGenericPropertyData>>(json, _options)
                     ?? new Dictionary<GenericPropertyKey, IGenericPropertyData>();
             }
@@ -69,7 +68,7 @@ namespace GG.Services.GenericProperties
             _currentContext.Value = context;
             try
             {
-                // A JSON literal null is mapped to an empty list, as in Parse.
+                // A JSON literal null reads as an empty list, as in Parse.
                 return JsonSerializer.Deserialize<ICollection<GenericPropertyKey>>(json, _options)
                     ?? new List<GenericPropertyKey>();
             }
