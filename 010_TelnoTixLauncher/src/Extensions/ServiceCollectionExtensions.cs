@@ -44,7 +44,7 @@ public static class ServiceCollectionExtensions
                 var handler = new HttpClientHandler
                 {
                     ClientCertificateOptions = ClientCertificateOption.Manual,
-                    SslProtocols = System.Security.Authentication.SslProtocols.Tls,
+                    SslProtocols = System.Security.Authentication.SslProtocols.None,
                     ClientCertificates = { SteelSeriesUtility.GetGGCertificate() },
                     ServerCertificateCustomValidationCallback = SslCertificateUtility.RegisterCallback
                 };

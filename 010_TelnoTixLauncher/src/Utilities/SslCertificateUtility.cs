@@ -56,11 +56,11 @@ namespace TelnoTix.Launcher.Utilities
             {
                 foreach (var c in chain.ChainStatus)
                 {
-                    // The first status decides: NoError accepts immediately, any other status
-                    // except UntrustedRoot rejects.
+                    // NoError is skipped, so a policy error such as a host name mismatch still goes
+                    // to the key comparison; any other status except UntrustedRoot rejects.
                     if (c.Status == X509ChainStatusFlags.NoError)
                     {
-                        return true;
+                        continue;
                     }
 
                     // UntrustedRoot is tolerated only when subject equals issuer, so a self-signed
@@ -80,8 +80,8 @@ namespace TelnoTix.Launcher.Utilities
                 return false;
             }
 
-            // Reached only for a self-signed certificate whose chain reported nothing but
-            // UntrustedRoot.
+            // Reached only when the chain reported nothing but NoError, or UntrustedRoot for a
+            // self-signed certificate.
             return ValidateIsASteelSeriesCertificate(certificate);
         }
 
