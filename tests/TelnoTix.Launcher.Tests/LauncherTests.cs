@@ -16,6 +16,7 @@ public class LauncherTests : IDisposable
     private readonly string _appData = Directory.CreateTempSubdirectory().FullName;
     private readonly UpdateServerStandIn _server = new();
     private readonly List<ViewModel> _views = new();
+    private readonly Dispatcher _dispatcher = new();
     private string InstallPath => Path.Combine(_appData, "3dtelnotix");
 
     public LauncherTests()
@@ -51,7 +52,7 @@ public class LauncherTests : IDisposable
         var provider = services.BuildServiceProvider(new ServiceProviderOptions { ValidateScopes = true, ValidateOnBuild = true });
         var navigation = provider.GetRequiredService<INavigationService>();
         ((NavigationService)navigation).PropertyChanged += (_, _) => { lock (_views) _views.Add(navigation.CurrentView); };
-        new Dispatcher().Post(_ => provider.GetRequiredService<MainWindowViewModel>(), null);
+        _dispatcher.Post(_ => provider.GetRequiredService<MainWindowViewModel>(), null);
         return navigation;
     }
 
@@ -107,14 +108,26 @@ public class LauncherTests : IDisposable
     [InlineData("broken zip")]
     [InlineData("missing executable")]
     [InlineData("unsigned in Production")]
+    [InlineData("download refused")]
+    [InlineData("installed app not executable")]
     public void FailingStepShowsTheErrorView(string failure)
     {
         // Production alone checks the installed app's signature; the app in the zip is not signed.
         if (failure == "unsigned in Production")
             Environment.SetEnvironmentVariable("ENVIRONMENT", "Production");
+        if (failure == "download refused")
+            _server.FilesStatus = 403;
+        // Installed and up to date, but written without the execute bit: starting it fails.
+        if (failure == "installed app not executable")
+        {
+            Directory.CreateDirectory(InstallPath);
+            File.WriteAllText(Path.Combine(InstallPath, "version.json"), "{\"version\":\"1.2.3\"}");
+            File.WriteAllText(Path.Combine(InstallPath, "game.sh"), Game);
+        }
         _server.Items.Add(("main", "1.2.3", "", "game.sh", failure switch
         {
             "broken zip" => "not a zip"u8.ToArray(),
+            "download refused" => "Forbidden"u8.ToArray(),
             "missing executable" => UpdateServerStandIn.Zip(("version.json", "{\"version\":\"1.2.3\"}")),
             _ => UpdateServerStandIn.Zip(("version.json", "{\"version\":\"1.2.3\"}"), ("game.sh", Game)),
         }));
@@ -122,6 +135,10 @@ public class LauncherTests : IDisposable
         var navigation = Start(failure == "server down" ? $"http://127.0.0.1:{UpdateServerStandIn.FreePort()}/" : _server.Address);
 
         Until(() => navigation.CurrentView is ErrorViewModel);
+        Thread.Sleep(500); // time for a close or a next view that would follow the error
+        // The error view stays: the launcher is not closed, and a refused download is not installed.
+        Assert.False(_dispatcher.Closed);
+        Assert.DoesNotContain(_views, v => failure == "download refused" && v is ProcessUpdateViewModel);
         Assert.Equal("", Ran);
     }
 
@@ -140,14 +157,16 @@ public class LauncherTests : IDisposable
         }
     }
 
-    // Runs the view models' continuations as WPF's dispatcher does; there the window's close, which needs WPF, fails and ends.
+    // Runs the view models' continuations as WPF's dispatcher does; there the window's close, which needs WPF, fails, ends and is noted.
     private sealed class Dispatcher : SynchronizationContext
     {
+        public bool Closed { get; private set; }
+
         public override void Post(SendOrPostCallback callback, object? state) => ThreadPool.QueueUserWorkItem(_ =>
         {
             SetSynchronizationContext(this);
             try { callback(state); }
-            catch (FileNotFoundException e) when (e.FileName!.StartsWith("PresentationFramework")) { }
+            catch (FileNotFoundException e) when (e.FileName!.StartsWith("PresentationFramework")) { Closed = true; }
         });
     }
 }

@@ -13,6 +13,7 @@ public sealed class UpdateServerStandIn : IDisposable
     public List<(string Name, string Version, string InstallPath, string Executable, byte[] Zip)> Items { get; } = new();
     public List<string> Requests { get; } = new();
     public List<string> Events { get; } = new();
+    public int FilesStatus { get; set; } = 200;
 
     public UpdateServerStandIn()
     {
@@ -59,6 +60,7 @@ public sealed class UpdateServerStandIn : IDisposable
                 body = Items.First(item => path == $"/files/{item.Name}.zip").Zip;
             else if (path == "/analytics/track")
                 lock (Events) Events.Add(new StreamReader(context.Request.InputStream).ReadToEnd());
+            context.Response.StatusCode = path.StartsWith("/files/") ? FilesStatus : 200;
             context.Response.ContentLength64 = body.Length;
             context.Response.OutputStream.Write(body);
             context.Response.Close();

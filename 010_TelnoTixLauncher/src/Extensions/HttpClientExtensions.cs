@@ -13,6 +13,7 @@ public static class HttpClientExtensions
     {
         var startTime = DateTimeOffset.UtcNow;
         using var response = await client.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead);
+        response.EnsureSuccessStatusCode();
         var content = response.Content;
 
         using var download = await content.ReadAsStreamAsync();

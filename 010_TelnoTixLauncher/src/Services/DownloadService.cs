@@ -38,6 +38,7 @@ namespace TelnoTix.Launcher.Services
             {
                 _logger.LogError(e, "Failed to download file.");
                 _navigationService.NavigateTo<ErrorViewModel>();
+                throw;
             }
         }
 

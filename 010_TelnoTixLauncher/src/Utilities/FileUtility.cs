@@ -39,6 +39,8 @@ public static class FileUtility
                     catch (Exception ex)
                     {
                         _logger.Fatal(ex, "Error moving file: {Message}", ex.Message);
+                        // The source is kept and the update fails, rather than deleting files never moved.
+                        throw;
                     }
                 }
             }

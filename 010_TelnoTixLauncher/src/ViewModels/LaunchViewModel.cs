@@ -67,17 +67,18 @@ public class LaunchViewModel : Core.ViewModel
 	{
 		// Keeps the launching text on screen for half a second before the game starts.
 		await Task.Delay(TimeSpan.FromSeconds(0.5));
-		StartApplication();
-		AppUtility.CloseApplication();
+		// The launcher closes only once the game is started; after a failure the error view stays.
+		if (StartApplication()) AppUtility.CloseApplication();
 	}
 
-	private void StartApplication()
+	private bool StartApplication()
 	{
 		var executablePath = _updateStore.PrimaryExecutablePath;
 
 		if (!File.Exists(executablePath))
 		{
 			NavigationService.NavigateTo<ErrorViewModel>();
+			return false;
 		}
 
 		try
@@ -95,12 +96,14 @@ public class LaunchViewModel : Core.ViewModel
             // Process.Start can return null. The success event is still sent in that case.
             if (process != null) process.BringToForeground();
 			SendLauncherEventGameLaunchSucceeded();
+			return true;
 		}
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "Failed to start game lobby.");
 			SendLauncherEventGameLaunchFailed();
 			NavigationService.NavigateTo<ErrorViewModel>();
+			return false;
 		}
 	}
 

@@ -94,9 +94,15 @@ namespace TelnoTix.Launcher.ViewModels
             var destinationPath = CombineWithinBase(installPath, updateItem.InstallPath);
             FileUtility.ClearFolder(destinationPath);
 
-            FileUtility.MoveDirectory(tempZipExtractedFolderPath, destinationPath);
-
-            preservePathInfos.ForEach(x => x.Recover());
+            try
+            {
+                FileUtility.MoveDirectory(tempZipExtractedFolderPath, destinationPath);
+            }
+            finally
+            {
+                // The other items' folders come back from the temp folder even when a move failed.
+                preservePathInfos.ForEach(x => x.Recover());
+            }
 
             updateItem.UpdateInProgress = false;
         }
