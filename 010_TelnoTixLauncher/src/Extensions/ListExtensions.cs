@@ -22,9 +22,10 @@ namespace TelnoTix.Launcher.Extensions
         
         public static bool TryFind<T>(this List<T> @this, Predicate<T> match, out T item)
         {
-            item = @this.Find(match);
-            if (item is not null)
+            var index = @this.FindIndex(match);
+            if (index >= 0)
             {
+                item = @this[index];
                 return true;
             }
             

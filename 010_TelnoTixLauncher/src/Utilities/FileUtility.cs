@@ -30,7 +30,7 @@ public static class FileUtility
                         var targetFilePath = Path.Combine(targetDir, Path.GetFileName(file));
                         if (File.Exists(targetFilePath))
                         {
-                            File.SetAttributes(file, FileAttributes.Normal);
+                            File.SetAttributes(targetFilePath, FileAttributes.Normal);
                             File.Delete(targetFilePath);
                         }
 
@@ -73,7 +73,8 @@ public static class FileUtility
             }
 
             var allDirectories = sourceDirectory.GetDirectories();
-            foreach (var directory in allDirectories)
+            // Preserved folders are merged into the destination below instead of moved whole.
+            foreach (var directory in allDirectories.Where(x => !preservePaths.Contains(x.Name)))
             {
                 var destDirName = Path.Combine(destinationPath, directory.Name);
                 directory.MoveTo(destDirName);

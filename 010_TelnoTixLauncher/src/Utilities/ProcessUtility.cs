@@ -32,7 +32,9 @@ namespace TelnoTix.Launcher.Utilities
         {
             Guard.Against.NullOrEmpty(processName, nameof(processName));
             
-            return TryGetRunningProcessByName(processName, out _);
+            var isRunning = TryGetRunningProcessByName(processName, out var process);
+            process?.Dispose();
+            return isRunning;
         }
 
         public static bool TryGetRunningProcessByName(string processName, out Process process)
@@ -46,6 +48,7 @@ namespace TelnoTix.Launcher.Utilities
                 // instance makes this return false.
                 process = processes
                     .FirstOrDefault(x => x.MainWindowHandle != System.IntPtr.Zero);
+                foreach (var other in processes) if (other != process) other.Dispose();
 
                 return process != null;
             }
