@@ -138,7 +138,8 @@ public class LauncherTests : IDisposable
         Thread.Sleep(500); // time for a close or a next view that would follow the error
         // The error view stays: the launcher is not closed, and a refused download is not installed.
         Assert.False(_dispatcher.Closed);
-        Assert.DoesNotContain(_views, v => failure == "download refused" && v is ProcessUpdateViewModel);
+        if (failure == "download refused")
+            lock (_views) Assert.DoesNotContain(_views, v => v is ProcessUpdateViewModel);
         Assert.Equal("", Ran);
     }
 

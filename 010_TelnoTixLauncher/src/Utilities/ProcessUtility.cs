@@ -48,7 +48,13 @@ namespace TelnoTix.Launcher.Utilities
                 // instance makes this return false.
                 process = processes
                     .FirstOrDefault(x => x.MainWindowHandle != System.IntPtr.Zero);
-                foreach (var other in processes) if (other != process) other.Dispose();
+                foreach (var other in processes)
+                {
+                    if (other != process)
+                    {
+                        other.Dispose();
+                    }
+                }
 
                 return process != null;
             }
