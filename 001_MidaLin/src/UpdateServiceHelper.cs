@@ -48,8 +48,7 @@ namespace MidaLin
 			var engineVersion = FileSystemData.GetAppVersion(_fileSystem, _parsedArgs.InstallPath);
 			var engineGuid = FileSystemData.GetEngineGUID(_fileSystem, _parsedArgs.DataPath);
 			Logger.ConfigureLogger(_parsedArgs.DevMode, engineVersion, engineGuid);
-			var result = LaunchUpdateService();
-			return result;
+			return LaunchUpdateService();
 		}
 
 		public void StopService()
