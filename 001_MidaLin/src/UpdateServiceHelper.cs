@@ -45,9 +45,9 @@ namespace MidaLin
 			ParseArguments(args);
 			if (_parsedArgs == null)
 				return "Could not start SteelSeries Update Service: the arguments could not be parsed";
-			var engineVersion = FileSystemData.GetAppVersion(_fileSystem, _parsedArgs.InstallPath);
+			var appVersion = FileSystemData.GetAppVersion(_fileSystem, _parsedArgs.InstallPath);
 			var engineGuid = FileSystemData.GetEngineGUID(_fileSystem, _parsedArgs.DataPath);
-			Logger.ConfigureLogger(_parsedArgs.DevMode, engineVersion, engineGuid);
+			Logger.ConfigureLogger(_parsedArgs.DevMode, appVersion, engineGuid);
 			return LaunchUpdateService();
 		}
 
@@ -67,10 +67,10 @@ namespace MidaLin
 			// Unknown switches are skipped instead of failing the whole parse.
 			using var parser = new Parser(config => { config.IgnoreUnknownArguments = true; });
 			parser.ParseArguments<CommandLineArguments>(args)
-				.WithParsed(VerifyParsedArgs);
+				.WithParsed(SetParsedArgs);
 		}
 
-		private void VerifyParsedArgs(CommandLineArguments opts)
+		private void SetParsedArgs(CommandLineArguments opts)
 		{
 			_parsedArgs = opts;
 		}
