@@ -67,7 +67,7 @@ namespace MidaLin
 			this.SteelSeriesUpdateServiceProxyInstaller.Description = "Launches the SteelSeries Update Service.";
 			this.SteelSeriesUpdateServiceProxyInstaller.ServiceName = "MidaLin";
 			this.SteelSeriesUpdateServiceProxyInstaller.DisplayName = "SteelSeries GG Update Service Proxy";
-			this.SteelSeriesUpdateServiceProxyInstaller.AfterInstall += new System.Configuration.Install.InstallEventHandler(this.serviceInstaller1_AfterInstall);
+			this.SteelSeriesUpdateServiceProxyInstaller.AfterInstall += new System.Configuration.Install.InstallEventHandler(this.SteelSeriesUpdateServiceProxyInstaller_AfterInstall);
 			// 
 			// ProjectInstaller
 			// 

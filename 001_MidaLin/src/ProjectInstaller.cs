@@ -28,7 +28,7 @@ namespace MidaLin
 		/// Runs after registration, because the service's DACL can only be read once the service
 		/// exists.
 		/// </summary>
-		private void serviceInstaller1_AfterInstall(object sender, InstallEventArgs e)
+		private void SteelSeriesUpdateServiceProxyInstaller_AfterInstall(object sender, InstallEventArgs e)
 		{
 			SetServicePermissions();
 		}
