@@ -26,8 +26,7 @@ namespace TelnoTix.Launcher.Services
         public async Task<bool> HasUpdatesAvailable()
         {
             var availableUpdates = await GetAvailableUpdatesAsync();
-            var hasUpdates = availableUpdates?.Downloads?.Count > 0;
-            return hasUpdates;
+            return availableUpdates?.Downloads?.Count > 0;
         }
 
         /// <inheritdoc />
@@ -41,9 +40,7 @@ namespace TelnoTix.Launcher.Services
                     .ToUri();
                 
                 _logger.LogInformation($"Getting available updates from: {endpoint}");
-                var availableUpdates = await GetDataAsync<GetAvailableUpdatesResponse>(endpoint, cancellationToken);
-                var updateItems = availableUpdates;
-                return updateItems;
+                return await GetDataAsync<GetAvailableUpdatesResponse>(endpoint, cancellationToken);
             }
             catch (Exception e)
             {
