@@ -129,9 +129,9 @@ public sealed class GGDbContext : DbContext, IGGDbContext
         Entry(entity).State = state;
     }
 
-    public void SetValues(object entity, object obj)
+    public void SetValues(object entity, object values)
     {
-        Entry(entity).CurrentValues.SetValues(obj);
+        Entry(entity).CurrentValues.SetValues(values);
     }
 
     public object GetEntity(object entity)

@@ -49,7 +49,7 @@ public interface IGGDbContext : IDbContext, IDisposable
     /// <summary>
     /// Arguments are untyped objects; mismatched types are not caught at compile time.
     /// </summary>
-    void SetValues(object entity, object obj);
+    void SetValues(object entity, object values);
 
     object GetEntity(object entity);
 }
