@@ -20,8 +20,8 @@ namespace SteelSeries.GG.DeviceIO.Models
         /// <summary>
         /// Keeps the underlying failure as InnerException.
         /// </summary>
-        public InitializationFailedException(string message, Exception innerExpection)
-            : base(message, innerExpection)
+        public InitializationFailedException(string message, Exception innerException)
+            : base(message, innerException)
         {
         }
     }
