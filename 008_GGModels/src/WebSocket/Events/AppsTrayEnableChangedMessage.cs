@@ -4,16 +4,12 @@ namespace GG.Models.WebSocket.Events;
 
 public static class AppsTrayEnableChangedMessage
 {
-	/// <summary>
-	/// The field name differs from the event it names, but the string sent is the tray-enable
-	/// event.
-	/// </summary>
-	public static readonly string s_pinnableTabChanged = "EVENT_APPS_TRAY_ENABLE_CHANGED";
+	public static readonly string s_appsTrayEnableChanged = "EVENT_APPS_TRAY_ENABLE_CHANGED";
 
 	public static WebSocketEvent Build( bool enabled )
 		=> new WebSocketEvent()
 		{
-			Event = s_pinnableTabChanged
+			Event = s_appsTrayEnableChanged
 			,
 			Data = new AppsTrayEnableChangedData()
 			{
