@@ -13,7 +13,7 @@ public static class AppsTrayEnableChangedMessage
 			,
 			Data = new AppsTrayEnableChangedData()
 			{
-				isEnabled = enabled
+				IsEnabled = enabled
 			}
 		};
 
@@ -23,6 +23,6 @@ public static class AppsTrayEnableChangedMessage
 		/// Fixes the wire name to "isEnabled" regardless of the property name.
 		/// </summary>
 		[JsonPropertyName( "isEnabled" )]
-		public required bool isEnabled { get; set; }
+		public required bool IsEnabled { get; set; }
 	}
 }
