@@ -34,10 +34,7 @@ public static class DeviceIds
 
     public const int ARCTIS_NOVA_ELITE = 316;
 
-    /// <summary>
-    /// The name is spelled as it stands, and renaming it breaks every reference to it.
-    /// </summary>
-    public const int ACRTIS_NOVA_PRO_WIRELESS_XBOX_WHITE_TX = 320;
+    public const int ARCTIS_NOVA_PRO_WIRELESS_XBOX_WHITE_TX = 320;
 
     public const int APEX_PRO_2024_WIRED = 328;
     public const int APEX_PRO_TKL_2024_WIRED = 329;
