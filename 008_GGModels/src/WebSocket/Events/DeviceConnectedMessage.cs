@@ -21,7 +21,7 @@ public static class DeviceConnectedMessage
 
     public static WebSocketEvent Build(int deviceId)
     {
-        WebSocketEvent evt = new()
+        return new WebSocketEvent
         {
             Event = s_deviceConnected,
             Data = new DeviceConnectedData()
@@ -29,7 +29,5 @@ public static class DeviceConnectedMessage
                 DeviceId = deviceId
             }
         };
-
-        return evt;
     }
 }

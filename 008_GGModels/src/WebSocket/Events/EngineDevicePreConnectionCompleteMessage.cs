@@ -11,11 +11,10 @@ public static class EngineDevicePreConnectionCompleteMessage
     /// </summary>
     public static WebSocketEvent Build()
     {
-        WebSocketEvent evt = new()
+        return new WebSocketEvent
         {
             Event = s_engineDevicePreConnectionComplete,
             Data = null
         };
-        return evt;
     }
 }

@@ -33,7 +33,7 @@ public static class ForegroundAppChangeMessage
         uint pid,
         uint hwnd)
     {
-        WebSocketEvent evt = new()
+        return new WebSocketEvent
         {
             Event = s_foregroundAppChange,
             Data = new ForegroundAppChangeData()
@@ -43,7 +43,5 @@ public static class ForegroundAppChangeMessage
                 Hwnd = hwnd
             }
         };
-
-        return evt;
     }
 }
