@@ -14,7 +14,7 @@ public record ShowOverlayPayload
     /// Optional title for the overlay notification
     /// </summary>
     [JsonPropertyName("title")]
-    public string Title { get => field; set => field = value; }
+    public string Title { get; set; }
 
     /// <summary>
     /// Optional icon definition.
@@ -39,7 +39,7 @@ public record ShowOverlayPayload
     /// Optional content for the overlay notification
     /// </summary>
     [JsonPropertyName("content")]
-    public string Content { get => field; set => field = value; }
+    public string Content { get; set; }
 
     /// <summary>
     /// Background color of the overlay notification
