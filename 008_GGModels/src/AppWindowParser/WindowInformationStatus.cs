@@ -32,7 +32,7 @@ public enum WindowInformationStatus
     Cancelled = 4,
 
     /// <summary>
-    ///     The window belongs to one of the product's own apps.
+    ///     No application window was found for the handle, or the handle was null.
     /// </summary>
     NotSteelSeriesControlled = 5,
 
