@@ -4,20 +4,16 @@ namespace GG.Models.WebSocket.Events;
 
 public static class AppsTrayEnableChangedMessage
 {
-	/// <summary>
-	/// The field name differs from the event it names, but the string sent is the tray-enable
-	/// event.
-	/// </summary>
-	public static readonly string s_pinnableTabChanged = "EVENT_APPS_TRAY_ENABLE_CHANGED";
+	public static readonly string s_appsTrayEnableChanged = "EVENT_APPS_TRAY_ENABLE_CHANGED";
 
 	public static WebSocketEvent Build( bool enabled )
 		=> new WebSocketEvent()
 		{
-			Event = s_pinnableTabChanged
+			Event = s_appsTrayEnableChanged
 			,
 			Data = new AppsTrayEnableChangedData()
 			{
-				isEnabled = enabled
+				IsEnabled = enabled
 			}
 		};
 
@@ -27,6 +23,6 @@ public static class AppsTrayEnableChangedMessage
 		/// Fixes the wire name to "isEnabled" regardless of the property name.
 		/// </summary>
 		[JsonPropertyName( "isEnabled" )]
-		public required bool isEnabled { get; set; }
+		public required bool IsEnabled { get; set; }
 	}
 }
