@@ -20,7 +20,7 @@ internal static class DecodingMethods
 	/// list may be empty.
 	/// </summary>
 	internal static List<(byte[] bytes, string tag)> GetBytesForTaggedValidator<TContext>(
-		TContext i, ReadOnlySpan<DeviceChunk> chunks,
+		TContext context, ReadOnlySpan<DeviceChunk> chunks,
 		InputBytesValidatorAllTaggedAttribute attr) where TContext : DeviceSerializationContext
 	{
 		List<(byte[] bytes, string tag)> available = new List<(byte[] bytes, string tag)>();

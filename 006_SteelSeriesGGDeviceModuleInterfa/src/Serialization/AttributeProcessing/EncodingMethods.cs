@@ -49,9 +49,9 @@ internal static class EncodingMethods
         // unsupported.
         return primitiveType switch
         {
-            Type i when i == typeof(int) || i == typeof(uint) || i == typeof(float) => 4,
+            Type t when t == typeof(int) || t == typeof(uint) || t == typeof(float) => 4,
             Type t when t == typeof(short) || t == typeof(ushort) => 2,
-            Type u when u == typeof(byte) || u == typeof(sbyte) || u == typeof(bool) => 1,
+            Type t when t == typeof(byte) || t == typeof(sbyte) || t == typeof(bool) => 1,
             _ => 0
         };
     }

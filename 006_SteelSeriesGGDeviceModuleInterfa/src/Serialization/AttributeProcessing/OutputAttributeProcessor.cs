@@ -258,8 +258,8 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                 object? value = null;
                 
                 // If the method takes the serialization context as its parameter, the context is supplied to the method call
-                var context_check_needed = _methodOutputParameterCheckResults.GetOrAdd(methodInfo, methodKey => CheckOutputMethodParameters(type, methodKey));
-                if (context_check_needed == 0)
+                var numParams = _methodOutputParameterCheckResults.GetOrAdd(methodInfo, methodKey => CheckOutputMethodParameters(type, methodKey));
+                if (numParams == 0)
                 {
                     value = type.InvokeMember(
                         methodInfo.Name,
@@ -273,7 +273,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                         null
                     );
                 }
-                else if (context_check_needed == 1)
+                else if (numParams == 1)
                 {
                     value = type.InvokeMember(
                         methodInfo.Name,
@@ -289,7 +289,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                 }
                 else
                 {
-                    throw new SerializationConfigurationException($"Invalid number of parameters in method with output attribute applied: {context_check_needed}", new CallMetadataWithoutMemberType(type, methodInfo.Name));
+                    throw new SerializationConfigurationException($"Invalid number of parameters in method with output attribute applied: {numParams}", new CallMetadataWithoutMemberType(type, methodInfo.Name));
                 }
                 
                 // A null result from a method is skipped. Field and property values are passed on
@@ -466,8 +466,8 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
             case MemberTypes.Method:
                 // Shares the parameter-shape cache with ProcessMethodOutputAttributes, so both
                 // paths invoke the method with the same argument list.
-                var context_check_needed = _methodOutputParameterCheckResults.GetOrAdd((MethodInfo)memberInfo, methodKey => CheckOutputMethodParameters(type, (methodKey)));
-                if (context_check_needed == 0)
+                var numParams = _methodOutputParameterCheckResults.GetOrAdd((MethodInfo)memberInfo, methodKey => CheckOutputMethodParameters(type, (methodKey)));
+                if (numParams == 0)
                 {
                     return type.InvokeMember(
                         memberInfo.Name,
@@ -481,7 +481,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                         null
                     );
                 }
-                else if (context_check_needed == 1)
+                else if (numParams == 1)
                 {
                     return type.InvokeMember(
                         memberInfo.Name,
@@ -497,7 +497,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                 }
                 else
                 {
-                    throw new SerializationConfigurationException($"Invalid number of parameters in method with output attribute applied: {context_check_needed}", new CallMetadataWithoutMemberType(type, memberInfo.Name));
+                    throw new SerializationConfigurationException($"Invalid number of parameters in method with output attribute applied: {numParams}", new CallMetadataWithoutMemberType(type, memberInfo.Name));
                 }
                 
             default:

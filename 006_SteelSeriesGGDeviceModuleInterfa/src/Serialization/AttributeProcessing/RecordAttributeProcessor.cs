@@ -134,16 +134,16 @@ public class RecordAttributeProcessor
         // This is the member's start byte index, not a length, taken with the same precedence as
         // the branches below. It is null only for members without attributes, which the callers
         // have already skipped.
-        var length = attributes.Primitive?.StartByteIndex ??
+        var startByteIndex = attributes.Primitive?.StartByteIndex ??
                      attributes.String?.StartByteIndex ??
                      attributes.Array?.StartByteIndex ??
                      attributes.Object?.StartByteIndex;
 
         // Only the start index is checked here, not whether the whole value fits. For example,
         // start 8 with an 8-byte buffer throws.
-        if (length >= buffer.Length)
+        if (startByteIndex >= buffer.Length)
         {
-            throw new SerializationArgumentException(string.Format(NotEnoughBufferFormatString, length, buffer.Length),
+            throw new SerializationArgumentException(string.Format(NotEnoughBufferFormatString, startByteIndex, buffer.Length),
                 metadata);
         }
 
