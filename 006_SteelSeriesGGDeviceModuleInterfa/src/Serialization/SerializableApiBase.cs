@@ -152,8 +152,7 @@ public abstract record SerializableApiBase<T> : ISerializableApi<T>
             // Custom fields are only read after the attributes succeed, and the first failure is
             // returned as it is.
             if (!attributesSuccess) return attributesSuccess;
-            bool customFieldsSuccess = DeserializeCustomFields(data.AsSpan(), context);
-            return customFieldsSuccess;
+            return DeserializeCustomFields(data.AsSpan(), context);
         }
     }
 

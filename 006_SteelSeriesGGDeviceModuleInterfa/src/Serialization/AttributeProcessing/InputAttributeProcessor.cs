@@ -25,9 +25,7 @@ internal class InputAttributeProcessor<T> where T : DeviceSerializationContext
 
         // Status failures are only folded in here, so every field and property is still filled
         // even when a status check has already failed.
-        var allSucceeded = allFieldSucceeded && allPropSucceeded && allMethodSucceeded && _deferredStatusSuccess;
-
-        return allSucceeded;
+        return allFieldSucceeded && allPropSucceeded && allMethodSucceeded && _deferredStatusSuccess;
     }
 
     private bool ProcessFieldInputAttributes(object instance, ReadOnlySpan<DeviceChunk> chunks)

@@ -91,15 +91,13 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
     public ReportInfo<T> ChunksForArrayChunkSpan(object instance, ReportType outputType, ReportType? inputType, string chunkTag, T context)
     {
         // Calculate required number of chunks
-        var reportInfo = new ReportInfo<T>()
+        return new ReportInfo<T>()
         {
             OutputType = outputType,
             InputType = inputType,
             Tag = chunkTag,
             NumChunks = NumChunksForArrayChunkSpan(instance, outputType, inputType, chunkTag, context)
         };
-                    
-        return reportInfo;
     }
 
     /// <summary>
