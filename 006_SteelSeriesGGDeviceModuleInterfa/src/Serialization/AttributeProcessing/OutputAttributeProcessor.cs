@@ -426,7 +426,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
         // Decimal division followed by Ceiling rounds up, so a partial last chunk still counts.
         // For example, 100 elements at 28 per chunk need ceil(3.57) = 4 chunks. An empty array
         // gives 0 chunks, while a null value returns 1 above.
-        return (int)Math.Ceiling((decimal)arrayInstance.Length / (decimal)numElementsPerChunk);
+        return (int)Math.Ceiling((decimal)arrayInstance.Length / numElementsPerChunk);
     }
 
     private object? GetArrayInstanceFromTopLevelTypeInstance(object instance, MemberInfo memberInfo, T context)
