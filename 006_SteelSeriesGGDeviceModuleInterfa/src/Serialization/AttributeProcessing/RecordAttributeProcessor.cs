@@ -87,9 +87,9 @@ public class RecordAttributeProcessor
         foreach (var field in fields)
         {
             var attributes = _memberRecordAttributeCache.GetOrAdd(field, fieldKey => GetRecordAttributes(fieldKey));
-            var addToProps = _memberRecordAttributeCache.GetOrAdd(field, fieldKey => GetRecordAttributes(fieldKey)).IncludedForSerialization;
+            var includedForSerialization = _memberRecordAttributeCache.GetOrAdd(field, fieldKey => GetRecordAttributes(fieldKey)).IncludedForSerialization;
             
-            if (!addToProps)
+            if (!includedForSerialization)
             {
                 continue;
             }
@@ -108,9 +108,9 @@ public class RecordAttributeProcessor
         foreach (var prop in props)
         {
             var attributes = _memberRecordAttributeCache.GetOrAdd(prop, propKey => GetRecordAttributes(propKey));
-            var addToProps = _memberRecordAttributeCache.GetOrAdd(prop, propKey => GetRecordAttributes(propKey)).IncludedForSerialization;
+            var includedForSerialization = _memberRecordAttributeCache.GetOrAdd(prop, propKey => GetRecordAttributes(propKey)).IncludedForSerialization;
             
-            if (!addToProps)
+            if (!includedForSerialization)
             {
                 continue;
             }
@@ -231,7 +231,7 @@ public class RecordAttributeProcessor
             // The nested record is written into a slice of exactly its declared length. For
             // example, start 4 with length 6 needs a buffer of at least 10 bytes, or Slice throws
             // ArgumentOutOfRangeException.
-            var recordLength = _recordByteLengths.GetOrAdd(metadata.MemberType, memberInfoKey => metadata.GetRecordLength());
+            var recordLength = _recordByteLengths.GetOrAdd(metadata.MemberType, memberTypeKey => metadata.GetRecordLength());
             EncodingMethods.WriteRecordToByteSpan(value, buffer.Slice(attributes.Object.StartByteIndex, recordLength), metadata);
         }
     }
