@@ -91,15 +91,13 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
     public ReportInfo<T> ChunksForArrayChunkSpan(object instance, ReportType outputType, ReportType? inputType, string chunkTag, T context)
     {
         // Calculate required number of chunks
-        var reportInfo = new ReportInfo<T>()
+        return new ReportInfo<T>()
         {
             OutputType = outputType,
             InputType = inputType,
             Tag = chunkTag,
             NumChunks = NumChunksForArrayChunkSpan(instance, outputType, inputType, chunkTag, context)
         };
-                    
-        return reportInfo;
     }
 
     /// <summary>
@@ -258,8 +256,8 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                 object? value = null;
                 
                 // If the method takes the serialization context as its parameter, the context is supplied to the method call
-                var context_check_needed = _methodOutputParameterCheckResults.GetOrAdd(methodInfo, methodKey => CheckOutputMethodParameters(type, methodKey));
-                if (context_check_needed == 0)
+                var numParams = _methodOutputParameterCheckResults.GetOrAdd(methodInfo, methodKey => CheckOutputMethodParameters(type, methodKey));
+                if (numParams == 0)
                 {
                     value = type.InvokeMember(
                         methodInfo.Name,
@@ -273,7 +271,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                         null
                     );
                 }
-                else if (context_check_needed == 1)
+                else if (numParams == 1)
                 {
                     value = type.InvokeMember(
                         methodInfo.Name,
@@ -289,7 +287,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                 }
                 else
                 {
-                    throw new SerializationConfigurationException($"Invalid number of parameters in method with output attribute applied: {context_check_needed}", new CallMetadataWithoutMemberType(type, methodInfo.Name));
+                    throw new SerializationConfigurationException($"Invalid number of parameters in method with output attribute applied: {numParams}", new CallMetadataWithoutMemberType(type, methodInfo.Name));
                 }
                 
                 // A null result from a method is skipped. Field and property values are passed on
@@ -428,7 +426,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
         // Decimal division followed by Ceiling rounds up, so a partial last chunk still counts.
         // For example, 100 elements at 28 per chunk need ceil(3.57) = 4 chunks. An empty array
         // gives 0 chunks, while a null value returns 1 above.
-        return (int)Math.Ceiling((decimal)arrayInstance.Length / (decimal)numElementsPerChunk);
+        return (int)Math.Ceiling((decimal)arrayInstance.Length / numElementsPerChunk);
     }
 
     private object? GetArrayInstanceFromTopLevelTypeInstance(object instance, MemberInfo memberInfo, T context)
@@ -466,8 +464,8 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
             case MemberTypes.Method:
                 // Shares the parameter-shape cache with ProcessMethodOutputAttributes, so both
                 // paths invoke the method with the same argument list.
-                var context_check_needed = _methodOutputParameterCheckResults.GetOrAdd((MethodInfo)memberInfo, methodKey => CheckOutputMethodParameters(type, (methodKey)));
-                if (context_check_needed == 0)
+                var numParams = _methodOutputParameterCheckResults.GetOrAdd((MethodInfo)memberInfo, methodKey => CheckOutputMethodParameters(type, (methodKey)));
+                if (numParams == 0)
                 {
                     return type.InvokeMember(
                         memberInfo.Name,
@@ -481,7 +479,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                         null
                     );
                 }
-                else if (context_check_needed == 1)
+                else if (numParams == 1)
                 {
                     return type.InvokeMember(
                         memberInfo.Name,
@@ -497,7 +495,7 @@ public class OutputAttributeProcessor<T> where T : DeviceSerializationContext
                 }
                 else
                 {
-                    throw new SerializationConfigurationException($"Invalid number of parameters in method with output attribute applied: {context_check_needed}", new CallMetadataWithoutMemberType(type, memberInfo.Name));
+                    throw new SerializationConfigurationException($"Invalid number of parameters in method with output attribute applied: {numParams}", new CallMetadataWithoutMemberType(type, memberInfo.Name));
                 }
                 
             default:
