@@ -25,7 +25,7 @@ namespace SteelSeries.GG.DeviceIO
 		public unsafe List<(string Path, bool IsBluetooth)> GetHidDevicePaths()
 		{
 			List<string> hidDeviceInterfaceList = new List<string>();
-			List<(string deviceId, bool wireless)> returnResult = new List<(string deviceId, bool wireless)>();
+			List<(string Path, bool IsBluetooth)> returnResult = new List<(string Path, bool IsBluetooth)>();
 
 			Windows.Win32.Devices.DeviceAndDriverInstallation.CONFIGRET configurationReturnCode;
 			// The list can grow between the size query and the fetch, which returns

@@ -227,12 +227,12 @@ namespace SteelSeries.GG.DeviceIO
 			var isRead = chunk.Header.Actions.HasFlag(ChunkActions.Read);
 			// A read of ReturnExistingBuffer only hands back the caller's buffer, so on its own it
 			// needs no device handle.
-			var isWriteOrReadNotExistingBuffer = isRead && chunk.Header.ReadReportType != ReportType.ReturnExistingBuffer;
+			var isReadNotExistingBuffer = isRead && chunk.Header.ReadReportType != ReportType.ReturnExistingBuffer;
 
 			var isSleep = chunk.Header.Actions.HasFlag(ChunkActions.Sleep);
 
 			// Open device if necessary
-			if (isWriteOrReadNotExistingBuffer || isWrite)
+			if (isReadNotExistingBuffer || isWrite)
 			{
 				var openResult = OpenDeviceHandle();
 				if (openResult.IsError())
@@ -331,7 +331,7 @@ namespace SteelSeries.GG.DeviceIO
 
 			var bufferObj = chunk.Buffer;
 			var numTimeoutRetries = GetNumTimeoutRetries(chunk);
-			byte b;
+			byte reportId;
 
 			lock (_criticalSection)
 			{
@@ -362,7 +362,7 @@ namespace SteelSeries.GG.DeviceIO
 				}
 
 				// Clear the buffer before reading; a feature report read keeps the report id in the first byte
-				b = buffer.Span[0];
+				reportId = buffer.Span[0];
 				buffer.Span.Clear();
 
 				if (chunk.Header.ReadReportType == ReportType.FeatureReport)
@@ -372,7 +372,7 @@ namespace SteelSeries.GG.DeviceIO
 					_lastCommandTimestamp = _timeUtils.GetTimestamp();
 					ThrottleWait(cancellationToken);
 
-					buffer.Span[0] = b;
+					buffer.Span[0] = reportId;
 				}
 
 				var readResult = chunk.Header.ReadReportType switch
@@ -604,18 +604,18 @@ namespace SteelSeries.GG.DeviceIO
         {
             // This scratch buffer is sized to the input report so the size check in
             // ReadInputReportHelper passes. Any reports read into it are discarded.
-            var writeBuffer = new byte[_deviceInfo.InputReportSize];
+            var scratchBuffer = new byte[_deviceInfo.InputReportSize];
 
-            bool readPacketPreviouslyReady;
+            bool readFailed;
             do
             {
                 // The chunk index is -1, the timeout is 0 and there are no retries. Each read
                 // either completes at once with a report that was already queued, or fails or
                 // times out and ends the loop. A failed read, such as one with a too-small buffer,
                 // also ends the loop after one try.
-                readPacketPreviouslyReady = ReadInputReportHelper(writeBuffer, -1, default, default, cancellationToken)
+                readFailed = ReadInputReportHelper(scratchBuffer, -1, default, default, cancellationToken)
                     .IsError();
-            } while (!readPacketPreviouslyReady);
+            } while (!readFailed);
         }
 
         private HidIOResult ReadInputReportHelper(Memory<byte> buffer, int chunkIndex, int maxTimeoutMs, uint numTimeoutRetries, CancellationToken cancellationToken)
@@ -814,7 +814,7 @@ namespace SteelSeries.GG.DeviceIO
 				if (!_kernel32.GetOverlappedResult(
 					_deviceHandle,
 					overlapped,
-					out var bytesWritten,
+					out var bytesTransferred,
 					false))
 				{
 					var lastError = _kernel32.GetLastWin32Error();
@@ -831,12 +831,12 @@ namespace SteelSeries.GG.DeviceIO
 
 				// A transfer that completes with any byte count other than the expected length is
 				// treated as a failure.
-				if (bytesWritten != completionParams.ExpectedLength)
+				if (bytesTransferred != completionParams.ExpectedLength)
 				{
 					return new HidIOResult(
 						failType,
 						completionParams.ChunkIndex,
-						$"Not all bytes of report transferred.  {(completionParams.IsWrite ? "Wrote" : "Read")} {bytesWritten}/{completionParams.ExpectedLength}");
+						$"Not all bytes of report transferred.  {(completionParams.IsWrite ? "Wrote" : "Read")} {bytesTransferred}/{completionParams.ExpectedLength}");
 				}
 
 				return HidIOResult.NoError;
@@ -934,11 +934,11 @@ namespace SteelSeries.GG.DeviceIO
 						// a MaxTimeout below 10 adds nothing extra per step. A MaxTimeout of -1
 						// never reaches this branch because the first wait is infinite.
 						var timeoutMs = (10 + numTimeoutRetriesCount) * completionParams.MaxTimeout / 10;
-						var bResult = _eventWaitHandleFactory.WaitAny(
+						var retryWaitStatus = _eventWaitHandleFactory.WaitAny(
 							[eventWaitHandle.Handle, cancellationToken.WaitHandle],
 							timeoutMs);
 
-						switch (bResult)
+						switch (retryWaitStatus)
 						{
 							// 258 == Overlapped event wait max time exceeded
 							case 258:

@@ -32,10 +32,10 @@ namespace SteelSeries.GG.DeviceIO
         private long _uniqueIdValue;
         private readonly object _uniqueIdlock = new();
 
-        public HidInfoFactory(IKernel32 fileAPI, IHidSdi hidSdi, IHidP hidP,
+        public HidInfoFactory(IKernel32 kernel32, IHidSdi hidSdi, IHidP hidP,
         IEventWaitHandleFactory eventWaitHandleFactory, ITimeUtils timeUtils, IHidInfoTestUtils testUtils)
         {
-            _kernel32 = fileAPI;
+            _kernel32 = kernel32;
             _hidSdi = hidSdi;
             _hidP = hidP;
             _eventWaitHandleFactory = eventWaitHandleFactory;
@@ -217,9 +217,9 @@ namespace SteelSeries.GG.DeviceIO
             var pidIndex = devicePath.IndexOf("PID_");
             if (pidIndex != -1 && devicePath.Length >= pidIndex + 4 + 4)
             {
-                if (ushort.TryParse(devicePath.Substring(pidIndex + 4, 4), NumberStyles.HexNumber, null, out var vid))
+                if (ushort.TryParse(devicePath.Substring(pidIndex + 4, 4), NumberStyles.HexNumber, null, out var pid))
                 {
-                    return vid;
+                    return pid;
                 }
             }
             return 0; // 0 = invalid PID

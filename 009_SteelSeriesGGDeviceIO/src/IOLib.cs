@@ -30,8 +30,8 @@ namespace SteelSeries.GG.DeviceIO
         private readonly ILogger _logger;
         private readonly INotificationMonitor _notificationMonitor;
 
-        private List<string> _cachedUsbDeviceInterfaceIds = new();
-        private readonly object _usbDeviceInterfaceLock = new();
+        private List<string> _cachedUsbDeviceInstanceIds = new();
+        private readonly object _usbDeviceInstanceLock = new();
 
         public IOLib(IDeviceFilter filter, IDeviceQueries deviceQueries, IHidInfoFactory hidInfoFactory, ILogger logger, INotificationMonitor notificationMonitor)
         {
@@ -105,9 +105,9 @@ namespace SteelSeries.GG.DeviceIO
             _devicesByPath.Clear();
             _devicesByUniqueId.Clear();
             _filteredDevicePaths.Clear();
-            lock (_usbDeviceInterfaceLock)
+            lock (_usbDeviceInstanceLock)
             {
-                _cachedUsbDeviceInterfaceIds = new List<string>();
+                _cachedUsbDeviceInstanceIds = new List<string>();
             }
 
             _initialized = false;
@@ -191,14 +191,14 @@ namespace SteelSeries.GG.DeviceIO
         // This method is necessary because we don't know whether a USB device is a HID device until we actually open it
         internal void RefreshUSBDevices()
         {
-            lock (_usbDeviceInterfaceLock)
+            lock (_usbDeviceInstanceLock)
             {
-                var connectedUsbDeviceInterfaceIds = _deviceQueries.GetUsbDeviceInstanceIds();
+                var connectedUsbDeviceInstanceIds = _deviceQueries.GetUsbDeviceInstanceIds();
 
                 // Set differences against the previous snapshot: only instance ids that appeared
                 // are added and only those that vanished are removed.
-                var newDevicePaths = connectedUsbDeviceInterfaceIds.Except(_cachedUsbDeviceInterfaceIds);
-                var removedDevicePaths = _cachedUsbDeviceInterfaceIds.Except(connectedUsbDeviceInterfaceIds);
+                var newDevicePaths = connectedUsbDeviceInstanceIds.Except(_cachedUsbDeviceInstanceIds);
+                var removedDevicePaths = _cachedUsbDeviceInstanceIds.Except(connectedUsbDeviceInstanceIds);
 
                 foreach (var devicePath in newDevicePaths)
                 {
@@ -212,7 +212,7 @@ namespace SteelSeries.GG.DeviceIO
 
                 // The snapshot is replaced under the lock, so overlapping change notifications
                 // cannot compute differences against a stale list.
-                _cachedUsbDeviceInterfaceIds = connectedUsbDeviceInterfaceIds;
+                _cachedUsbDeviceInstanceIds = connectedUsbDeviceInstanceIds;
             }
         }
 
