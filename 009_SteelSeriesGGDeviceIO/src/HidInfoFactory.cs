@@ -30,7 +30,7 @@ namespace SteelSeries.GG.DeviceIO
         private readonly IHidInfoTestUtils _testUtils;
 
         private long _uniqueIdValue;
-        private readonly object _uniqueIdlock = new();
+        private readonly object _uniqueIdLock = new();
 
         public HidInfoFactory(IKernel32 kernel32, IHidSdi hidSdi, IHidP hidP,
         IEventWaitHandleFactory eventWaitHandleFactory, ITimeUtils timeUtils, IHidInfoTestUtils testUtils)
@@ -231,7 +231,7 @@ namespace SteelSeries.GG.DeviceIO
         /// </summary>
         private long NextUniqueId()
         {
-            lock (_uniqueIdlock)
+            lock (_uniqueIdLock)
             {
                 _uniqueIdValue += 1;
                 return _uniqueIdValue;
