@@ -161,9 +161,7 @@ namespace SteelSeries.GG.DeviceIO
 					return result;
 				}
 
-				result = WriteAndReadAndSleepIfFlagged(chunk, chunkIndex, cancellationToken);
-			
-				return result;
+				return WriteAndReadAndSleepIfFlagged(chunk, chunkIndex, cancellationToken);
 			}
 			catch (OperationCanceledException) // OperationCanceledException does not derive from TaskCanceledException
 			{
@@ -280,7 +278,6 @@ namespace SteelSeries.GG.DeviceIO
 				return new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Write flag set but Buffer is zero length");
 			}
 
-			var bufferObj = chunk.Buffer;
 			var numTimeoutRetries = GetNumTimeoutRetries(chunk);
 
 			lock (_criticalSection)
@@ -295,9 +292,9 @@ namespace SteelSeries.GG.DeviceIO
 				var writeResult = chunk.Header.WriteReportType switch
 				{
 					ReportType.OutputReport =>
-						OutputReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						OutputReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.FeatureReport =>
-						WriteFeatureReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						WriteFeatureReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.ReturnExistingBuffer =>
 						new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Report type ReturnExistingBuffer is not supported for writes"),
 					ReportType.InputReport =>
@@ -329,7 +326,6 @@ namespace SteelSeries.GG.DeviceIO
 				return new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Read and Write flags set but Buffer is zero length");
 			}
 
-			var bufferObj = chunk.Buffer;
 			var numTimeoutRetries = GetNumTimeoutRetries(chunk);
 			byte reportId;
 
@@ -343,9 +339,9 @@ namespace SteelSeries.GG.DeviceIO
 				var writeResult = chunk.Header.WriteReportType switch
 				{
 					ReportType.OutputReport  =>
-						OutputReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						OutputReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.FeatureReport =>
-						WriteFeatureReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						WriteFeatureReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.ReturnExistingBuffer =>
 						new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Report type ReturnExistingBuffer is not supported for writes"),
 					ReportType.InputReport =>
@@ -377,8 +373,8 @@ namespace SteelSeries.GG.DeviceIO
 
 				var readResult = chunk.Header.ReadReportType switch
 				{
-					ReportType.InputReport   => ReadInputReportHelper(bufferObj, chunkIndex, _configuration.MaxTimeoutMs, numTimeoutRetries, cancellationToken),
-					ReportType.FeatureReport => ReadFeatureReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+					ReportType.InputReport   => ReadInputReportHelper(buffer, chunkIndex, _configuration.MaxTimeoutMs, numTimeoutRetries, cancellationToken),
+					ReportType.FeatureReport => ReadFeatureReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.ReturnExistingBuffer =>
 						new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Report type ReturnExistingBuffer is not supported for write/read"),
 					ReportType.OutputReport =>
@@ -409,7 +405,6 @@ namespace SteelSeries.GG.DeviceIO
 				return new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Read flag set but Buffer is zero length");
 			}
 
-			var bufferObj = chunk.Buffer;
 			var numTimeoutRetries = GetNumTimeoutRetries(chunk);
 
 			lock (_criticalSection)
@@ -419,9 +414,9 @@ namespace SteelSeries.GG.DeviceIO
 				var result = chunk.Header.ReadReportType switch
 				{
 					ReportType.InputReport =>
-						ReadInputReportHelper(bufferObj, chunkIndex, _configuration.MaxTimeoutMs, numTimeoutRetries, cancellationToken),
+						ReadInputReportHelper(buffer, chunkIndex, _configuration.MaxTimeoutMs, numTimeoutRetries, cancellationToken),
 					ReportType.FeatureReport =>
-						ReadFeatureReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						ReadFeatureReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.ReturnExistingBuffer =>
 						HidIOResult.NoError,
 					ReportType.OutputReport =>

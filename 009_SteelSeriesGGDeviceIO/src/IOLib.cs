@@ -171,8 +171,7 @@ namespace SteelSeries.GG.DeviceIO
 
             // The lock receives the HidInfo directly, so it keeps working on that instance even if
             // the device is removed from the dictionaries afterwards.
-            var deviceLock = new ExclusiveDeviceLock(hidInfo, timeoutMs);
-            return deviceLock;
+            return new ExclusiveDeviceLock(hidInfo, timeoutMs);
         }
 
         public event EventHandler<DeviceInterfaceConnectedEventArgs>? DeviceInterfaceConnected;
