@@ -20,8 +20,8 @@ namespace SteelSeries.GG.DeviceIO
 		internal static readonly int s_maximumSingleSleepMs = 100;
 
 		// IOCTL codes for reading and writing feature reports
-		private const uint HidD_GetFeature = 721298;
-		private const uint HidD_SetFeature = 721297;
+		private const uint HidD_GetFeature = IKernel32.IOCTL_HID_GET_FEATURE;
+		private const uint HidD_SetFeature = IKernel32.IOCTL_HID_SET_FEATURE;
 
 		// Private variables
 		private readonly IKernel32 _kernel32;
@@ -919,7 +919,7 @@ namespace SteelSeries.GG.DeviceIO
 					return false;
 
 				// WAIT_TIMEOUT - io not completed, retry with growing timeouts
-				case 258:
+				case WaitHandle.WaitTimeout:
 					var numTimeoutRetriesCount = 1;
 
 					while (numTimeoutRetriesCount <= completionParams.NumTimeoutRetries)
@@ -936,7 +936,7 @@ namespace SteelSeries.GG.DeviceIO
 						switch (retryWaitStatus)
 						{
 							// 258 == Overlapped event wait max time exceeded
-							case 258:
+							case WaitHandle.WaitTimeout:
 								break;
 
 							// First wait handle notified, io completed

@@ -65,7 +65,7 @@ namespace SteelSeries.GG.DeviceIO
             PCM_NOTIFY_CALLBACK_DEVICE_INSTANCE_POINTERLESS instanceCallback = CMNotifyCallback_Instance;
 
             var resultDeviceInterface = _cfgMgr.CMRegisterNotification_DeviceInterface(filterDeviceInterface, interfaceCallback, out _safeHandleDeviceInterfaceNotifications, out _gcDelegateHandleInterface);
-            if (resultDeviceInterface != 0) // CR_SUCCESS = 0
+            if (resultDeviceInterface != CONFIGRET.CR_SUCCESS)
             {
                 throw new InvalidOperationException("Unable to register for device interface changes");
             }
@@ -73,7 +73,7 @@ namespace SteelSeries.GG.DeviceIO
             // If this registration fails after the interface one succeeded, the interface
             // registration stays active until StopListening.
             var resultDeviceInstance = _cfgMgr.CMRegisterNotification_DeviceInstance(filterDeviceInstance, instanceCallback, out _safeHandleDeviceInstanceNotifications, out _gcDelegateHandleInstance);
-            if (resultDeviceInstance != 0) // CR_SUCCESS = 0
+            if (resultDeviceInstance != CONFIGRET.CR_SUCCESS)
             {
                 throw new InvalidOperationException("Unable to register for device instance changes");
             }

@@ -18,7 +18,7 @@ namespace SteelSeries.GG.DeviceIO
         /// Win32 constant values are kept here instead of being taken from the generated bindings.
         /// </summary>
         private const uint CreateWaitableTimerHighResolution = 0x00000002; // CREATE_WAITABLE_TIMER_HIGH_RESOLUTION
-        private const uint TimerDesiredAccess = 0x00100000 /* SYNCHRONIZE */ | 0x00000002 /* TIMER_MODIFY_STATE */;
+        private const uint TimerDesiredAccess = IKernel32.SYNCHRONIZE | IKernel32.TIMER_MODIFY_STATE;
 
         private readonly IKernel32 _kernel32;
 
