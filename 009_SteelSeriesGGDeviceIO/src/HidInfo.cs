@@ -20,8 +20,8 @@ namespace SteelSeries.GG.DeviceIO
 		internal static readonly int s_maximumSingleSleepMs = 100;
 
 		// IOCTL codes for reading and writing feature reports
-		private const uint HidD_GetFeature = 721298;
-		private const uint HidD_SetFeature = 721297;
+		private const uint HidD_GetFeature = IKernel32.IOCTL_HID_GET_FEATURE;
+		private const uint HidD_SetFeature = IKernel32.IOCTL_HID_SET_FEATURE;
 
 		// Private variables
 		private readonly IKernel32 _kernel32;
@@ -161,9 +161,7 @@ namespace SteelSeries.GG.DeviceIO
 					return result;
 				}
 
-				result = WriteAndReadAndSleepIfFlagged(chunk, chunkIndex, cancellationToken);
-			
-				return result;
+				return WriteAndReadAndSleepIfFlagged(chunk, chunkIndex, cancellationToken);
 			}
 			catch (OperationCanceledException) // OperationCanceledException does not derive from TaskCanceledException
 			{
@@ -227,12 +225,12 @@ namespace SteelSeries.GG.DeviceIO
 			var isRead = chunk.Header.Actions.HasFlag(ChunkActions.Read);
 			// A read of ReturnExistingBuffer only hands back the caller's buffer, so on its own it
 			// needs no device handle.
-			var isWriteOrReadNotExistingBuffer = isRead && chunk.Header.ReadReportType != ReportType.ReturnExistingBuffer;
+			var isReadNotExistingBuffer = isRead && chunk.Header.ReadReportType != ReportType.ReturnExistingBuffer;
 
 			var isSleep = chunk.Header.Actions.HasFlag(ChunkActions.Sleep);
 
 			// Open device if necessary
-			if (isWriteOrReadNotExistingBuffer || isWrite)
+			if (isReadNotExistingBuffer || isWrite)
 			{
 				var openResult = OpenDeviceHandle();
 				if (openResult.IsError())
@@ -280,7 +278,6 @@ namespace SteelSeries.GG.DeviceIO
 				return new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Write flag set but Buffer is zero length");
 			}
 
-			var bufferObj = chunk.Buffer;
 			var numTimeoutRetries = GetNumTimeoutRetries(chunk);
 
 			lock (_criticalSection)
@@ -295,9 +292,9 @@ namespace SteelSeries.GG.DeviceIO
 				var writeResult = chunk.Header.WriteReportType switch
 				{
 					ReportType.OutputReport =>
-						OutputReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						OutputReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.FeatureReport =>
-						WriteFeatureReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						WriteFeatureReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.ReturnExistingBuffer =>
 						new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Report type ReturnExistingBuffer is not supported for writes"),
 					ReportType.InputReport =>
@@ -329,9 +326,8 @@ namespace SteelSeries.GG.DeviceIO
 				return new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Read and Write flags set but Buffer is zero length");
 			}
 
-			var bufferObj = chunk.Buffer;
 			var numTimeoutRetries = GetNumTimeoutRetries(chunk);
-			byte b;
+			byte reportId;
 
 			lock (_criticalSection)
 			{
@@ -343,9 +339,9 @@ namespace SteelSeries.GG.DeviceIO
 				var writeResult = chunk.Header.WriteReportType switch
 				{
 					ReportType.OutputReport  =>
-						OutputReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						OutputReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.FeatureReport =>
-						WriteFeatureReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						WriteFeatureReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.ReturnExistingBuffer =>
 						new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Report type ReturnExistingBuffer is not supported for writes"),
 					ReportType.InputReport =>
@@ -362,7 +358,7 @@ namespace SteelSeries.GG.DeviceIO
 				}
 
 				// Clear the buffer before reading; a feature report read keeps the report id in the first byte
-				b = buffer.Span[0];
+				reportId = buffer.Span[0];
 				buffer.Span.Clear();
 
 				if (chunk.Header.ReadReportType == ReportType.FeatureReport)
@@ -372,13 +368,13 @@ namespace SteelSeries.GG.DeviceIO
 					_lastCommandTimestamp = _timeUtils.GetTimestamp();
 					ThrottleWait(cancellationToken);
 
-					buffer.Span[0] = b;
+					buffer.Span[0] = reportId;
 				}
 
 				var readResult = chunk.Header.ReadReportType switch
 				{
-					ReportType.InputReport   => ReadInputReportHelper(bufferObj, chunkIndex, _configuration.MaxTimeoutMs, numTimeoutRetries, cancellationToken),
-					ReportType.FeatureReport => ReadFeatureReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+					ReportType.InputReport   => ReadInputReportHelper(buffer, chunkIndex, _configuration.MaxTimeoutMs, numTimeoutRetries, cancellationToken),
+					ReportType.FeatureReport => ReadFeatureReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.ReturnExistingBuffer =>
 						new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Report type ReturnExistingBuffer is not supported for write/read"),
 					ReportType.OutputReport =>
@@ -409,7 +405,6 @@ namespace SteelSeries.GG.DeviceIO
 				return new HidIOResult(HidIOResultType.InvalidRequest, chunkIndex, "Read flag set but Buffer is zero length");
 			}
 
-			var bufferObj = chunk.Buffer;
 			var numTimeoutRetries = GetNumTimeoutRetries(chunk);
 
 			lock (_criticalSection)
@@ -419,9 +414,9 @@ namespace SteelSeries.GG.DeviceIO
 				var result = chunk.Header.ReadReportType switch
 				{
 					ReportType.InputReport =>
-						ReadInputReportHelper(bufferObj, chunkIndex, _configuration.MaxTimeoutMs, numTimeoutRetries, cancellationToken),
+						ReadInputReportHelper(buffer, chunkIndex, _configuration.MaxTimeoutMs, numTimeoutRetries, cancellationToken),
 					ReportType.FeatureReport =>
-						ReadFeatureReportHelper(bufferObj, chunkIndex, numTimeoutRetries, cancellationToken),
+						ReadFeatureReportHelper(buffer, chunkIndex, numTimeoutRetries, cancellationToken),
 					ReportType.ReturnExistingBuffer =>
 						HidIOResult.NoError,
 					ReportType.OutputReport =>
@@ -604,18 +599,18 @@ namespace SteelSeries.GG.DeviceIO
         {
             // This scratch buffer is sized to the input report so the size check in
             // ReadInputReportHelper passes. Any reports read into it are discarded.
-            var writeBuffer = new byte[_deviceInfo.InputReportSize];
+            var scratchBuffer = new byte[_deviceInfo.InputReportSize];
 
-            bool readPacketPreviouslyReady;
+            bool readFailed;
             do
             {
                 // The chunk index is -1, the timeout is 0 and there are no retries. Each read
                 // either completes at once with a report that was already queued, or fails or
                 // times out and ends the loop. A failed read, such as one with a too-small buffer,
                 // also ends the loop after one try.
-                readPacketPreviouslyReady = ReadInputReportHelper(writeBuffer, -1, default, default, cancellationToken)
+                readFailed = ReadInputReportHelper(scratchBuffer, -1, default, default, cancellationToken)
                     .IsError();
-            } while (!readPacketPreviouslyReady);
+            } while (!readFailed);
         }
 
         private HidIOResult ReadInputReportHelper(Memory<byte> buffer, int chunkIndex, int maxTimeoutMs, uint numTimeoutRetries, CancellationToken cancellationToken)
@@ -814,7 +809,7 @@ namespace SteelSeries.GG.DeviceIO
 				if (!_kernel32.GetOverlappedResult(
 					_deviceHandle,
 					overlapped,
-					out var bytesWritten,
+					out var bytesTransferred,
 					false))
 				{
 					var lastError = _kernel32.GetLastWin32Error();
@@ -831,12 +826,12 @@ namespace SteelSeries.GG.DeviceIO
 
 				// A transfer that completes with any byte count other than the expected length is
 				// treated as a failure.
-				if (bytesWritten != completionParams.ExpectedLength)
+				if (bytesTransferred != completionParams.ExpectedLength)
 				{
 					return new HidIOResult(
 						failType,
 						completionParams.ChunkIndex,
-						$"Not all bytes of report transferred.  {(completionParams.IsWrite ? "Wrote" : "Read")} {bytesWritten}/{completionParams.ExpectedLength}");
+						$"Not all bytes of report transferred.  {(completionParams.IsWrite ? "Wrote" : "Read")} {bytesTransferred}/{completionParams.ExpectedLength}");
 				}
 
 				return HidIOResult.NoError;
@@ -924,7 +919,7 @@ namespace SteelSeries.GG.DeviceIO
 					return false;
 
 				// WAIT_TIMEOUT - io not completed, retry with growing timeouts
-				case 258:
+				case WaitHandle.WaitTimeout:
 					var numTimeoutRetriesCount = 1;
 
 					while (numTimeoutRetriesCount <= completionParams.NumTimeoutRetries)
@@ -934,14 +929,14 @@ namespace SteelSeries.GG.DeviceIO
 						// a MaxTimeout below 10 adds nothing extra per step. A MaxTimeout of -1
 						// never reaches this branch because the first wait is infinite.
 						var timeoutMs = (10 + numTimeoutRetriesCount) * completionParams.MaxTimeout / 10;
-						var bResult = _eventWaitHandleFactory.WaitAny(
+						var retryWaitStatus = _eventWaitHandleFactory.WaitAny(
 							[eventWaitHandle.Handle, cancellationToken.WaitHandle],
 							timeoutMs);
 
-						switch (bResult)
+						switch (retryWaitStatus)
 						{
 							// 258 == Overlapped event wait max time exceeded
-							case 258:
+							case WaitHandle.WaitTimeout:
 								break;
 
 							// First wait handle notified, io completed
