@@ -131,9 +131,8 @@ public class RecordAttributeProcessor
     {
         object? result = null;
 
-        // This is the member's start byte index, not a length, taken with the same precedence as
-        // the branches below. It is null only for members without attributes, which the callers
-        // have already skipped.
+        // The member's start byte index, taken with the same precedence as the branches below. It
+        // is null only for members without attributes, which the callers have already skipped.
         var startByteIndex = attributes.Primitive?.StartByteIndex ??
                      attributes.String?.StartByteIndex ??
                      attributes.Array?.StartByteIndex ??
