@@ -6,7 +6,7 @@ namespace now_playing;
 /// </summary>
 public class TextShifter
 {
-    private const string CarrouselSpaces = "        ";
+    private const string CarouselSpaces = "        ";
     private string _text;
     private string _textWithSpaces;
     private int _shift;
@@ -15,7 +15,7 @@ public class TextShifter
     public TextShifter(string text)
     {
         _text = text;
-        _textWithSpaces = text + CarrouselSpaces;
+        _textWithSpaces = text + CarouselSpaces;
         _shift = 0;
     }
 

@@ -33,7 +33,7 @@ class WindowsMusic
         {
             var mediaSessionManager = await GlobalSystemMediaTransportControlsSessionManager.RequestAsync();
             mediaSessionManager.CurrentSessionChanged += CurrentSessionChangedHandler;
-            UpdateCurentSession(mediaSessionManager);
+            UpdateCurrentSession(mediaSessionManager);
         }
         catch (Exception)
         {
@@ -45,10 +45,10 @@ class WindowsMusic
 
     private void CurrentSessionChangedHandler(GlobalSystemMediaTransportControlsSessionManager sessionManager, object args)
     {
-        UpdateCurentSession(sessionManager);
+        UpdateCurrentSession(sessionManager);
     }
 
-    private void UpdateCurentSession(GlobalSystemMediaTransportControlsSessionManager sessionManager)
+    private void UpdateCurrentSession(GlobalSystemMediaTransportControlsSessionManager sessionManager)
     {
         var session = sessionManager.GetCurrentSession();
         // The manager can raise CurrentSessionChanged for the same session; re-subscribing would
