@@ -43,7 +43,7 @@ internal class Gamesense
 
         foreach (Status status in Enum.GetValues(typeof(Status)))
         {
-            BindGameEvent bindGameMetadata = new BindGameEvent
+            BindGameEvent bindGameEvent = new BindGameEvent
             {
                 Game = NowPlayingName,
                 Event = status.ToString(),
@@ -85,7 +85,7 @@ internal class Gamesense
                     }
                 })
             };
-            SendRequest("bind_game_event", JsonSerializer.Serialize(bindGameMetadata, _options));
+            SendRequest("bind_game_event", JsonSerializer.Serialize(bindGameEvent, _options));
         }
     }
 

@@ -13,19 +13,19 @@ class Program
         }
         // Ctrl+C cancels the token instead of killing the process, letting both loops exit their
         // while checks.
-        var _cancellationTS = new CancellationTokenSource();
+        var cancellationTokenSource = new CancellationTokenSource();
         Console.CancelKeyPress += (sender, e) =>
         {
-            _cancellationTS.Cancel();
+            cancellationTokenSource.Cancel();
             e.Cancel = true;
         };
 
         var ggHealthCheck = new GGHealthCheck();
         // Not awaited: the health check runs alongside and cancels the same source after repeated
         // failures, ending the media loop.
-        ggHealthCheck.StartAsync(_cancellationTS);
+        ggHealthCheck.StartAsync(cancellationTokenSource);
         
         var windowsMusic = new WindowsMusic();
-        await windowsMusic.InitializeAsync(_cancellationTS.Token);
+        await windowsMusic.InitializeAsync(cancellationTokenSource.Token);
     }
 }
