@@ -10,9 +10,9 @@ public class PinnableTabController : ControllerBase
 {
     private readonly IPinnableTabService _pinnableTabService;
 
-    public PinnableTabController(IPinnableTabService pinnanleAppService)
+    public PinnableTabController(IPinnableTabService pinnableTabService)
     {
-        _pinnableTabService = pinnanleAppService ?? throw new ArgumentNullException(nameof(pinnanleAppService));
+        _pinnableTabService = pinnableTabService ?? throw new ArgumentNullException(nameof(pinnableTabService));
     }
 
     [HttpGet]
