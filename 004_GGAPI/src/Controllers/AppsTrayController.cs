@@ -4,11 +4,11 @@ using Microsoft.AspNetCore.Mvc;
 namespace GG.API.Controllers
 {
     [Route("appsTray")]
-    public class AppStrayController : ControllerBase
+    public class AppsTrayController : ControllerBase
     {
         private readonly IAppsTrayService _appsTrayService;
 
-        public AppStrayController(IAppsTrayService appsTrayService)
+        public AppsTrayController(IAppsTrayService appsTrayService)
         {
             // A missing service fails at construction, so no request reaches a null field.
             _appsTrayService = appsTrayService ?? throw new ArgumentNullException(nameof(appsTrayService));
