@@ -44,11 +44,11 @@ public class AllDevicesController : ControllerBase
     public IActionResult GetConnectedDevices()
     {
         // Same response shape as the full list, so clients can parse both routes with one model.
-        IReadOnlyList<Device> allDevices = _deviceService.GetConnectedDevices();
+        IReadOnlyList<Device> connectedDevices = _deviceService.GetConnectedDevices();
 
         return Ok(new DevicesController.DevicesResult()
         {
-            Devices = allDevices.Select(DevicesController.ToDeviceEntry).ToArray()
+            Devices = connectedDevices.Select(DevicesController.ToDeviceEntry).ToArray()
         });
     }
 }

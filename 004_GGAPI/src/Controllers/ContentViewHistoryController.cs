@@ -49,14 +49,14 @@ public class ContentViewHistoryController : ControllerBase
 
         // The service returns which of the given ids were viewed and whether every one of them
         // was.
-        var (idsViewed, all) = _contentViewHistoryService.HasMultipleContentBeenViewed(idsArray);
+        var (idsViewed, allViewed) = _contentViewHistoryService.HasMultipleContentBeenViewed(idsArray);
 
         return Ok(new HasMultipleContentBeenViewedResponse
         {
             HasContentBeenViewed = new ContentViewedMultipleResponse
             {
                 IdsViewed = idsViewed,
-                AllViewed = all
+                AllViewed = allViewed
             }
         });
     }
