@@ -17,7 +17,7 @@ public class ConfigurationsController : ControllerBase
     public ConfigurationsController(
         IConfigurationService configurationService)
     {
-        this._configurationService = configurationService ?? throw new ArgumentNullException(nameof(configurationService));;
+        this._configurationService = configurationService ?? throw new ArgumentNullException(nameof(configurationService));
     }
 
     [HttpGet]
