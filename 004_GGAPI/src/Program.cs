@@ -203,7 +203,7 @@ services.AddSingleton<IDeviceConnectionService, DeviceConnectionService>();
 var app = builder.Build();
 var provider = app.Services;
 
-using (var context = (DbContext)(object)provider.GetRequiredService<IDbContextFactory>().CreateDbContext<IGGDbContext>())
+using (var context = (DbContext)provider.GetRequiredService<IDbContextFactory>().CreateDbContext<IGGDbContext>())
 {
     context.Database.EnsureCreated();
 }
