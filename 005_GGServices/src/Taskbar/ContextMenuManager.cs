@@ -44,14 +44,14 @@ internal sealed class ContextMenuManager
 
             // Breadth-first walk: each parent is added before its children. Add needs this because
             // it looks up the parent by UUID.
-            var tmpStack = new Queue<MenuItem>();
-            var tmpUuidToParentUuid = new Dictionary<string, string?> { [item.UUID] = null };
+            var queue = new Queue<MenuItem>();
+            var uuidToParentUuid = new Dictionary<string, string?> { [item.UUID] = null };
 
-            tmpStack.Enqueue(item);
-            while (tmpStack.Count > 0)
+            queue.Enqueue(item);
+            while (queue.Count > 0)
             {
-                var current = tmpStack.Dequeue();
-                var parentUuid = tmpUuidToParentUuid[current.UUID];
+                var current = queue.Dequeue();
+                var parentUuid = uuidToParentUuid[current.UUID];
 
                 subTree.Add(current, parentUuid);
                 if (current.Children is null)
@@ -61,8 +61,8 @@ internal sealed class ContextMenuManager
 
                 foreach (var child in current.Children)
                 {
-                    tmpStack.Enqueue(child);
-                    tmpUuidToParentUuid[child.UUID] = current.UUID;
+                    queue.Enqueue(child);
+                    uuidToParentUuid[child.UUID] = current.UUID;
                 }
             }
 
@@ -204,12 +204,12 @@ internal sealed class ContextMenuManager
                 return null;
             }
 
-            var stack = new Queue<MenuItem>();
-            stack.Enqueue(this.Root);
+            var queue = new Queue<MenuItem>();
+            queue.Enqueue(this.Root);
 
-            while (stack.Count > 0)
+            while (queue.Count > 0)
             {
-                var menu = stack.Dequeue();
+                var menu = queue.Dequeue();
 
                 if (menu.UUID == uuid)
                 {
@@ -223,7 +223,7 @@ internal sealed class ContextMenuManager
 
                 foreach (var child in menu.Children)
                 {
-                    stack.Enqueue(child);
+                    queue.Enqueue(child);
                 }
             }
 
