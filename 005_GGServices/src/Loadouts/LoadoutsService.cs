@@ -316,8 +316,7 @@ public class LoadoutsService : ILoadoutsService
 
         var result = await response.Content.ReadFromJsonAsync<LoadoutsDuplicateConfigResponseV2>()
                                          .ConfigureAwait(false);
-        var newConfigId = result?.ConfigId;
-        return newConfigId;
+        return result?.ConfigId;
     }
 
     private void DeployInitialLoadout()
@@ -413,7 +412,7 @@ public class LoadoutsService : ILoadoutsService
                 ImagePath = game.ImagePath
             });
 
-        var loadoutsWithBindingData = loadouts.Select(loadout => new LoadoutWithBindingData
+        return loadouts.Select(loadout => new LoadoutWithBindingData
         {
             Id = loadout.Id,
             Name = loadout.Name,
@@ -430,7 +429,6 @@ public class LoadoutsService : ILoadoutsService
                     : new LoadoutBindingData()
             }).ToList()
         }).ToList();
-        return loadoutsWithBindingData;
     }
 
     /// <summary>
@@ -440,13 +438,12 @@ public class LoadoutsService : ILoadoutsService
     private Loadout GetVirtualLoadout()
     {
         using var _ = _cachedConfigsLock.EnterScope();
-        var virtualLoadout = new Loadout
+        return new Loadout
         {
             Id = "virtualLoadout",
             Name = "Active Configs",
             Configs = _cachedConfigs.ToList()
         };
-        return virtualLoadout;
     }
 
     private Loadout DeployLoadout(Loadout loadout, string switchType)

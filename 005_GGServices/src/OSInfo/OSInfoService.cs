@@ -36,8 +36,7 @@ public class OSInfoService : IOSInfoService
 
         // Example: major 10, minor 0 and build 22631 give "10.0.22631". Service pack and revision
         // are not included.
-        string osVersion = $"{pVerInformation.DwMajorVersion}.{pVerInformation.DwMinorVersion}.{pVerInformation.DwBuildNumber}";
-        return osVersion;
+        return $"{pVerInformation.DwMajorVersion}.{pVerInformation.DwMinorVersion}.{pVerInformation.DwBuildNumber}";
     }
 
     public Architecture GetOSArch()

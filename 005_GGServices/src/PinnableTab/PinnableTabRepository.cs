@@ -25,8 +25,7 @@ public class PinnableTabRepository : IPinnableTabRepository
         // DbSet after disposal would fail.
         List<PinnableTabEntity> pinnableTabEntities = new List<PinnableTabEntity>();
         pinnableTabEntities.AddRange(ggDbContext.PinnableTab);
-        IEnumerable<PinnableTabEntity> result = pinnableTabEntities.AsReadOnly();
-        return result;
+        return pinnableTabEntities.AsReadOnly();
     }
 
     public PinnableTabEntity? GetPinnableTabByName(string name)

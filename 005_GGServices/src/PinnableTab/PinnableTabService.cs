@@ -44,12 +44,10 @@ public class PinnableTabService : IPinnableTabService
     public IEnumerable<Models.PinnableTab.PinnableTab> GetPinnableTabs()
     {
         // Select is lazy, so each enumeration of the result maps the list again.
-        IEnumerable<Models.PinnableTab.PinnableTab> pinnableTabs = _repository.GetPinnableTabs().Select(pinnableTabEntity =>
+        return _repository.GetPinnableTabs().Select(pinnableTabEntity =>
                 {
                     return MapToModel(pinnableTabEntity);
                 });
-
-        return pinnableTabs;
     }
 
     public Models.PinnableTab.PinnableTab? UpdatePinnableTab(Models.PinnableTab.PinnableTab pinnableTab)
