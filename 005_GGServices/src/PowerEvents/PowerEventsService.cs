@@ -138,7 +138,7 @@ public class PowerEventsService : IPowerEventsService
   {
     if (powerSettingData.PowerSetting != s_guidConsoleDisplayState) return false;
     // note display state values - https://learn.microsoft.com/en-us/windows/win32/power/display-required
-    var settingValue = (PowerEventType)(powerSettingData.Data == 0 ? PowerEventType.MonitorOff : PowerEventType.MonitorOn);
+    var settingValue = powerSettingData.Data == 0 ? PowerEventType.MonitorOff : PowerEventType.MonitorOn;
     onPowerEvent(settingValue);
     return true;
   }
@@ -152,7 +152,7 @@ public class PowerEventsService : IPowerEventsService
   {
     if (powerSettingData.PowerSetting != s_guidLidSwitchStateChange) return false;
     // note lid switch values - https://learn.microsoft.com/en-us/windows-hardware/drivers/audio/lid-state
-    var settingValue = (PowerEventType)(powerSettingData.Data == 0 ? PowerEventType.LidClosed : PowerEventType.LidOpened);
+    var settingValue = powerSettingData.Data == 0 ? PowerEventType.LidClosed : PowerEventType.LidOpened;
     onPowerEvent(settingValue);
     return true;
   }
@@ -166,7 +166,7 @@ public class PowerEventsService : IPowerEventsService
   {
     if (powerSettingData.PowerSetting != s_guidSystemAwayMode) return false;
     // note away mode values - https://learn.microsoft.com/en-us/windows/win32/power/away-mode
-    var settingValue = (PowerEventType)(powerSettingData.Data == 0 ? PowerEventType.LeaveAwayMode : PowerEventType.EnterAwayMode);
+    var settingValue = powerSettingData.Data == 0 ? PowerEventType.LeaveAwayMode : PowerEventType.EnterAwayMode;
     onPowerEvent(settingValue);
     return true;
   }
