@@ -421,7 +421,7 @@ public class DeviceModuleLoader : IDeviceModuleLoader
             // others untouched.
             var context = new PluginLoadContext(dllPath);
             var pluginAssembly = context.Load(dllPath);
-            var deviceModule = FindModuleType(pluginAssembly);
+            var deviceModule = CreateModuleInstance(pluginAssembly);
             if (deviceModule is null)
             {
                 _logger.Debug(
@@ -461,7 +461,7 @@ public class DeviceModuleLoader : IDeviceModuleLoader
         }
     }
 
-    private IDeviceModuleInterfaceV1? FindModuleType(Assembly assembly)
+    private IDeviceModuleInterfaceV1? CreateModuleInstance(Assembly assembly)
     {
         var interfaceType = typeof(IDeviceModuleInterfaceV1);
         var exportedTypes = assembly.GetExportedTypes();

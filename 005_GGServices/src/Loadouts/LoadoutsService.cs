@@ -1395,11 +1395,11 @@ public class LoadoutsService : ILoadoutsService
         ResetShortcutForLoadout(shortcutIndex);
         if (!IsLegacyMode())
         {
-            var customProfileCount = _loadoutsRepository.GetLoadoutsCount();
+            var profileCount = _loadoutsRepository.GetLoadoutsCount();
             _analyticsService.Track(new QuickSetProfileDeletedEvent(
                                         loadoutName,
                                         analyticsProfileType,
-                                        customProfileCount,
+                                        profileCount,
                                         _numGames));
         }
 

@@ -20,9 +20,9 @@ public sealed class PowerEventArgs : EventArgs
 {
   public PowerEventType EventType { get; }
 
-  public PowerEventArgs(PowerEventType eventName)
+  public PowerEventArgs(PowerEventType eventType)
   {
-    EventType = eventName;
+    EventType = eventType;
   }
 }
 
