@@ -54,12 +54,12 @@ public class AppUpdateMetadataRepository : IAppUpdateMetadataRepository
             OSVersion = items.GetValueOrDefault(PlatformVersionKey, ""),
             ApplicationName = items.GetValueOrDefault(AppNameKey, ""),
             PageURL = items.GetValueOrDefault(PageUrlKey, ""),
-            UpdateAvailable = bool.TryParse(items.GetValueOrDefault(UpdateAvailableKey), out var av) && av,
-            FileSize = long.TryParse(items.GetValueOrDefault(FileSizeKey), out var fs) ? fs : 0,
-            IsUpdateDownloadReady = bool.TryParse(items.GetValueOrDefault(IsUpdateDownloadReadyKey), out var dr) && dr,
-            IsUpdateInstallReady = bool.TryParse(items.GetValueOrDefault(IsUpdateInstallReadyKey), out var ir) && ir,
+            UpdateAvailable = bool.TryParse(items.GetValueOrDefault(UpdateAvailableKey), out var updateAvailable) && updateAvailable,
+            FileSize = long.TryParse(items.GetValueOrDefault(FileSizeKey), out var fileSize) ? fileSize : 0,
+            IsUpdateDownloadReady = bool.TryParse(items.GetValueOrDefault(IsUpdateDownloadReadyKey), out var downloadReady) && downloadReady,
+            IsUpdateInstallReady = bool.TryParse(items.GetValueOrDefault(IsUpdateInstallReadyKey), out var installReady) && installReady,
             IsUpdateDownloading = bool.TryParse(items.GetValueOrDefault(IsUpdateDownloadingKey), out var isDownloading) && isDownloading,
-            FailureCount = int.TryParse(items.GetValueOrDefault(FailureCountKey), out var fc) ? fc : 0
+            FailureCount = int.TryParse(items.GetValueOrDefault(FailureCountKey), out var failureCount) ? failureCount : 0
         };
     }
 

@@ -75,15 +75,15 @@ namespace GG.Services.AppUpdate
             UriBuilder builder = new UriBuilder(_baseUpdateCheckUrl);
             // An empty parsed query gives a collection whose ToString URL-encodes the values, so
             // an OS version or engine ID with spaces or symbols stays one parameter.
-            NameValueCollection q = HttpUtility.ParseQueryString(string.Empty);
-            q.Add("current_version", _applicationConfigurationService.AppVersion.ToString());
-            q.Add("platform", "windows");
-            q.Add("platform_version", _osInfoService.GetOSVersion());
-            q.Add("architecture", archString(_osInfoService.GetOSArch()));
-            q.Add("app_guid", _appIDService.EngineID);
+            NameValueCollection query = HttpUtility.ParseQueryString(string.Empty);
+            query.Add("current_version", _applicationConfigurationService.AppVersion.ToString());
+            query.Add("platform", "windows");
+            query.Add("platform_version", _osInfoService.GetOSVersion());
+            query.Add("architecture", archString(_osInfoService.GetOSArch()));
+            query.Add("app_guid", _appIDService.EngineID);
             // Setting Query replaces any query already on the base URL, so these five parameters
             // are the whole query.
-            builder.Query = q.ToString();
+            builder.Query = query.ToString();
             return builder.Uri;
         }
 

@@ -62,12 +62,12 @@ public class WindowsServiceLauncher : IWindowsServiceLauncher
             CreateNoWindow = true
         };
 
-        IProcess p = _injectableProcess.NewProcess();
-        p.StartInfo = startInfo;
-        p.Start();
+        IProcess process = _injectableProcess.NewProcess();
+        process.StartInfo = startInfo;
+        process.Start();
         // Blocks until sc.exe exits, which is once the start request is sent, not when the install
         // finishes.
-        p.WaitForExit();
+        process.WaitForExit();
     }
 
     /// <summary>
