@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace GG.Services.DeviceConnection
 {
     /// <summary>
-    /// Caches devices for loadouts; hasAssignment comes back together with the cached list.
+    /// Caches devices for loadouts; IsReady comes back together with the cached list.
     /// </summary>
     public interface IDeviceConnectionService
     {

@@ -5,7 +5,7 @@ using SteelSeries.GG.Logging;
 namespace GG.Services.DeviceModuleLoader;
 
 /// <summary>
-///     Data carried by <see cref="IModuleLifecycleEventingService.ModuleDeviceConnected" />.
+///     Data carried by <see cref="IDeviceModuleLoader.ModuleDeviceConnected" />.
 /// </summary>
 public class ModuleDeviceConnectedEventArgs : EventArgs
 {
@@ -26,7 +26,7 @@ public class ModuleDeviceConnectedEventArgs : EventArgs
 }
 
 /// <summary>
-///     Data carried by <see cref="IModuleLifecycleEventingService.ModuleDeviceDisconnected" />.
+///     Data carried by <see cref="IDeviceModuleLoader.ModuleDeviceDisconnected" />.
 /// </summary>
 public class ModuleDeviceDisconnectedEventArgs : EventArgs
 {
