@@ -20,7 +20,7 @@ namespace GG.Services.AppWindowParser
         internal static List<string> ExtractInstallLocations(IEnumerable<string> installLocations)
         {
             return installLocations.Where(installLocation => !string.IsNullOrWhiteSpace(installLocation))
-                                   .Select(installLocation => installLocation).ToList();
+                                   .ToList();
         }
     }
 }
